@@ -1,0 +1,28 @@
+using System;
+
+using Office = Microsoft.Office.Interop.Excel;
+
+namespace ExportKitAddInMicrosoftOfficeInteropExcel;
+
+public class InstanceHelper
+{
+	public static void SaveWorkbookAndQuitApplication(Office.Application application, Office.Workbook workbook, string filepath)
+	{
+		// Restores settings usually disabled for bulk writes, so the saved file and the
+		// application behave normally.
+		workbook.Application.ScreenUpdating = true;
+		workbook.Application.EnableEvents = true;
+		workbook.Application.Calculation = Office.XlCalculation.xlCalculationAutomatic;
+
+		application.DisplayAlerts = true;
+
+		workbook.SaveAs(
+				filepath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing
+				, AccessMode: Office.XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing
+				, Type.Missing
+			);
+		// Close after SaveAs saves again to the same path before Quit ends the application.
+		workbook.Close(true, filepath, Type.Missing);
+		application.Quit();
+	}
+}

@@ -1,0 +1,11 @@
+namespace Tablero_Comercial.Domain.Enums
+{
+    /// <summary>
+    /// Layout direction.
+    /// </summary>
+    enum Orientation
+    {
+        Vertical,
+        Horizontal
+    }
+}

@@ -1,0 +1,11 @@
+namespace Tablero_Comercial.Entities.Domain
+{
+    /// <summary>
+    /// Direction chart bars are drawn in.
+    /// </summary>
+    public enum OrientationGraph
+    {
+        Horizontal,
+        Vertical,
+    }
+}

@@ -1,0 +1,87 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Tablero_Comercial.UI.Components.SearchAproximation
+{
+    /// <summary>
+    /// Lógica de interacción para UserControl.xaml
+    /// </summary>
+    public partial class SearchAproxInitialControl : UserControl
+    {
+        /// <summary>
+        /// Same registrations as SearchAproxFinalControl; only the hint default differs between the
+        /// two controls.
+        /// </summary>
+        public static readonly DependencyProperty RequireSharedSizeScopeProperty =
+        DependencyProperty.Register("RequireSharedSizeScope",
+        typeof(bool),
+        typeof(SearchAproxInitialControl),
+        new PropertyMetadata(false));
+
+        public static readonly DependencyProperty ShareNameFirstRowProperty =
+        DependencyProperty.Register("ShareNameFirstRow",
+        typeof(string),
+        typeof(SearchAproxInitialControl),
+        new PropertyMetadata(string.Empty));
+
+        public static readonly DependencyProperty ShareNameSecondRowProperty =
+        DependencyProperty.Register("ShareNameSecondRow",
+        typeof(string),
+        typeof(SearchAproxInitialControl),
+        new PropertyMetadata(string.Empty));
+
+        /// <summary>
+        /// Hint shown in the text box when nothing is typed, "Elemento Inicial" unless the parent
+        /// sets another.
+        /// </summary>
+        public static readonly DependencyProperty TextBoxHintProperty =
+        DependencyProperty.Register("TextBoxHint",
+        typeof(string),
+        typeof(SearchAproxInitialControl),
+        new PropertyMetadata("Elemento Inicial"));
+
+        public bool RequireSharedSizeScope
+        {
+            get => (bool)GetValue(RequireSharedSizeScopeProperty);
+            set => SetValue(RequireSharedSizeScopeProperty, value);
+        }
+
+        public string ShareNameFirstRow
+        {
+            get => (string)GetValue(ShareNameFirstRowProperty);
+            set => SetValue(ShareNameFirstRowProperty, value);
+        }
+
+        public string ShareNameSecondRow
+        {
+            get => (string)GetValue(ShareNameSecondRowProperty);
+            set => SetValue(ShareNameSecondRowProperty, value);
+        }
+
+        public string TextBoxHint
+        {
+            get => (string)GetValue(TextBoxHintProperty);
+            set => SetValue(TextBoxHintProperty, value);
+        }
+
+        /// <summary>
+        /// Focus handling puts the caret after the text with nothing selected; Enter with a closed
+        /// popup moves focus on from this box by its name.
+        /// </summary>
+        public SearchAproxInitialControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Seleccionar en su totalidad de un textbox
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void TbElementInitial_GotFocus(object sender, RoutedEventArgs e)
+        {
+            (sender as TextBox).SelectionLength = 0;
+            (sender as TextBox).SelectionStart = (sender as TextBox).Text?.Length ?? 0; //Si está presente, selecciona el texto
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Tablero_Comercial.Core.SystemConfiguration;
+
+namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Tabs
+{
+    /// <summary>
+    /// Lógica de interacción para TabWarehousePermissionView.xaml
+    /// </summary>
+    public partial class TabWarehousePermissionView : UserControl
+    {
+        public TabWarehousePermissionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using TelneLin.SDKCom.ModelCOM;
+using MaterialDesignThemes.Wpf;
+using Microsoft.Win32;
+using System;
+using System.Windows;
+using System.Windows.Input;
+using Tablero_Comercial.Core;
+using Tablero_Comercial.Core.Toast;
+using Tablero_Comercial.Data.Interfaces;
+using Tablero_Comercial.Domain;
+using Tablero_Comercial.Domain.Entorno;
+using Tablero_Comercial.Domain.Utilities;
+using Tablero_Comercial.Domain.Values;
+using Tablero_Comercial.Domain.ViewModelsBase;
+using Tablero_Comercial.Pers;
+using Tablero_Comercial.UI.About;
+using Tablero_Comercial.UI.SQL;
+using Tablero_Comercial.UI.StartConfig;
+using Tablero_Comercial.UI.Update;
+using Configuracion = Tablero_Comercial.Properties.Configuracion;
+using Settings = Tablero_Comercial.Properties.Settings;
+
+namespace Tablero_Comercial.UI.Main
+{
+	/// <summary>
+	/// Logique d'interaction pour MainView.xaml
+	/// </summary>
+	public partial class MainView : Window
+	{
+		/// <summary>
+		/// A fresh start builds its own view model; the view model is set before
+		/// InitializeComponent so bindings resolve on load.
+		/// </summary>
+		public MainView(Window pOwner)
+		{
+			this.TryToAssignOwner(pOwner);
+			DataContext = new MainViewModel(this);
+
+			InitializeComponent();
+			Loaded += OnWindowLoadedNoResume;
+		}
+		/// <summary>
+		/// Reuses an existing view model and points it at this window so it can resume its earlier
+		/// state once loaded.
+		/// </summary>
+		internal MainView(Window pOwner, MainViewModel pMVM)
+		{
+			this.TryToAssignOwner(pOwner);
+			pMVM.WinTeam = this;			
+
+			InitializeComponent();
+			DataContext = pMVM;
+
+			Loaded += OnWindowLoadedResume;
+		}
+		/// <summary>
+		/// async void event handler: any exception is caught and logged here because nothing else
+		/// would observe it.
+		/// </summary>
+		private async void OnWindowLoadedResume(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				// Refreshes command CanExecute states before the view model's startup work runs.
+				CommandManager.InvalidateRequerySuggested();
+				await ((MainViewModel)DataContext).ReanudateifRequire(this);
+			}
+			catch (Exception ex)
+			{
+				new Configuracion().GuardarError(ex.ToString());
+			}
+		}
+		private async void OnWindowLoadedNoResume(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				CommandManager.InvalidateRequerySuggested();
+				await ((MainViewModel)DataContext).InducedCompanyOrSQLIfReadyOrRequire(this);				
+			}
+			catch (Exception ex)
+			{
+				new Configuracion().GuardarError(ex.ToString());
+			}
+		}
+	}
+}

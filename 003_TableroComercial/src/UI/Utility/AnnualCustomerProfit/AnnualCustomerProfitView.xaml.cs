@@ -1,0 +1,27 @@
+/*
+ * Code-behind whose constructor loads the XAML layout and whose focus handler passes the focused
+ * text box to a shared helper.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using Tablero_Comercial.Domain.Utilities;
+
+namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit
+{
+    /// <summary>
+    /// Lógica de interacción para AnnualCustomerProfitView.xaml
+    /// </summary>
+    public partial class AnnualCustomerProfitView : System.Windows.Controls.UserControl
+    {
+        public AnnualCustomerProfitView()
+        {
+            InitializeComponent();
+        }
+
+        private void TxtBoxAprox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            // The sender must be a TextBox, or this cast throws InvalidCastException.
+            new UtilitiesActionsForEvents().SelectAllWithoutAddFocus((TextBox)sender);
+        }
+    }
+}
