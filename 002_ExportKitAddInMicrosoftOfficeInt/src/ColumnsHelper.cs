@@ -15,7 +15,7 @@ public static class ColumnsHelper
 	public const int DateColumnWidthLimit = 13;
 	public const int NamesColumnWidthLimit = 25;
 
-	public static void IncrementColumnWidthByRange(Worksheet worksheet, uint minColumn, uint maxColumn, float increment = 1f)
+	public static void IncrementColumnWidthByRange(this Worksheet worksheet, uint minColumn, uint maxColumn, float increment = 1f)
 	{
 		if (worksheet == null)
 			throw new ArgumentNullException("worksheet", "El argumento de hoja de excel es nulo");

@@ -10,7 +10,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
     /// <summary>
     /// Contém métodos auxiliares padrão para criação dos cabeçalhos de exportação para o Excel.
     /// </summary>
-    public class Headers
+    public static class Headers
     {
         /// <summary>
         /// Gera na planilha informada parâmetros, um cabeçalho que contém as seguintes informações:
@@ -19,7 +19,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
         /// <param name="parameters">Parâmetros de configuração do cabeçalho</param>
         /// <remarks>Use como base o tamanho da faixa de colunas para criação do cabeçalho, por exemplo, para o intervalo
         /// <see cref="ParamsHeaderExportWorksheet.FirstColumn"/> é <c>2</c> e <see cref="ParamsHeaderExportWorksheet.LastColumn"/> é <c>29</c> .</remarks>
-        public static void HeaderExportWorksheetBy(ParamsHeaderExportWorksheet parameters)
+        public static void HeaderExportWorksheetBy(this ParamsHeaderExportWorksheet parameters)
         {
             //Processamentos necessários para montar cabeçalho
             var QuantityColumn = parameters.LastColumn - parameters.FirstColumn;
@@ -116,8 +116,31 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                 }
             }
 
+            // The same steps as the macro above, through the interop objects.
             void MainProcessBackupVBA()
             {
+                var currentWS = parameters.Worksheet;
+
+                Range rangeSystemDescription = currentWS.Range[$"{sFirstColumn}1:{sMiddleLeft}1"];
+                rangeSystemDescription.Merge();
+                rangeSystemDescription.Value = $"{parameters.SystemName} v{parameters.SystemVersion}";
+                rangeSystemDescription.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+
+                Range rangeDateGeneration = currentWS.Range[$"{sMiddleRight}1:{sLastColumn}1"];
+                rangeDateGeneration.Merge();
+                rangeDateGeneration.Formula = $"=DATE({parameters.DTGeneration:yyyy,MM,dd})";
+                rangeDateGeneration.HorizontalAlignment = XlHAlign.xlHAlignRight;
+
+                string[] rowValues = [parameters.Company, parameters.ExportTitle, parameters.DescriptionLabel1, parameters.DescriptionLabel2];
+                for (var row = 2; row <= 5; row++)
+                {
+                    Range rangeRow = currentWS.Range[$"{sFirstColumn}{row}:{sLastColumn}{row}"];
+                    rangeRow.Merge();
+                    rangeRow.Value = rowValues[row - 2];
+                }
+
+                currentWS.Range[$"{sFirstColumn}1:{sLastColumn}6"].Font.Bold = true;
+                currentWS.Range[$"{sFirstColumn}2:{sLastColumn}5"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             }
         }
 
@@ -127,7 +150,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
         /// <param name="parameters">Parâmetros de configuração do cabeçalho</param>
         /// <remarks>Cada objeto na propriedade <see cref="ParamsHeaderColumnsWorksheet.ColumnHeaders"/> corresponde a respectiva coluna em index
         /// na ordem que foi adicionada e o final será definido pela quantidade de objetos informados.</remarks>
-        public static void HeaderColumnsWorksheetBy(ParamsHeaderColumnsWorksheet parameters)
+        public static void HeaderColumnsWorksheetBy(this ParamsHeaderColumnsWorksheet parameters)
         {
             // The last column is LeftColumn + Length - 1, so with LeftColumn 1 and 3 headers the
             // headings fill A to C. An empty ColumnHeaders array would produce a negative array
@@ -188,8 +211,21 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                 }
             }
 
+            // The same steps as the macro above, through the interop objects.
             void MainProcessBackupVBA()
             {
+                Range rangeHeadersColumns = parameters.Worksheet.Range[$"{sFirstColumn}{parameters.Row}:{sLastColumn}{parameters.Row}"];
+
+                rangeHeadersColumns.Value = parameters.ColumnHeaders.Select(headerContent => (object)headerContent.ToString().Normalize()
+                    .Replace(ReferenceConstants.LineBreakRegular, "\n")).ToArray();
+                rangeHeadersColumns.Interior.Color = System.Drawing.ColorTranslator.ToWin32(parameters.InteriorCellColor);
+                rangeHeadersColumns.Font.Color = System.Drawing.ColorTranslator.ToWin32(parameters.FontColor);
+                rangeHeadersColumns.Font.Bold = true;
+                rangeHeadersColumns.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+                if (parameters.IsWithAutoFilter)
+                {
+                    rangeHeadersColumns.AutoFilter(1, "*", XlAutoFilterOperator.xlAnd);
+                }
             }
         }
 
@@ -258,8 +294,20 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                 }
             }
 
+            // The same steps as the macro above, through the interop objects.
             void MainProcessBackupVBA()
             {
+                foreach (var (specialHeader, rangeCoordinate) in firstProcess)
+                {
+                    Range rangeHeadersColumns = Worksheet.Range[rangeCoordinate];
+                    rangeHeadersColumns.Merge();
+                    rangeHeadersColumns.Value = specialHeader.Value.ToString().Normalize()
+                        .Replace(ReferenceConstants.LineBreakRegular, "\n");
+                    rangeHeadersColumns.Interior.Color = System.Drawing.ColorTranslator.ToWin32(specialHeader.InteriorCellColor);
+                    rangeHeadersColumns.Font.Color = System.Drawing.ColorTranslator.ToWin32(specialHeader.FontColor);
+                    rangeHeadersColumns.Font.Bold = true;
+                    rangeHeadersColumns.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+                }
             }
         }
 

@@ -4,9 +4,9 @@ using Office = Microsoft.Office.Interop.Excel;
 
 namespace ExportKitAddInMicrosoftOfficeInteropExcel;
 
-public class InstanceHelper
+public static class InstanceHelper
 {
-	public static void SaveWorkbookAndQuitApplication(Office.Application application, Office.Workbook workbook, string filepath)
+	public static void SaveWorkbookAndQuitApplication(this Office.Application application, Office.Workbook workbook, string filepath)
 	{
 		// Restores settings usually disabled for bulk writes, so the saved file and the
 		// application behave normally.

@@ -7,7 +7,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
     /// <summary>
     /// Auxiliares para trabalhar com <see cref="Worksheet"/>, que contempla o gerenciamento de páginas do Excel.
     /// </summary>
-    public class WorksheetHelper
+    public static class WorksheetHelper
     {
         /// <summary>
         /// Formata para Congelamento da linha de separação entre cabeçalho e quando desce os registros na tela.
@@ -17,7 +17,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
         /// <param name="splitRow">Linha que será bloqueada</param>
         /// <param name="incrementProgressValue">Ação opcional para incrementar o progresso do processamento</param>
         /// <remarks>Geralmente, congela em linha 7 a posição pela referência <see cref="Headers.HeaderExportWorksheetBy(ParamsHeaderExportWorksheet)"/></remarks>
-        public static void WorksheetAutoFitNoLineSplitRow(Worksheet worksheet, uint splitRow, Action incrementProgressValue = null)
+        public static void WorksheetAutoFitNoLineSplitRow(this Worksheet worksheet, uint splitRow, Action incrementProgressValue = null)
         {
             // This lock uses a new object on each call, so it never excludes another caller.
             lock (new object())

@@ -64,10 +64,14 @@ namespace TelneLin.SDKCom.Repositorio
     public class DocumentoRepositorio : IDocumentoRepositorio
     {
         private readonly IConceptoRepositorio _conceptoRepo;
+        private readonly IClienteProveedorRepositorio _clienteProveedorRepo;
+        private readonly IAgenteRepositorio _agenteRepo;
 
         public DocumentoRepositorio()
         {
             _conceptoRepo = new ConceptoRepositorio();
+            _clienteProveedorRepo = new ClienteProveedorRepositorio();
+            _agenteRepo = new AgenteRepositorio();
         }
 
         /// <summary>
@@ -93,8 +97,8 @@ namespace TelneLin.SDKCom.Repositorio
         }
 
         /// <summary>
-        /// Builds a Documento from the current SDK cursor row, then resolves its concept, which
-        /// moves the concept cursor as well.
+        /// Builds a Documento from the current SDK cursor row, then resolves its concept, customer
+        /// and agent, which moves those cursors as well.
         /// </summary>
         private Documento EstableceDocumento()
         {
@@ -178,9 +182,11 @@ namespace TelneLin.SDKCom.Repositorio
             // then throws.
             documento.ConceptoDocumento = _conceptoRepo.ObtenerConceptoPorId(documento.IdConceptoDocumento);
             documento.CodigoConcepto = documento.ConceptoDocumento.Codigo;
-            // These lines read ClienteProveedor and Agente, which this method never assigns.
+            documento.ClienteProveedor = _clienteProveedorRepo.ObtenerClienteProveedorPorId(documento.IdClienteProveedor);
             documento.CodigoClienteProveedor = documento.ClienteProveedor.Codigo;
-            documento.CodigoAgente = documento.Agente.Codigo;
+            // IdAgente 0 means no agent: ObtenerAgentePorId then returns null and the code stays null.
+            documento.Agente = _agenteRepo.ObtenerAgentePorId(documento.IdAgente);
+            documento.CodigoAgente = documento.Agente?.Codigo;
 
             return documento;
         }

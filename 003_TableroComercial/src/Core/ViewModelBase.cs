@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows;
-using Tablero_Comercial.Commands;
 using Tablero_Comercial.Properties;
 
 namespace Tablero_Comercial.Core
@@ -16,7 +16,7 @@ namespace Tablero_Comercial.Core
   {
     public event PropertyChangedEventHandler PropertyChanged;
 
-    public void OnPropertyChanged(string propertyName)
+    public void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
       if (PropertyChanged != null)
       {

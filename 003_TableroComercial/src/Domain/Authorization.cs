@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Tablero_Comercial.Auth_Declaration;
+using static Tablero_Comercial.Domain.Auth_Declaration;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Entities.Database;
@@ -68,13 +68,13 @@ namespace Tablero_Comercial.Domain
         /// Permission ids 1 to 5 are per-report rights. Global rights start at 6, so the two id
         /// ranges must not overlap.
         /// </summary>
-        private static List<PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission> ListAllPermissions = new()
+        private static List<ReportWithPermissions.DetailPermission> ListAllPermissions = new()
         {
-            new PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission(){IdPermission = 1,Description="Acceso",Check = true},
-            new PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission(){IdPermission = 2,Description="Acceso 80/20",Check = true},
-            new PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission(){IdPermission = 3,Description="Acceso a Gráficas",Check = true},
-            new PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission(){IdPermission = 4,Description="Acceso a Exportar Excel",Check = true},
-            new PermissionProfilesConfig.Content.ReportWithPermissions.DetailPermission(){IdPermission = 5,Description="Acceso a Exportar PDF",Check = true}
+            new ReportWithPermissions.DetailPermission(){IdPermission = 1,Description="Acceso",Check = true},
+            new ReportWithPermissions.DetailPermission(){IdPermission = 2,Description="Acceso 80/20",Check = true},
+            new ReportWithPermissions.DetailPermission(){IdPermission = 3,Description="Acceso a Gráficas",Check = true},
+            new ReportWithPermissions.DetailPermission(){IdPermission = 4,Description="Acceso a Exportar Excel",Check = true},
+            new ReportWithPermissions.DetailPermission(){IdPermission = 5,Description="Acceso a Exportar PDF",Check = true}
         };
 
 
@@ -82,15 +82,15 @@ namespace Tablero_Comercial.Domain
         /// Global rights are stored with IdReport 0. That value marks them as not belonging to any
         /// report, so no report may use id 0.
         /// </summary>
-        public static List<PermissionProfilesConfig.Content.GlobalPermission> ListAllGlobalPermission()
+        public static List<GlobalPermission> ListAllGlobalPermission()
         {
-            return new List<PermissionProfilesConfig.Content.GlobalPermission>()
+            return new List<GlobalPermission>()
             {
-                new PermissionProfilesConfig.Content.GlobalPermission(){IdPermission = 6,Description="Acceso Al Sistema",Check = true},
-                new PermissionProfilesConfig.Content.GlobalPermission(){IdPermission = 7,Description="Acceso Costo / Utilidad / Margen",Check = true},
-                new PermissionProfilesConfig.Content.GlobalPermission(){IdPermission = 8,Description="Acceso Configuraciones SQL",Check = true},
-                new PermissionProfilesConfig.Content.GlobalPermission(){IdPermission = 9,Description="Acceso Configuraciones Moneda Extranjera",Check = true},
-                new PermissionProfilesConfig.Content.GlobalPermission(){IdPermission = 10,Description="Acceso Procesar Análisis De Cliente",Check = true}
+                new GlobalPermission(){IdPermission = 6,Description="Acceso Al Sistema",Check = true},
+                new GlobalPermission(){IdPermission = 7,Description="Acceso Costo / Utilidad / Margen",Check = true},
+                new GlobalPermission(){IdPermission = 8,Description="Acceso Configuraciones SQL",Check = true},
+                new GlobalPermission(){IdPermission = 9,Description="Acceso Configuraciones Moneda Extranjera",Check = true},
+                new GlobalPermission(){IdPermission = 10,Description="Acceso Procesar Análisis De Cliente",Check = true}
             };
         }
 
@@ -99,11 +99,11 @@ namespace Tablero_Comercial.Domain
         /// level steps in EvaluateStructLevelBD. For example, ids 20 to 25 are only declared by the
         /// level 5 step.
         /// </summary>
-        public static List<PermissionProfilesConfig.Content.ReportWithPermissions> ListAllReportPermissions()
+        public static List<ReportWithPermissions> ListAllReportPermissions()
         {
-            return new List<PermissionProfilesConfig.Content.ReportWithPermissions>()
+            return new List<ReportWithPermissions>()
             {
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     // Each report takes a filtered subset of ListAllPermissions passed through
                     // Clone, so its list is not the static list itself. A fresh catalogue is built
@@ -112,145 +112,145 @@ namespace Tablero_Comercial.Domain
                     Description = "Dashboard / Top",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 3, 4, 5}.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 2,
                     Description = "Utilidad por Documento",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1,2,3, 4, 5}.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 3,
                     Description = "Utilidad por Producto",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1,2, 3, 4, 5}.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 4,
                     Description = "Utilidad por Agente",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 2,3, 4, 5}.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 5,
                     Description = "Utilidad por Cliente",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 2, 3, 4, 5}.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 6,
                     Description = "Utilidad por Cliente Anual",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 7,
                     Description = "Reporte de compras",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 8,
                     Description = "Reporte de ventas",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 9,
                     Description = "Inventario Actual",
                      PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 10,
                     Description = "Kárdex Global y por Almacén",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 11,
                     Description = "Productos de baja rotación",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 12,
                     Description = "Máximos y Mínimos",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 13,
                     Description = "Inventario Actual del Almacén",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 14,
                     Description = "Ventas Por Almacén",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 3, 4, 5 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 15,
                     Description = "Ventas Del Día",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, 5 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 16,
                     Description = "Lista de Precios",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4, 5 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 17,
                     Description = "Dashboard Indicadores Venta",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1,3,5 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 18,
                     Description = "Dashboard Indicadores Cobranza",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1,3,4,5 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 19,
                     Description = "Análisis de cliente General",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 20,
                     Description = "Cobranza del periodo",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 21,
                     Description = "Pronostico de cobranza",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 22,
                     Description = "Análisis de máximos y mínimos",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 23,
                     Description = "ABC de Productos",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 24,
                     Description = "ABC de Clientes",
                     PermissionsIndOfReportByPerfil = new(ListAllPermissions.Where(x =>new List<int>(){1, 4 }.Contains(x.IdPermission)).Select(x => x.Clone()))
                 },
-                new PermissionProfilesConfig.Content.ReportWithPermissions()
+                new ReportWithPermissions()
                 {
                     Id = 25,
                     Description = "ABC de Agentes",

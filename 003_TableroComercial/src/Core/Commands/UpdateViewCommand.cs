@@ -5,7 +5,6 @@ using Tablero_Comercial.UI.Analysis.CustomerABC;
 using Tablero_Comercial.UI.Analysis.CustomerAnalysis;
 using Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis;
 using Tablero_Comercial.UI.Analysis.ProductABC;
-using Tablero_Comercial.UI.Base;
 using Tablero_Comercial.UI.BaseReport;
 using Tablero_Comercial.UI.Collection.CollectionOfThePeriod;
 using Tablero_Comercial.UI.Collection.CollectionStatus;

@@ -1,4 +1,3 @@
-using Pelnorix;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Entities.Database;

@@ -11,7 +11,6 @@ using Tablero_Comercial.Entities.Database;
 using Tablero_Comercial.Entities.Database.BI;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Entities.Domain.Filter;
-using Tablero_Comercial.Helpers;
 
 namespace Tablero_Comercial.Data.Repositories
 {

@@ -3,7 +3,6 @@ namespace Tablero_Comercial.Data.Repositories
     using Core;
     using Entities.Domain;
     using Entities.Domain.Filter;
-    using Pelnorix;
     using Interfaces;
     using System.Collections.Generic;
     using System.Threading;

@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Querys;
+using Tablero_Comercial.Domain;
 using Tablero_Comercial.Entities.Database;
 using Tablero_Comercial.Entities.Database.Comercial;
 using Tablero_Comercial.Entities.Domain;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 
 namespace Tablero_Comercial.Data.Repositories
 {
@@ -147,6 +150,110 @@ namespace Tablero_Comercial.Data.Repositories
                 json.GuardarError("GetMovementsLayers\n" + ex.Message);
             }
             return new List<MovementLayer>();
+        }
+
+        /// <summary>
+        /// Extra document columns by the Id of the checked item: 1 reference, 2 observation, 3 to 5
+        /// extra texts. Each pair is the column and the alias MovimientoDetalle reads.
+        /// </summary>
+        private static readonly string[][] DocumentPlusColumns =
+        {
+            new[] { "d.CREFERENCIA", "RefeDoc" }, new[] { "d.COBSERVACIONES", "ObseDoc" }, new[] { "d.CTEXTOEXTRA1", "TextDoc1" },
+            new[] { "d.CTEXTOEXTRA2", "TextDoc2" }, new[] { "d.CTEXTOEXTRA3", "TextDoc3" }
+        };
+
+        /// <summary>
+        /// Extra movement columns: 1 warehouse, 2 reference, 3 observation, 4 to 6 extra texts.
+        /// </summary>
+        private static readonly string[][] MovementPlusColumns =
+        {
+            new[] { "al.CNOMBREALMACEN", "CNOMBREALMACEN" }, new[] { "m.CREFERENCIA", "RefeMov" }, new[] { "m.COBSERVAMOV", "ObseMov" },
+            new[] { "m.CTEXTOEXTRA1", "TextMov1" }, new[] { "m.CTEXTOEXTRA2", "TextMov2" }, new[] { "m.CTEXTOEXTRA3", "TextMov3" }
+        };
+
+        /// <summary>
+        /// A column whose item is not checked is selected as an empty text under the same alias.
+        /// </summary>
+        private static string PlusColumns(string[][] columns, List<SelectItem> checkedItems)
+        {
+            return string.Join(", ", columns.Select((column, index) =>
+                (checkedItems != null && checkedItems.Any(x => x.Id == index + 1) ? column[0] : "''") + " " + column[1]));
+        }
+
+        public async Task<List<HeaderEnumerable<MovementDetail>>> GetMovements(DateTime initialDate, DateTime finalDate, List<SelectItem> listOfDocumentPlusChecked, List<SelectItem> listOfMovementPlusChecked, IEnumerable<Search> warehouseSelections, CancellationToken cancellationToken)
+        {
+            var list = await GetSalesMovements(initialDate, finalDate, string.Empty, listOfDocumentPlusChecked, listOfMovementPlusChecked, warehouseSelections, "d.CFECHA, d.CIDDOCUMENTO, m.CIDMOVIMIENTO", "GetMovements", cancellationToken);
+
+            // MovementDetail carries no document id, so a document is told apart by its model,
+            // serie, folio, customer and date.
+            return list.GroupBy(x => new { x.DocumentmModel, x.Serie, x.Folio, x.IdCustumerProvider, x.Date })
+                .Select(x => new HeaderEnumerable<MovementDetail>(x.First(), x.ToList())).ToList();
+        }
+
+        public async Task<List<HeaderEnumerable<MovementDetail>>> GetSalesClientsWithUserConfig(DateTime initialDate, DateTime finalDate, string customerCode, List<SelectItem> listOfDocumentPlusChecked, List<SelectItem> listOfMovementPlusChecked, TimeSpan difference, IEnumerable<Search> warehouseSelections, CancellationToken cancellationToken)
+        {
+            var list = await GetSalesMovements(initialDate + difference, finalDate + difference, customerCode, listOfDocumentPlusChecked, listOfMovementPlusChecked, warehouseSelections, "c.CCODIGOCLIENTE, d.CFECHA, m.CIDMOVIMIENTO", "GetSalesClientsWithUserConfig", cancellationToken);
+
+            return list.GroupBy(x => x.IdCustumerProvider)
+                .Select(x => new HeaderEnumerable<MovementDetail>(x.First(), x.ToList())).ToList();
+        }
+
+        /// <summary>
+        /// Sales documents (models 3 to 6) of Comercial, not cancelled, in the date range, on the
+        /// same tables and columns as DocumentRepository.GetDocumentSells. Values go as parameters.
+        /// </summary>
+        private async Task<List<MovementDetail>> GetSalesMovements(DateTime initialDate, DateTime finalDate, string customerCode, List<SelectItem> listOfDocumentPlusChecked, List<SelectItem> listOfMovementPlusChecked, IEnumerable<Search> warehouseSelections, string order, string name, CancellationToken cancellationToken)
+        {
+            var list = new List<MovementDetail>();
+            var warehouses = warehouseSelections?.Select(x => x.Id).ToList() ?? new List<int>();
+
+            string query = $@"select c.CIDCLIENTEPROVEEDOR, c.CCODIGOCLIENTE, c.CRAZONSOCIAL,
+                    a.CIDAGENTE, a.CCODIGOAGENTE, a.CNOMBREAGENTE,
+                    p.CIDPRODUCTO, p.CCODIGOPRODUCTO, p.CNOMBREPRODUCTO, p.CCONTROLEXISTENCIA, p.CTIPOPRODUCTO,
+                    u.CABREVIATURA, d.CSERIEDOCUMENTO, d.CFOLIO, d.CFECHA, d.CIDDOCUMENTODE, m.CIDDOCUMENTO, m.CIDMOVIMIENTO,
+                    m.CUNIDADES, m.CUNIDADESPENDIENTES, m.CPRECIOCAPTURADO CPRECIO, m.CNETO,
+                    (m.CDESCUENTO1 + m.CDESCUENTO2 + m.CDESCUENTO3) Descuento, (m.CIMPUESTO1 + m.CIMPUESTO2) Impuesto,
+                    m.CTOTAL, d.CIDMONEDA, d.CTIPOCAMBIO, m.CIDALMACEN,
+                    {PlusColumns(DocumentPlusColumns, listOfDocumentPlusChecked)},
+                    {PlusColumns(MovementPlusColumns, listOfMovementPlusChecked)}
+                    from admMovimientos m
+                    inner join admDocumentos d on m.CIDDOCUMENTO = d.CIDDOCUMENTO and d.CSISTORIG = 205
+                    inner join admAlmacenes al on m.CIDALMACEN = al.CIDALMACEN
+                    inner join admProductos p on m.CIDPRODUCTO = p.CIDPRODUCTO
+                    inner join admClientes c on d.CIDCLIENTEPROVEEDOR = c.CIDCLIENTEPROVEEDOR
+                    inner join admAgentes a on d.CIDAGENTE = a.CIDAGENTE
+                    left join admUnidadesMedidaPeso u on p.CIDUNIDADBASE = u.CIDUNIDAD
+                    where d.CIDDOCUMENTODE in (3,4,5,6) and d.CCANCELADO = 0
+                    and d.CFECHA >= @FechaIni and d.CFECHA <= @FechaFin
+                    and (@Cliente = '' or c.CCODIGOCLIENTE = @Cliente)
+                    and m.CIDALMACEN in ({(warehouses.Count > 0 ? string.Join(",", warehouses.Select((x, i) => "@Almacen" + i)) : AuxiliaryQuery.GeneratePermissionsWarehouse(RuntimeEnvironment.LevelUser))})
+                    and p.CIDPRODUCTO <> 0
+                    order by {order}";
+
+            try
+            {
+                using (var conn = GetConnection())
+                using (var cmd = new SqlCommand(query, conn))
+                {
+                    cmd.CommandTimeout = 0;
+                    cmd.Parameters.AddWithValue("@FechaIni", initialDate.Date);
+                    cmd.Parameters.AddWithValue("@FechaFin", finalDate.Date);
+                    cmd.Parameters.AddWithValue("@Cliente", customerCode ?? string.Empty);
+                    for (int i = 0; i < warehouses.Count; i++)
+                        cmd.Parameters.AddWithValue("@Almacen" + i, warehouses[i]);
+
+                    await conn.OpenAsync(cancellationToken);
+                    using (var reader = await cmd.ExecuteReaderAsync(cancellationToken))
+                        list = (await reader.MapToList<MovimientoDetalle>(cancellationToken))?.ConvertAll(x => x.ToDomian()) ?? list;
+                }
+            }
+            catch (Exception ex)
+            {
+                json.GuardarError(query);
+                json.GuardarError(name + "\n" + ex.Message);
+            }
+
+            return list;
         }
     }
 }

@@ -6,16 +6,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Tablero_Comercial.Core;
-using Tablero_Comercial.Core.ExchangeControl;
-using Tablero_Comercial.Core.Tools;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Querys;
 using Tablero_Comercial.Entities.Database;
 using Tablero_Comercial.Entities.Database.BI;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.UI.Components.SearchAproximation;
-using Tablero_Comercial.UI.Components.Tables;
-using Tablero_Comercial.UI.Components.Tables.Columns;
 
 namespace Tablero_Comercial.Data.Repositories
 {

@@ -1,9 +1,9 @@
 namespace Tablero_Comercial.Domain.Enums
 {
-    class ABCPropertyValueEnumClass
+    static class ABCPropertyValueEnumClass
     {
         //Nota: Usado Para las ventanas de ListDetail y TurnOver
-        public static string NamesSheetByEnum(ABCPropertyValue value) //Nota: La separacion indica corte en profundidad
+        public static string NamesSheetByEnum(this ABCPropertyValue value) //Nota: La separacion indica corte en profundidad
         {
             switch (value)
             {

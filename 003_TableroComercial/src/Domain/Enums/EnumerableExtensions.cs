@@ -246,6 +246,15 @@ namespace Tablero_Comercial.Domain.Enums
             return default;
         }
 
+        /// <summary>
+        /// True when the value, converted to the type of the list, is one of the values given:
+        /// 3.In&lt;double&gt;(1, 2, 3) is true.
+        /// </summary>
+        public static bool In<TElement>(this System.IConvertible value, params TElement[] values)
+        {
+            return values.Contains((TElement)System.Convert.ChangeType(value, typeof(TElement)));
+        }
+
         //Nota: Ultimo Recurso, No usar este recurso
         private static IEnumerable<TElement> IteratorManyParams<TElement>(params TElement[] parameters)
         {
@@ -282,6 +291,15 @@ namespace Tablero_Comercial.Domain.Enums
         {
             var valueExistenceControlBit = (int)bitControlExistence;
             return (existenceControlNumber & valueExistenceControlBit) == valueExistenceControlBit;
+        }
+
+        /// <summary>
+        /// True when the number does not carry the bit of the flag: 5 does not carry 2, 6 does.
+        /// </summary>
+        public static bool NotContainsBit<TEnum>(this int number, TEnum bit) where TEnum : struct, System.Enum
+        {
+            var valueBit = System.Convert.ToInt32(bit);
+            return (number & valueBit) != valueBit;
         }
     }
 }

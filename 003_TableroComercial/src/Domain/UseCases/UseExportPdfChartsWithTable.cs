@@ -17,9 +17,6 @@ using System.Linq;
 using iTextSharp.text.exceptions;
 using System.Threading.Tasks;
 using Axis = LiveCharts.Wpf.Axis;
-using Tablero_Comercial.Domain.Helpers;
-using Tablero_Comercial.Domain.Services;
-using Tablero_Comercial.Domain.UseCases.ManagementPDFComercial;
 
 namespace Tablero_Comercial.Domain.UseCases
 {

@@ -299,6 +299,14 @@ namespace Tablero_Comercial.Domain.Utilities
             return name.Normalize().Replace("\n", " ").Trim();
         }
 
+        /// <summary>
+        /// Same text with its first letter in upper case: "cliente" gives "Cliente".
+        /// </summary>
+        public static string UCaseFirstLetter(string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
+        }
+
         public static string FormatInTextFormForCodeError(int CodeInNumber)
         {
             // Zero is treated as no code and gives an empty cell.

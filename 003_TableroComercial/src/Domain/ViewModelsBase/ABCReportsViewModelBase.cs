@@ -16,7 +16,6 @@ using Tablero_Comercial.Domain.UseCases;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Entities.Domain.Filter;
-using Tablero_Comercial.Entities.DTO;
 using Tablero_Comercial.UI.Components.ActionCancelButtons;
 using Tablero_Comercial.UI.Components.DynamicTotalBar;
 using Tablero_Comercial.UI.Components.ProgressBarWithDescriptionLabel;

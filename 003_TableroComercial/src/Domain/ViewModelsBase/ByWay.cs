@@ -10,5 +10,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
         Product,
         Customer,
         CustomerAnnual,
+        CustomerProducts,
+        ProductsOfAgent,
     }
 }

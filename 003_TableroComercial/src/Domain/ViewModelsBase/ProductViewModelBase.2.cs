@@ -9,7 +9,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
     /// Base for product and inventory screens: adds store access and inventory type and product
     /// state option flags.
     /// </summary>
-    internal abstract class ProductViewModelBase : Doc_Prod_ViewModelBase
+    internal abstract partial class ProductViewModelBase : Doc_Prod_ViewModelBase
     {
         /// <summary>
         /// Set by subclasses while a report runs.

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tablero_Comercial.Domain.Helpers;
-using Tablero_Comercial.Domain.MVVM;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.Resources;
+using Tablero_Comercial.UI.Inventory.InventoryReport;
 using Microsoft.Office.Interop.Excel;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -22,7 +21,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
     /// ListOfArraysRows, ListOfArraysComplements, ListOfArraysLot and ArrayDataInventory lists, so
     /// repeated calls on one instance add to what is already there.
     /// </summary>
-    class ProductViewModelBase : ViewModelBase
+    abstract partial class ProductViewModelBase
     {
         #region PrintProductInventory
         /// <summary>

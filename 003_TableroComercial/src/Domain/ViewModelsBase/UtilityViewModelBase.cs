@@ -25,7 +25,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
     /// classifications, exports the grid to Excel and opens the 80/20 analysis for the rendered
     /// rows.
     /// </summary>
-    internal abstract class UtilityViewModelBase<T> : ViewModelBase, IBaseReportExport<T>, IBaseReportExport, IDisposable
+    internal abstract class UtilityViewModelBase<T> : ViewModelBase, IBaseReportExport<T>, IBaseReportExport, IDisposable where T : Amount
     {
         protected readonly ICompanyRepository CompanyRepository;
         protected readonly IConceptRepository ConceptRepository;

@@ -1,6 +1,5 @@
 using System;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Utilities;
 
 namespace Tablero_Comercial.Entities.Database
 {

@@ -4,7 +4,6 @@
  */
 using System;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Utilities;
 
 namespace Tablero_Comercial.Entities.Database
 {

@@ -5,9 +5,6 @@
 using System;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Helpers.Exceptions;
-using Tablero_Comercial.Utilities;
-using static Tablero_Comercial.Entities.Domain.Enums.EnumPreference;
 
 namespace Tablero_Comercial.Entities.Database
 {

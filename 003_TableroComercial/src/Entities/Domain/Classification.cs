@@ -18,14 +18,24 @@ namespace Tablero_Comercial.Entities.Domain
         public Classifier[] ArrayOfClassifier { get; set; } = new Classifier[6];
 
         /// <summary>
-        /// A null array returns null through the null-conditional operators instead of throwing.
+        /// Ids of the selected values of each slot, in slot order; an empty slot gives null.
         /// </summary>
-        public static List<ClassificationValue>[] ConvertToListArrayFromArrayClassfier(Classifier[] arrayOfClassifier, bool IsInValueSelect) 
+        public int[][] SelectedId => ArrayOfClassifier.Select(x => x?.ValuesSelect.Select(v => v.Id).ToArray()).ToArray();
+
+        /// <summary>
+        /// A null array returns null through the null-conditional operators instead of throwing.
+        /// With addEmptyString each list that has values also gets the empty value (id 0), so
+        /// records left without a value in that classification pass the filter too; the
+        /// classifiers' own lists are not changed.
+        /// </summary>
+        public static List<ClassificationValue>[] ConvertToListArrayFromArrayClassfier(Classifier[] arrayOfClassifier, bool IsInValueSelect = true, bool addEmptyString = false) 
         {
-            if (IsInValueSelect)
-                return arrayOfClassifier?.Select(x => x.ValuesSelect)?.ToArray();
-            else
-                return arrayOfClassifier?.Select(x => x.ValuesNotSelect)?.ToArray();
+            var result = IsInValueSelect
+                ? arrayOfClassifier?.Select(x => x.ValuesSelect)?.ToArray()
+                : arrayOfClassifier?.Select(x => x.ValuesNotSelect)?.ToArray();
+            if (addEmptyString)
+                result = result?.Select(x => x?.Count > 0 ? x.Concat(new[] { new ClassificationValue { Id = 0, Code = string.Empty, Description = string.Empty } }).ToList() : x).ToArray();
+            return result;
         }
 
         public Object Clone()

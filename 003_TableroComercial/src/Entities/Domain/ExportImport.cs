@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Tablero_Comercial.Domain;
+using ViewModelsBase = Tablero_Comercial.Domain.ViewModelsBase;
 
 namespace Tablero_Comercial.Entities.Domain
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using Newtonsoft.Json;
+using Tablero_Comercial.UI.Inventory.InventoryReport;
 
 namespace Tablero_Comercial.Entities.Domain
 {
@@ -163,6 +165,67 @@ namespace Tablero_Comercial.Entities.Domain
         /// Guarda, si se van a incluir los productos deshabilitados.
         /// </summary>
         public bool IsItIncludeDisabledProducts { get; set; } = false;
+
+        #region Otros nombres de los campos del filtro
+
+        /// <summary>
+        /// Nombres con que los reportes de inventario y kardex llenan las fechas, los rangos de
+        /// códigos y el ejercicio; escriben y leen los campos de arriba que usan las consultas.
+        /// </summary>
+        public DateTime DateStart { get => InitialDate; set => InitialDate = value; }
+        public DateTime DateEnd { get => FinalDate; set => FinalDate = value; }
+        public string ProductCodeStart { get => InitialCode; set => InitialCode = value; }
+        public string ProductCodeEnd { get => FinalCode; set => FinalCode = value; }
+        public string StoreCodeStart { get => InitialWareHouse; set => InitialWareHouse = value; }
+        public string StoreCodeEnd { get => FinalWareHouse; set => FinalWareHouse = value; }
+        public int Ejercicio => InitialDate.Year;
+
+        /// <summary>
+        /// Casillas del estado del producto: la que se marca fija ProductStatus; desmarcar no lo
+        /// cambia.
+        /// </summary>
+        public bool Actives { get => ProductStatus == ProductStatus.Active; set { if (value) ProductStatus = ProductStatus.Active; } }
+        public bool Inactives { get => ProductStatus == ProductStatus.Inactive; set { if (value) ProductStatus = ProductStatus.Inactive; } }
+        public bool AllProducts { get => ProductStatus == ProductStatus.All; set { if (value) ProductStatus = ProductStatus.All; } }
+
+        /// <summary>
+        /// Ids de los valores de clasificación de producto a incluir, un arreglo por
+        /// clasificación; se guardan en ClassificationProduct, que es lo que leen las consultas.
+        /// </summary>
+        public int[][] ClassificationId
+        {
+            get => ClassificationProduct.Select(x => x?.Select(v => v.Id).ToArray()).ToArray();
+            set => ClassificationProduct = value.Select(ids => ids?.Select(id => new ClassificationValue { Id = id }).ToList()).ToArray();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Qué productos imprime el reporte de inventario.
+        /// </summary>
+        public ModePrintProduct ModePrintProduct { get; set; }
+
+        /// <summary>
+        /// Nivel de detalle del reporte de compras; cada nivel corre dos columnas las cifras.
+        /// </summary>
+        public int DetailLevelId { get; set; }
+
+        /// <summary>
+        /// Rango de folios y columnas opcionales del kardex.
+        /// </summary>
+        public double FolioInicial { get; set; }
+        public double FolioFinal { get; set; }
+        public bool IsShowSucursal { get; set; }
+        public bool IsShowStore { get; set; }
+        public bool IsShowCostLote { get; set; }
+
+        /// <summary>
+        /// El filtro como texto JSON, para guardarlo junto a la hoja del reporte.
+        /// </summary>
+        public string Serialize()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
 
         /// <summary>
         /// Clona el objeto FilterReport.

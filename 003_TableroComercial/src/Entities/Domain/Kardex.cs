@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Tablero_Comercial.Entities.Domain
 {
@@ -186,5 +187,57 @@ namespace Tablero_Comercial.Entities.Domain
         /// Tipo de transferencia, 7 = Entrada, 8 = Salida.
         /// </summary>
         public int TransferType { get; set; }
+        /// <summary>
+        /// Movimientos del rango que pertenecen a este renglón de saldo inicial (Type 0) del
+        /// producto, o del producto en un almacén.
+        /// </summary>
+        public List<Kardex> ListedMovementsToProducts { get; set; } = new List<Kardex>();
+        /// <summary>
+        /// En el renglón de saldo inicial, Units y SpecificCost son la existencia y el costo a la
+        /// fecha inicial, y InitialDate es esa fecha.
+        /// </summary>
+        public double StockInitial { get => Units; set => Units = value; }
+        public double InitialCost { get => SpecificCost; set => SpecificCost = value; }
+        public DateTime InitialDate => Date;
+        /// <summary>
+        /// Otros nombres con que los reportes leen la clave, el nombre, el producto y el almacén.
+        /// </summary>
+        public string CProdStrProducKey => ProductCode;
+        public string ProductKey => ProductCode;
+        public string Nombre => ProductName;
+        public int IdProduct => IdProducto;
+        public int id_Product => IdProducto;
+        public int IdStore => IdWareHouse;
+        public int Idstore => IdWareHouse;
+        public int IdWareH => IdWareHouse;
+        public string Almacen => WareHouseName;
+        /// <summary>
+        /// Resumen por producto de ConsultKardexProducts: saldos y movimientos en unidades e
+        /// importes, claves alternas, precios y la empresa del renglón.
+        /// </summary>
+        public int IdEntitie { get; set; }
+        public string Code1 { get; set; }
+        public string Code2 { get; set; }
+        public double price1 { get; set; }
+        public double price2 { get; set; }
+        public double price3 { get; set; }
+        public double price4 { get; set; }
+        public double price5 { get; set; }
+        public double PercentProfit { get; set; }
+        public double InitialBalance { get; set; }
+        public double InitialBalance_imports { get; set; }
+        public double ExistingBalance { get; set; }
+        public double Sales { get; set; }
+        public double Purchases { get; set; }
+        public double Letting { get; set; }
+        public double Finished_Products { get; set; }
+        public double AssembleProducts { get; set; }
+        public double GetProducts { get; set; }
+        public double manualExitsAdjusts { get; set; }
+        public double manualExits { get; set; }
+        public double Total_Money_Purchases { get; set; }
+        public double Total_Money_Sales { get; set; }
+        public double PurchaseBalance { get; set; }
+        public double SalesBalance { get; set; }
     }
 }

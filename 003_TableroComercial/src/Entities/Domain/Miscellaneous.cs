@@ -131,7 +131,9 @@ namespace Tablero_Comercial.Entities.Domain
         public enum TypePermission
         {
             Access,
-            Report
+            Report,
+            Reportes,
+            Preferencias
         }
 
         public int IdProceso { get; set; }

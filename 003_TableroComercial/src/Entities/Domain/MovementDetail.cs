@@ -4,7 +4,6 @@ using System.Linq;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.UI.Dashboard.SalesandTops;
-using Tablero_Comercial.Extensions;
 
 namespace Tablero_Comercial.Entities.Domain
 {
@@ -211,10 +210,150 @@ namespace Tablero_Comercial.Entities.Domain
 
         public string ValueClassAgent6 { get; set; }
 
+        /// <summary>
+        /// Product and customer or supplier codes under the names the purchase report uses.
+        /// </summary>
+        public string CodigoProducto => ProductCode;
+
+        public string CodigoCliente => CodeCustumerProvider;
+
+        /// <summary>
+        /// The line under the Spanish names the detailed purchase report reads: the document as
+        /// serie and folio, its model as the transaction code, and the units, unit cost, net and
+        /// total (rounded to whole units) of the line.
+        /// </summary>
+        public DateTime FechaDocumento => Date;
+
+        public string DocCompra => $"{Serie?.Trim()} {Folio}".Trim();
+
+        public string NombreCliente => NameCustumerProvider;
+
+        public string NombreProducto => ProductName;
+
+        public string CodigoTipoTransaccion => DocumentmModel.ToString();
+
+        public double Cantidad => Units;
+
+        public string CodigoUnidadMedida => Abbreviation;
+
+        public long ValorTotal => (long)Math.Round(Total);
+
+        public double CostoUnitario => Price;
+
+        public double CostoTotal => Net;
+
+        public string VendedorDoc => NameAgent;
+
+        public string NombreAlmacen => WarehouseMov;
+
+        public string NroDocumentoRef => ReferenceDoc;
+
+        /// <summary>
+        /// Columns of the detailed purchase report that the queries of this program do not read;
+        /// they stay empty unless a caller fills them.
+        /// </summary>
+        public string Presentacion { get; set; }
+
+        public string NroDocumentoOrigen { get; set; }
+
+        public DateTime? FechaDocumentoOrigen { get; set; }
+
+        public string CodigoEmpresa { get; set; }
+
+        public string CodigoReforma1 { get; set; }
+
+        public string CodigoReforma2 { get; set; }
+
+        public double Margen { get; set; }
+
+        public double Equivalencia { get; set; }
+
+        public string NombreDepartamento { get; set; }
+
+        public string NombreCiudad { get; set; }
+
+        public string Hora { get; set; }
+
+        public string NombreLaboratorio { get; set; }
+
+        public string NombreLinea { get; set; }
+
+        public string NombreFormaFarm { get; set; }
+
+        public string NombreCiudadEnvio { get; set; }
+
+        public string EnviarACliente { get; set; }
+
+        public string PrincipioActivo { get; set; }
+
+        public string NombreConcepto { get; set; }
+
+        /// <summary>
+        /// Texts of the movement that the purchase report joins into one cell, one per line.
+        /// </summary>
+        public List<string> Collection { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Import operation the line belongs to, its prorated share of each landing cost (Prop),
+        /// the same share at the month's cost (PropMonthCostProp), the volume bought and the cost
+        /// of goods sold.
+        /// </summary>
+        public string OperationSpecDetailProp { get; set; }
+
+        public double FreightAirProp { get; set; }
+
+        public double FreightExtraccionProp { get; set; }
+
+        public double FreightFrenteraProp { get; set; }
+
+        public double FreightMaritimeProp { get; set; }
+
+        public double FreightPlataformaProp { get; set; }
+
+        public double GastoDesaduanalProp { get; set; }
+
+        public double ImpuestosProp { get; set; }
+
+        public double SeguroImportacionProp { get; set; }
+
+        public double TotCOGSProp { get; set; }
+
+        public double FOBPropMonthCostProp { get; set; }
+
+        public double TCLPropMonthCostProp { get; set; }
+
+        public double ExtraccionPropMonthCostProp { get; set; }
+
+        public double FleteFrenteraPropMonthCostProp { get; set; }
+
+        public double FleteMaritimoPropMonthCostProp { get; set; }
+
+        public double FleteAereoPropMonthCostProp { get; set; }
+
+        public double FletePlataformaPropMonthCostProp { get; set; }
+
+        public double GastoDesadunalPropMonthCostProp { get; set; }
+
+        public double SeguroImportacionPropMonthCostProp { get; set; }
+
+        public double TotCOGSPropMonthCostProp { get; set; }
+
+        public double VolumenCompra { get; set; }
+
+        public double COGS { get; set; }
 
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Text of the property with the given name, or an empty text when the line has no such
+        /// property or it holds null.
+        /// </summary>
+        public string ToString(string propertyName)
+        {
+            return GetType().GetProperty(propertyName)?.GetValue(this)?.ToString() ?? string.Empty;
+        }
 
         /// <summary>
         /// Converts Price, Net, Discounts, Taxe and Total in place when the line's currency differs

@@ -1,5 +1,11 @@
 using Tablero_Comercial.UI.Dashboard.SalesandTops;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Tablero_Comercial.Data.Interfaces;
+using Tablero_Comercial.Data.Repositories;
 
 namespace Tablero_Comercial.Entities.Domain
 {
@@ -69,6 +75,55 @@ namespace Tablero_Comercial.Entities.Domain
                 Value = SalesAmount
             };
         }
+        #endregion
+
+        #region Figures
+
+        /// <summary>
+        /// Product figures that are worked out from the database rather than read from one row.
+        /// </summary>
+        internal static class Figures
+        {
+            /// <summary>
+            /// A product in a warehouse; two equal pairs are the same dictionary key.
+            /// </summary>
+            internal record ProductsAndStoresOfKardex(int IdProduct, int IdStore);
+
+            /// <summary>
+            /// Stock of each product in its warehouse when the given date starts, left by the
+            /// movements before it; it is the opening stock of the inventory report by warehouse
+            /// for that day. A pair with no row in that report gets 0.
+            /// </summary>
+            internal static async Task<Dictionary<ProductsAndStoresOfKardex, double>> GetExistenceOfInputMovements(ProductsAndStoresOfKardex[] groups, DateTime date)
+            {
+                IProductRepository productRepository = new ProductRepository();
+                IStoreRepository storeRepository = new StoreRepository();
+                var existences = new Dictionary<ProductsAndStoresOfKardex, double>();
+
+                foreach (var group in groups)
+                {
+                    string product = (await productRepository.GetProductSearchById(group.IdProduct)).FirstOrDefault()?.Code;
+                    string store = (await storeRepository.GetStoreSearchById(group.IdStore)).FirstOrDefault()?.Code;
+
+                    var rows = await productRepository.GetInventoryReportByWarehouse(new FilterReport
+                    {
+                        InitialDate = date,
+                        FinalDate = date,
+                        InitialCode = product,
+                        FinalCode = product,
+                        InitialWareHouse = store,
+                        FinalWareHouse = store
+                    }, CancellationToken.None);
+
+                    // Type 1 is the product row; the lot, characteristic and serie rows under it
+                    // would count its stock again.
+                    existences[group] = rows.Where(x => x.TypeMovement == 1 && x.IdProducto == group.IdProduct && x.IdWareHouse == group.IdStore).Sum(x => x.InitialExistence);
+                }
+
+                return existences;
+            }
+        }
+
         #endregion
     }
 }

@@ -118,6 +118,24 @@ namespace Tablero_Comercial.Entities.Domain
 
         public int Status { get; set; }
 
+        /// <summary>
+        /// Existencia final: inicial más entradas menos salidas.
+        /// </summary>
+        public double Existence => InitialExistence + ExistenceIncome - ExistenceOutputs;
+
+        /// <summary>
+        /// Clave completa del producto, que da nombre a su hoja en el reporte.
+        /// </summary>
+        public string LargeCode => ProductCode;
+
+        /// <summary>
+        /// Renglón inicial del producto, y la empresa de la que viene, para los reportes de
+        /// varias empresas.
+        /// </summary>
+        public ProductInventory ProductInitial { get; set; }
+
+        public int EnterpriseId { get; set; }
+
         #endregion
 
     }

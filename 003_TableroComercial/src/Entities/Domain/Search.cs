@@ -15,6 +15,11 @@ namespace Tablero_Comercial.Entities.Domain
 
         public string Code { get; set; }
 
+        /// <summary>
+        /// Name of the setting looked up for Code, when the item is used as a settings key.
+        /// </summary>
+        public string SearchKey { get; set; }
+
         private string _name;
 
         public string Name

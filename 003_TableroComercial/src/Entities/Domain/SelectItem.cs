@@ -31,6 +31,10 @@ namespace Tablero_Comercial.Entities.Domain
         /// </summary>
         public string Name { get; set; }
         /// <summary>
+        /// El mismo texto que Name, con el nombre que usan las listas de columnas extra.
+        /// </summary>
+        public string Description { get => Name; set => Name = value; }
+        /// <summary>
         /// Determina cuando el item (checkbox) se ha marcado (seleccionar).
         /// </summary>
         public bool IsChecked

@@ -14,8 +14,6 @@ using System.Windows;
 using System.Windows.Input;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.Commands;
-using Tablero_Comercial.Data.GetterModelsByParameter.Interface;
-using Tablero_Comercial.Data.Utility;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.UI.Utility.AnnualCustomerProfit;
@@ -26,7 +24,6 @@ using Tablero_Comercial.UI.Utility.ProductProfit.Dgv;
 using Tablero_Comercial.UI.Utility.ProfitperAgent;
 using Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv;
 using Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv;
-using Tablero_Comercial.UI.Utility.SearchViewModels;
 using Tablero_Comercial.UI.Utility.ProfitperCustomer;
 
 namespace Tablero_Comercial.UI.BaseReport

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.Commands;
-using Tablero_Comercial.Core.Utils;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.UseCases;

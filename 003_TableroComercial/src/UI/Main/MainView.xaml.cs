@@ -1,24 +1,14 @@
-using TelneLin.SDKCom.ModelCOM;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using Tablero_Comercial.Core;
-using Tablero_Comercial.Core.Toast;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Entorno;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Domain.Values;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Pers;
-using Tablero_Comercial.UI.About;
-using Tablero_Comercial.UI.SQL;
-using Tablero_Comercial.UI.StartConfig;
-using Tablero_Comercial.UI.Update;
 using Configuracion = Tablero_Comercial.Properties.Configuracion;
-using Settings = Tablero_Comercial.Properties.Settings;
 
 namespace Tablero_Comercial.UI.Main
 {

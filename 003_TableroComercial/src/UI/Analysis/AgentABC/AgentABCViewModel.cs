@@ -24,9 +24,7 @@ using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.UseCases;
 using Tablero_Comercial.UI.Dialogs.SelectSorter;
-using Tablero_Comercial.Domain.Graphql_Requests;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.Services;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.UI.Main;
 using Tablero_Comercial.UI.Analysis.AgentABC.HelpAgentABC;
@@ -40,7 +38,7 @@ using COMException = System.Runtime.InteropServices.COMException;
 
 namespace Tablero_Comercial.UI.Analysis.AgentABC
 {
-    using static ExportKitAddInMicrosoftOfficeInteropExcel.Models;
+    using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
     using static ViewModelBase;
     /// <summary>
     /// Agent flavour of the ABC report screen; the base class supplies the filters, the grid list,

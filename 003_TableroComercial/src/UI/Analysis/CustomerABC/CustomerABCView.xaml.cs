@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Service.Request;
 
 namespace Tablero_Comercial.UI.Analysis.CustomerABC {
     public partial class CustomerABCView {

@@ -27,7 +27,6 @@ using Tablero_Comercial.Domain.UseCases;
 using Tablero_Comercial.Entities.Database;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.UI.Dashboard.SalesandTops;
-using Tablero_Comercial.UI.Dialog;
 using Tablero_Comercial.UI.Dialogs.SelectConcept;
 
 namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
@@ -47,7 +46,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         /// Customers to analyse. While it is null or empty, CanProcessCommand keeps the process
         /// disabled.
         /// </summary>
-        private List<CustomerAnalysis> CustomerList;
+        private List<Entities.Domain.CustomerAnalysis> CustomerList;
 
         /// <summary>
         /// Concepts offered for filtering. Only items with IsChecked set are sent to the document
@@ -207,7 +206,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         /// </summary>
         /// <param name="customerList">Lista de clientes para llevar a cabo proceso de analisis</param>
         /// <param name="window">ventana o contenedor de la vista</param>
-        public CustomerAnalysisGroupAssistanceDialogViewModel(List<CustomerAnalysis> customerList, Window window) : this()
+        public CustomerAnalysisGroupAssistanceDialogViewModel(List<Entities.Domain.CustomerAnalysis> customerList, Window window) : this()
         {
             CustomerList = customerList;
             Win = window;
@@ -417,7 +416,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         /// lazy, so the tasks are created when Task.WhenAll enumerates it. The resulting array
         /// keeps the order of customerList.
         /// </summary>
-        private Task<CustomerAnalysis[]> ProcessCPMassive(List<CustomerAnalysis> customerList, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc)
+        private Task<Entities.Domain.CustomerAnalysis[]> ProcessCPMassive(List<Entities.Domain.CustomerAnalysis> customerList, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc)
         {
             CountProgress = 0;
             TotalCustomerForAnalysis = customerList.Count();
@@ -437,7 +436,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         /// Returns the analysis for one customer. The figure is the average of the per-document
         /// values weighted by each document group's Total.
         /// </summary>
-        private async Task<CustomerAnalysis> ProcessCPIndividual(CustomerAnalysis customer, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc)
+        private async Task<Entities.Domain.CustomerAnalysis> ProcessCPIndividual(Entities.Domain.CustomerAnalysis customer, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc)
         {
             try
             {
@@ -496,7 +495,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
             {
                 // Returning a faulted task passes the original exception up through Task.WhenAll
                 // to ExecuteProcessCommand.
-                return await Task.FromException<CustomerAnalysis>(exp);
+                return await Task.FromException<Entities.Domain.CustomerAnalysis>(exp);
             }
         }
     }

@@ -1,8 +1,6 @@
 using Tablero_Comercial.Core;
-using Tablero_Comercial.Domain.Interface;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -149,7 +147,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit
 
             List<Func<Task>> funcs = new List<Func<Task>>();
 
-            CustomerAnalysis customerAnalisys = null;
+            Entities.Domain.CustomerAnalysis customerAnalisys = null;
             // Each lambda writes into a captured local, so both queries run at the same time and
             // their results are read only after WhenAll.
             funcs.Add(async () => customerAnalisys = await _analisClienteRepository.GetCustomerAnalysisBy(IdCustomer));

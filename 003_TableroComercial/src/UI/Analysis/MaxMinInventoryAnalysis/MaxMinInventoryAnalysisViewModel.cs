@@ -22,7 +22,6 @@ using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.UI.Home.Filter_Reports;
 using Tablero_Comercial.UI.Components.SearchAproximation;
 using Tablero_Comercial.Domain.UseCases;
 using Tablero_Comercial.UI.Components.ActionCancelButtons;
@@ -630,7 +629,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                 {
                     _isThrowEx = true;
                     MessageBox.Show(ex.Message + "\nVuelva a Calcular Reporte", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Data.Location.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteCalculateCommand" + "\tErrorMessage:" + ex.Message);
+                    Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteCalculateCommand" + "\tErrorMessage:" + ex.Message);
                 }
             }
             finally
@@ -742,7 +741,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                 if (!(ex is TaskCanceledException))
                 {
                     MessageBox.Show(ex.Message + "\nVuelva a Exportar Reporte", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Data.Location.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteExportCommand" + "\tErrorMessage:" + ex.Message);
+                    Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteExportCommand" + "\tErrorMessage:" + ex.Message);
                 }
             }
             finally
@@ -994,7 +993,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + "\nVuelva a Aplicar Valores", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                Data.Location.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteAplicationValuesCommand" + "\tErrorMessage:" + ex.Message);
+                Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteAplicationValuesCommand" + "\tErrorMessage:" + ex.Message);
             }
             finally
             {

@@ -4,8 +4,6 @@
  */
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Tablero_Comercial.UI.Custom_Components;
-using Tablero_Comercial.UI.Custom_Components.ProfitMarginGraph;
 using LiveCharts;
 using LiveCharts.Wpf;
 using System.Windows;

@@ -17,7 +17,6 @@ using Tablero_Comercial.UI.AuxiliarGraph.OthersComponents;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
 using System.Printing;
 using System.Linq;
-using Tablero_Comercial.Entities.Util;
 using System.Windows.Threading;
 
 namespace Tablero_Comercial.UI.AuxiliarGraph.Base_Cartesian_Graph

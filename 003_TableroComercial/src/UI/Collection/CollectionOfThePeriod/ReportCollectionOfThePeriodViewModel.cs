@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Tablero_Comercial.Controllers;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Data.Interfaces;

@@ -5,7 +5,6 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
     using Core.Commands;
     using Entities.Domain;
     using UI.Dialogs.SearchF3;
-    using UI.Dialogs.Shared;
 
     using System;  
     using System.Linq;

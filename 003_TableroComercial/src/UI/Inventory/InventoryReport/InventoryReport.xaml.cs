@@ -7,30 +7,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Tablero_Comercial.Domain.StatusHelpers;
-using Tablero_Comercial.Domain.Utils;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Entities.Common;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.Sales.SalesSummary;
-using Tablero_Comercial.UI.Ventas;
 using Tablero_Comercial.Entities;
-using Tablero_Comercial.Controllers.Inventory;
-using Tablero_Comercial.Cache.Domain;
-using Tablero_Comercial.DAOs.Common;
-using Tablero_Comercial.UI.Partial.Parameter;
-using Tablero_Comercial.Entities.Common.OfflineUpdater;
-using Tablero_Comercial.Domain.Utils.AccessControl;
-using Tablero_Comercial.Entities.Common.AccessControl;
-using Tablero_Comercial.UI.Purchases.DashPurchases;
-using Tablero_Comercial.UI.Inventory.MotorProjection;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Tablero_Comercial.UI.Crecimiento.ContributionMargin;
-using Tablero_Comercial.DAOs.Domain.BranchDAO;
-using Tablero_Comercial.DAOs.Domain.ImageDAO;
-using Tablero_Comercial.UI.Inventory.ProductInventory;
-using Tablero_Comercial.UI.Inventory.UsersConfiguration;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport
 {

@@ -8,7 +8,6 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Newtonsoft.Json;
-using SdkCom;
 using System.Data.SqlTypes;
 using System.Runtime.CompilerServices;
 using System.Timers;
@@ -16,16 +15,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Tablero_Comercial.Business.Inventory;
 using Tablero_Comercial.Core.CustomControls;
-using Tablero_Comercial.Core.DTOs;
-using Tablero_Comercial.Domain.Constants;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.DTO.Inventory.Warehouse;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Properties;
-using Tablero_Comercial.UI.Configurations.Preferences.User;
-using Tablero_Comercial.UI.User;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport
 {

@@ -7,16 +7,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Office.Interop.Excel;
-using Tablero_Comercial.Business.Class;
-using Tablero_Comercial.Business.Sevice;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Helpers;
-using Tablero_Comercial.UI.Admin;
-using Tablero_Comercial.UI.Inventory.InventoryProduct;
-using Tablero_Comercial.UI.Inventory.InventoryReportStock;
-using static Tablero_Comercial.Helpers.WindowsHandleUtils;
 using Font = System.Drawing.Font;
 using Rectangle = System.Windows.Shapes.Rectangle;
 

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using Tablero_Comercial.Domain.DomainBase.Interface;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.UI.Invetory;
-using Tablero_Comercial.UI.Resources;
-using Resource = Tablero_Comercial.Domain.Resources.Resource;
 using Tablero_Comercial.Domain.Utilities;
 using Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Entities.Domain;
 using System.Threading.Tasks;
-using Tablero_Comercial.Model;
 using Action = System.Action;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport

@@ -1,13 +1,8 @@
-using Entities.Atributes;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.ComponentModel;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Helpers;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.Common;
-using Tablero_Comercial.UI.Product.AproxProduct;
 using Color = System.Drawing.Color;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;

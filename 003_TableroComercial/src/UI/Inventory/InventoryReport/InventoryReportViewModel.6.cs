@@ -1,4 +1,3 @@
-using Tablero_Comercial.Controllers.LocalDB;
 using System;
 using System.Collections.Generic;
 using Tablero_Comercial.Domain;
@@ -7,10 +6,7 @@ using Tablero_Comercial.Domain.Utilities;
 using System.Linq;
 using System.Drawing;
 using System.Diagnostics;
-using Tablero_Comercial.Controllers.AccesData;
-using Tablero_Comercial.Entities.Tables;
 using System.Windows;
-using Tablero_Comercial.Domain.Ioc;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using SDKCONTPAQ.Comercial;
 using System.Threading.Tasks;
@@ -20,7 +16,6 @@ using Microsoft.Office.Interop.Excel;
 using System.Collections.Concurrent;
 using System.Windows.Input;
 using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
-using static KitValidateLicenseControl.Models.ControllerLicencesCSV.ClassResponse;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport
 {

@@ -1,5 +1,3 @@
-using Tablero_Comercial.Data.DbConnections;
-using Tablero_Comercial.Domain.Class;
 using Tablero_Comercial.Domain.Factories;
 using Tablero_Comercial.Entities.Domain;
 using Microsoft.Office.Interop.Excel;
@@ -20,8 +18,6 @@ using Marshal = System.Runtime.InteropServices.Marshal;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.Applications;
-using Tablero_Comercial.Domain.Utiles;
 using Tablero_Comercial.Entities;
 using Tablero_Comercial.UI.Components.SearchAproximation;
 using Tablero_Comercial.Data.BdHelpers;
@@ -29,7 +25,6 @@ using Tablero_Comercial.Properties;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
 using Tablero_Comercial.Entities.Reports;
-using Tablero_Comercial.Entities.Auxiliar;
 using Tablero_Comercial.Entities.Reports.Auxiliars;
 using Task = System.Threading.Tasks.Task;
 

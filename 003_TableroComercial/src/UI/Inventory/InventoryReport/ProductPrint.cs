@@ -1,7 +1,6 @@
 /*
  * Pairs a ModePrintProduct value with a description text for it.
  */
-using Tablero_Comercial.Domain.Constants;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport
 {

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using Tablero_Comercial.Core.CustomControls;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Controllers.Reports;
 using System.Windows.Controls;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts

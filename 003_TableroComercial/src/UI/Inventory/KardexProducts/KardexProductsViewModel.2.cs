@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Tablero_Comercial.Domain.Services;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.Markups;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts

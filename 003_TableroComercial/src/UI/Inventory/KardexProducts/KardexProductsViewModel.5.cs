@@ -9,9 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
-using Tablero_Comercial.Domain.Accounts;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.Tools;
 using Tablero_Comercial.Entities.Domain;
 using Application = System.Windows.Application;
 

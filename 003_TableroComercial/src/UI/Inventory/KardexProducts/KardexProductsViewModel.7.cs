@@ -9,12 +9,7 @@ using Tablero_Comercial.Domain.ViewModelsBase;
 using Excel = Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Entities.Domain;
 using System.ComponentModel.DataAnnotations;
-using Tablero_Comercial.Views;
 using System.Windows.Controls;
-using Tablero_Comercial.Views.Kardex;
-using static Tablero_Comercial.Views.ConstantsCoordinatesExcel;
-using ValueType = Tablero_Comercial.Views.ConstantsCoordinatesExcel.ValueType;
-using ValType = Tablero_Comercial.Views.ConstantsCoordinatesExcel.ValType;
 #nullable enable
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts

@@ -9,23 +9,16 @@
  * are fields shared by all of these steps.
  */
 using Microsoft.Office.Interop.Excel;
-using SdkCom.Entities;
-using SdkCom.Functions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Tablero_Comercial.Business.Inventory;
-using Tablero_Comercial.Core.Interfaces;
 using Tablero_Comercial.Domain.Constants;
-using Tablero_Comercial.Domain.Mapper;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.DTO.Inventory.Kardex;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Properties;
-using Tablero_Comercial.UI.Report;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {

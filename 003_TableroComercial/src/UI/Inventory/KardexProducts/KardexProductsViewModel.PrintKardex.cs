@@ -1,5 +1,4 @@
 using TelneLin.SDKCom;
-using TelneLin.SDKCom.Cat;
 using Microsoft.Office.Interop.Excel;
 using MaterialDesignThemes.Wpf;
 using System;
@@ -9,15 +8,9 @@ using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using Application = System.Windows.Application;
 using System.Windows;
-using Tablero_Comercial.Dialogs.MessagesWindow;
-using Tablero_Comercial.CustomMessageBox;
-using Tablero_Comercial.Controlls.ControllExcel;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Domain.Constants;
-using Tablero_Comercial.DataSync.Services;
-using Tablero_Comercial.CustomMessageBox.Helpers;
 using Org.BouncyCastle.Asn1.X509;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts

@@ -26,7 +26,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
-    class KardexProductsViewModel : ProductViewModelBase
+    partial class KardexProductsViewModel : ProductViewModelBase
     {
         #region ATRIBUTES *****
         bool _IsChecked_PrintProduct_All;
@@ -656,7 +656,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             foreach (var item in ListKardex)
             {
-                using (TimeMeasurements.From(typeof(KardexProductViewModel), nameof(RowIteration), $"Code > {item.CProdStrProducKey}"))
+                using (TimeMeasurements.From(typeof(KardexProductsViewModel), nameof(RowIteration), $"Code > {item.CProdStrProducKey}"))
                 {
                     // With movement-only printing, products without movements produce no rows at
                     // all.
@@ -752,7 +752,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             foreach (var item in ListKardex)
             {
-                using (TimeMeasurements.From(typeof(KardexProductViewModel), nameof(RowIteration), $"Code > {item.CProdStrProducKey}"))
+                using (TimeMeasurements.From(typeof(KardexProductsViewModel), nameof(RowIteration), $"Code > {item.CProdStrProducKey}"))
                 {
                     if (item.ListedMovementsToProducts.Count == 0 && IsCheked_PrintProduct_OnlyProductsWithMovement) continue;
 

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Microsoft.Office.Interop.Excel;
 using ExportKitAddInMicrosoftOfficeInteropExcel;
 using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
-using TelneLin.CommonFilesForSDKTelneLin.Components;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.UI.Documents.DocumentDetail;
 using Tablero_Comercial.UI.Main;

@@ -19,9 +19,7 @@ using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Entities.Domain.Filter;
 using Tablero_Comercial.Properties;
 using Tablero_Comercial.UI.Components.SearchAproximation;
-using Tablero_Comercial.UI.Dialogs.ReportExcel;
 using Tablero_Comercial.UI.Dialogs.SelectSorter;
-using Tablero_Comercial.UI.Inventory.ProductByStatistics;
 using Tablero_Comercial.UI.Main;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
@@ -40,7 +38,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Excel = Microsoft.Office.Interop.Excel;
-using Tablero_Comercial.UI.Components.DataBarMultiSeries;
 
 namespace Tablero_Comercial.UI.Inventory.MaximusMinimous
 {

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Core.CustomControls;
 using System.Windows.Controls.Primitives;
-using Tablero_Comercial.UI.Controls;
 
 namespace Tablero_Comercial.UI.Purchase.PurchaseReport
 {

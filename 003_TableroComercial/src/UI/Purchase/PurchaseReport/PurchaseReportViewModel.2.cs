@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Utils.Collections.Generic;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.DTO;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Tablero_Comercial.UI.Purchase.PurchaseReport

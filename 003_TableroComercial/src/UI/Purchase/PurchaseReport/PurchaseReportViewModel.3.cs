@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Domain.Utilities;
-using Collections.Extension;
 using Entities = Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
 
@@ -18,7 +17,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
 
         /*INICIA NUEVAS CLASES PARA MEJORAR EL RENDIMIENTO */
         #region MethodsForTransformMovementsInArraysGeneral
-        private void AssignValuesForOneRowArrayGeneral_Lotes2(Entities.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
+        private void AssignValuesForOneRowArrayGeneral_Lotes2(Entities.Domain.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
 
         {
             Boolean AllowSeries = false;
@@ -158,7 +157,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
         /// built in ExportSectionInformationInAsync, because columns are later found by fixed
         /// offsets.
         /// </summary>
-        private void AssignValuesForOneRowArrayByProductsGeneral_Lotes2(Entities.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
+        private void AssignValuesForOneRowArrayByProductsGeneral_Lotes2(Entities.Domain.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
         {
             Boolean AllowSeries = false;
             Boolean AllowPedimentos = false;
@@ -345,7 +344,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
         /// <summary>
         /// Same layout as the lot version without lot, series or customs cells. It ends at Total.
         /// </summary>
-        private void AssignValuesForOneRowArrayByProductsGeneral(Entities.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
+        private void AssignValuesForOneRowArrayByProductsGeneral(Entities.Domain.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
         {
             // Datos generales del documento
             var ExcelRow = new List<object> { Movement.Serie ?? "" };
@@ -427,7 +426,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
         #endregion
         #region MethodsForTransformMovementsInArraysForPropertiesReportGeneral
 
-        private void AssignValuesForOneRowArrayProperties_Lotes2(Entities.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
+        private void AssignValuesForOneRowArrayProperties_Lotes2(Entities.Domain.MovementDetail Movement, ref List<object[]> ListOfArraysRows, ref Int32 RowIteration)
         {
             // Joins the characteristics that have an id greater than zero, with " - " placed only
             // between present ones. With only the first and third set, the result is "A - C" with
@@ -479,7 +478,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
         /// runs the steps in order: totals, removing unused columns, and styling. Removing columns
         /// must come before styling so styles use the final positions.
         /// </summary>
-        private async Task<Entities.WorksheetProperties> ExportSectionInformationInAsync(Entities.WorksheetProperties WSpParam, Worksheet wsAdd)
+        private async Task<Entities.Domain.WorksheetProperties> ExportSectionInformationInAsync(Entities.Domain.WorksheetProperties WSpParam, Worksheet wsAdd)
         {
 
             try

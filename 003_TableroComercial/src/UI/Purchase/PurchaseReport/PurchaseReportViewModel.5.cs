@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Tablero_Comercial.Domain.Repository.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.UI.BaseReports;
 using Excel = Microsoft.Office.Interop.Excel;
 
 

@@ -7,14 +7,11 @@ using Microsoft.Office.Interop.Excel;
 using ExportKitAddInMicrosoftOfficeInteropExcel;
 using Tablero_Comercial.Properties;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.Persistence;
-using Tablero_Comercial.BusinessLogic.Domain;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Window = System.Windows.Window;
 using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
-using Tablero_Comercial.UI.Inventory.Movements.Dashboard;
 using Tablero_Comercial.Persistence.Service.Domain;
 using System.Threading.Tasks;
 

@@ -15,11 +15,8 @@ using System.Data.SqlClient;
 using System.Windows;
 using Excel = Microsoft.Office.Interop.Excel;
 using static Tablero_Comercial.Data.Domain.DataAccess;
-using Tablero_Comercial.Data.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.InvokeBindings;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Business.Domain;
 using System.Diagnostics;
 using static Tablero_Comercial.Domain.PropertyNotify.SingletonClassGlobal;
 

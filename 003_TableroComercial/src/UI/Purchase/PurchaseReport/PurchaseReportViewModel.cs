@@ -4,10 +4,8 @@ using Microsoft.Win32;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Services;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Reports.LibModel;
 using Tablero_Comercial.UI.AuxiliarContentDialogs;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentConcept;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
@@ -24,7 +22,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tablero_Comercial.Entities.Models;
 using Tablero_Comercial.Properties;
 
 namespace Tablero_Comercial.UI.Purchase.PurchaseReport

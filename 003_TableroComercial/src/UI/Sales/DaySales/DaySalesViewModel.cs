@@ -21,7 +21,6 @@ using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.ResourcesTextSharp;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Data.Repositories;
-using Tablero_Comercial.Domain.Extensions;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Microsoft.Office.Interop.Excel;

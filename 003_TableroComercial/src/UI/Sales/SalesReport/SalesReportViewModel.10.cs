@@ -5,7 +5,7 @@ using System.Threading;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;

@@ -1,4 +1,3 @@
-using TelneLin.SDKCom.CMMercancia.Metodos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,14 +7,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Commands;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
-using Tablero_Comercial.Domain.FilterReport;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using Tablero_Comercial.Domain.Interfaces;
-using Tablero_Comercial.Domain.Interfaces.Repository;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Domain.Utilities.Data;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
 

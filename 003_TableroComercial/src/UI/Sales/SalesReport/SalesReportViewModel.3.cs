@@ -6,26 +6,14 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
-using Tablero_Comercial.AppCode;
-using Tablero_Comercial.AppCode.DataAccess.Domain;
-using Tablero_Comercial.AppCode.DataAccess.ObjectsMappers;
 using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.DomainTempTableClasses.Reports;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentConcept;
 
-using CollectionExt;
-using Tablero_Comercial.Domain.Database;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Domain.ViewModelsAbstractStandards;
-using Tablero_Comercial.UI.AuxiliarContentDialogs.SeriesAndBatches;
-using Tablero_Comercial.UI.ClassWindow;
-using Tablero_Comercial.UI.Inventory.Controls.PopupDisponibility;
 using static Tablero_Comercial.UI.AuxiliarContentDialogs.ContentConcept.ContentConceptView;
 using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
-using Tablero_Comercial.CustomControlWPF.ControlChoice;
-using Tablero_Comercial.UI.AuxiliarContentDialogs.SeriesAndBatchesMadeUp;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport
 {

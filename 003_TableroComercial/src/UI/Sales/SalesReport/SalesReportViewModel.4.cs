@@ -1,21 +1,15 @@
-using Export_Kit_add_in_Microsoft_Office_Interop_Excel;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Tablero_Comercial.ADOManager;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Constants;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
-using Tablero_Comercial.Domain.Mappers;
-using Tablero_Comercial.Domain.Reports;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Repositories;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport
 {

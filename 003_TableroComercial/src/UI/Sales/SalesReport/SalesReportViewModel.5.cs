@@ -6,16 +6,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Tablero_Comercial.Core;
-using Tablero_Comercial.Core.ExportToFile;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Excel;
-using Tablero_Comercial.UI.Components.ProgressBarWithDescriptionLabel;
-using Tablero_Comercial.UI.Extensions;
-using Tablero_Comercial.UI.Messages;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport
 {

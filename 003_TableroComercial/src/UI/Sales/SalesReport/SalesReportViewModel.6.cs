@@ -1,31 +1,20 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.HelpersRelay;
-using Tablero_Comercial.Domain.Services;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.DTO;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.DataAccess;
-using Tablero_Comercial.UI.Sales.SalesReport.MasteriesReport;
-using Tablero_Comercial.Domain.DTO.Excel;
 using SDKCONTPAQ.BEANS;
 using Microsoft.Office.Interop.Excel;
 using Application = Microsoft.Office.Interop.Excel.Application;
-using SDKCONTPAQ.EXCEPTIONS;
 
-using TelneLin.SDK.Controls.Beans;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
-using Tablero_Comercial.UI.SelectControl.ItemsSelect;
-using SDKCONTPAQ.EXCEPTIONS.Global;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using System.ComponentModel.DataAnnotations;
 
 using Operation = System.Windows.Documents.Operation;
 using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
-using Tablero_Comercial.UI.Global.Message;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -4,18 +4,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Tablero_Comercial.DataAccessLogic.WebBrowsing.Comercial;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Export;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.Repository;
-using Tablero_Comercial.UI.Tables.TableJoinFilter;
 using Range = Microsoft.Office.Interop.Excel.Range;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
-using static Tablero_Comercial.Entities.Domain.EntityBindingDocument;
 using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport;

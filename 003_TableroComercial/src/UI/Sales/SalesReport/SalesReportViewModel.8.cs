@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using Tablero_Comercial.Core;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport

@@ -1,11 +1,8 @@
 using Newtonsoft.Json;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Components;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables;
+using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Globals;
-using Tablero_Comercial.Domain.ManageMemoryResourcesEnum;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
 using Microsoft.Office.Interop.Excel;
@@ -13,10 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System;
-using Tablero_Comercial.Domain.Enums.StructureEnumerables.Groups.SalesGroups;
-using Tablero_Comercial.Domain.Components.Filters;
-using Tablero_Comercial.Domain.Display;
-using Tablero_Comercial.Domain.Enums.Excel;
 using Tablero_Comercial.Domain.Utilities;
 using static Tablero_Comercial.UI.Sales.SalesReport.SalesReportViewModel;
 
@@ -79,7 +72,7 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
 
             // The default grouping reserves one more header row per group than any other grouping
             // (3 versus 2).
-            int spacesHeaderGroup = filterReport.GroupDocument == default(GroupDocumentEnum)
+            int spacesHeaderGroup = filterReport.GroupDocument == default(TypeGroupDocument)
                                                                 ? 3
                                                                 : 2;
 

@@ -8,21 +8,16 @@ using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Utils;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.AuxiliarContentDialogs.Concept;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentConcept;
-using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentMovementGrouping;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
-using Tablero_Comercial.UI.AuxiliarContentDialogs.Search;
-using Tablero_Comercial.UI.Components.Grouping;
 using Tablero_Comercial.UI.Components.ProgressBarWithDescriptionLabel;
 using Tablero_Comercial.UI.Components.SearchAproximation;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport
 {
-    internal class SalesReportViewModel : DocumentViewModelBase
+    internal partial class SalesReportViewModel : DocumentViewModelBase
     {
         #region [ SECUNDARIOS ]
         private ProgressBarWithDescriptionLabelViewModel _progressBarContext;

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Authorization;
+using static Tablero_Comercial.Domain.Authorization;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;

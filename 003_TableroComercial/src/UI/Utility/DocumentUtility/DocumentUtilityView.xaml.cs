@@ -11,10 +11,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Key = System.Windows.Input.Key;
 using Tablero_Comercial.Data.Repositories;
-using Tablero_Comercial.Domain.Authorization;
+using static Tablero_Comercial.Domain.Authorization;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.UI.Dialog;
 using Tablero_Comercial.UI.Components.SearchAproximation;
 using Tablero_Comercial.UI.Utility.DocumentUtility.Dgv;
 

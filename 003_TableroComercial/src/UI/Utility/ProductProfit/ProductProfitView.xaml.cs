@@ -7,8 +7,7 @@
  * flags, set under locks, keep those commands disabled while their work runs.
  */
 using Tablero_Comercial.Domain;
-using Tablero_Comercial.Domain.Authorization;
-using Tablero_Comercial.Domain.Services.Concrete;
+using static Tablero_Comercial.Domain.Authorization;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
@@ -19,16 +18,12 @@ using Tablero_Comercial.Core.Commands;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Tablero_Comercial.UI.Main;
-using Tablero_Comercial.UI.Components.ReportGraph;
-using Tablero_Comercial.Utilidades.Export;
-using Tablero_Comercial.Domain.Enum;
 using System.Windows.Controls;
 using System.Windows;
 using Tablero_Comercial.UI.Utility.ProductProfit.Graph;
 using Tablero_Comercial.UI.Utility.ProductProfit.Dgv;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Tablero_Comercial.UI.Components.ReportQuery;
 using Tablero_Comercial.UI.AuxiliarGraph.WindowGraph;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;

@@ -26,7 +26,6 @@ using Tablero_Comercial.UI.BaseReport;
 using Tablero_Comercial.UI.Components.SearchAproximation;
 using Tablero_Comercial.UI.Dialogs.SelectSorter;
 using Tablero_Comercial.UI.Main;
-using Tablero_Comercial.UI.Utility.Dgv;
 using Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv;
 using Tablero_Comercial.UI.Utility.ProfitperAgent.Graph;
 

@@ -1,6 +1,5 @@
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;

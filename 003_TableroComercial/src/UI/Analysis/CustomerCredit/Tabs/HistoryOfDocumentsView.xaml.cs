@@ -1,14 +1,11 @@
 using Tablero_Comercial.Core;
-using Tablero_Comercial.Domain.Interface;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Services;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Input;
-using Tablero_Comercial.Utilities;
 
 namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs
 {

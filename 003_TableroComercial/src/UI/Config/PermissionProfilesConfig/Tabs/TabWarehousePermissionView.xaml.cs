@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tablero_Comercial.Core.SystemConfiguration;
 
 namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Tabs
 {

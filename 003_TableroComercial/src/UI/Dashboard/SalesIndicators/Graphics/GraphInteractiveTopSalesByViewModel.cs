@@ -641,7 +641,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                                                                     Values = new ChartValues<ItemSimpleDataGraph>(listOfItemSimpleDataGraph.Select(x=>(ItemSimpleDataGraph)x.Clone())),
                                                                     Fill = (Brush)new BrushConverter().ConvertFromString("#2C2E5C"),
                                                                     Foreground = (Brush)new BrushConverter().ConvertFromString("#2195f2"),
-                                                                    Mapping = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
+                                                                    Configuration = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
                                                                     LabelPoint =point=> ((ItemSimpleDataGraph)point.Instance).Name+" "+point.X.ToString($"C{RuntimeEnvironment.PriceDecimals}")
                                                                  },
                                                         };
@@ -676,7 +676,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                                                                     StrokeThickness = 0,
                                                                     LabelsPosition = BarLabelPosition.Parallel,
                                                                     DataLabels = true,
-                                                                    Mapping = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
+                                                                    Configuration = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
                                                                     LabelPoint =point=> (point.X.ToString($"C{RuntimeEnvironment.PriceDecimals}")) ?? "",
                                                                  },
                                                         };
@@ -696,7 +696,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                                                                     Values = new ChartValues<ItemSimpleDataGraph>(listOfItemSimpleDataGraph.Select(x=>(ItemSimpleDataGraph)x.Clone())),
                                                                     Fill = (Brush)new BrushConverter().ConvertFromString("#2C2E5C"),
                                                                     Foreground = (Brush)new BrushConverter().ConvertFromString("#2195f2"),
-                                                                    Mapping = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
+                                                                    Configuration = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
                                                                     LabelPoint =point=> ((ItemSimpleDataGraph)point.Instance).Name+" "+point.X.ToString($"N{RuntimeEnvironment.UnitsDecimals}")
                                                                  },
                                                         };
@@ -726,7 +726,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                                                                     StrokeThickness = 0,
                                                                     LabelsPosition = BarLabelPosition.Parallel,
                                                                     DataLabels = true,
-                                                                    Mapping = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
+                                                                    Configuration = Mappers.Xy<ItemSimpleDataGraph>().Y((value,index)=> listOfItemSimpleDataGraph.Count - index).X((value,index)=> value.Value),
                                                                     LabelPoint =point=> (point.X.ToString($"N{RuntimeEnvironment.UnitsDecimals}")) ?? "",
                                                                  },
                                                         };

@@ -351,8 +351,8 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                             };
                             break;
                     }
-                    var modeReportGeneration = ViewModelsBase.ModeReportGeneration.summarized;
-                    var byWay = ViewModelsBase.ByWay.Product;
+                    var modeReportGeneration = Domain.ViewModelsBase.ModeReportGeneration.summarized;
+                    var byWay = Domain.ViewModelsBase.ByWay.Product;
 
                     await Application.Current.Dispatcher.InvokeAsync(() =>
                     {

@@ -14,7 +14,6 @@ using System.Windows.Media;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Domain.Enums;
-using Tablero_Comercial.Domain.Repositories;
 using Tablero_Comercial.Domain.UseCases;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Database;

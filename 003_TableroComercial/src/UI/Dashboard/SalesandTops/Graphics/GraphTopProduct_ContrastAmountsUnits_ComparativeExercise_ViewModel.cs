@@ -12,7 +12,6 @@ using iTextSharp.text.pdf;
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Wpf;
-using tablero_comercial.Domain.Entities;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Domain;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using Tablero_Comercial.Domain.Global;
 using Tablero_Comercial.Domain.Utilities;
 
 namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs

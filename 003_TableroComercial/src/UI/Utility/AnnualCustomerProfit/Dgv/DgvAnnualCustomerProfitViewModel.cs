@@ -1,4 +1,3 @@
-using CollectionsExtensionKit;
 using MathNet.Numerics.Statistics;
 using System;
 using System.Collections.Generic;
@@ -18,16 +17,10 @@ using Tablero_Comercial.UI.Details.DetailsOperations;
 using Tablero_Comercial.UI.Main;
 
 using Tablero_Comercial.UI.Report8020;
-using Tablero_Comercial.UI.Services.ListProductsBetween;
-using Tablero_Comercial.UI.Utility.BalancePerItem;
-using Tablero_Comercial.UI.Utility.MonthlyCustomerProfit;
-using Tablero_Comercial.UI.Utility.MonthlyProductProfit;
 using ExportKitAddInMicrosoftOfficeInteropExcel;
 using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
 using Settings = Tablero_Comercial.Properties.Settings;
 using System.Threading.Tasks;
-using Tablero_Comercial.Domain.Entorno;
-using ExportKitAddInMicrosoftOfficeInteropExcel.Environment;
 
 namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit.Dgv
 {

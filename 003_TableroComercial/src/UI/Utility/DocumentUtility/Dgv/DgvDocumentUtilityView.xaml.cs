@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
-using Clases.Utilerias;
 using Tablero_Comercial.Domain.Utilities;
 
 namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv

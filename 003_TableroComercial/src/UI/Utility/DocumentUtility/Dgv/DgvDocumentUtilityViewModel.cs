@@ -15,7 +15,6 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Tablero_Comercial.Data.Dao;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
@@ -28,7 +27,6 @@ using LiveCharts;
 using System.Threading;
 using System.Data;
 using System.Drawing;
-using Tablero_Comercial.Data.API;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.UI.BaseReport;
 

@@ -20,7 +20,6 @@ using Tablero_Comercial.UI.Dialogs.SelectOrientation;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.UseCases;
 
-using View = Tablero_Comercial.UI.Utility.ProductProfit.Dgv.View;
 
 namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
 {

@@ -12,13 +12,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Tablero_Comercial.Data.Api;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
-using Tablero_Comercial.Entities.Dtos;
 using Tablero_Comercial.UI.BaseReport;
 using Tablero_Comercial.UI.Details.DetailsOperations;
 

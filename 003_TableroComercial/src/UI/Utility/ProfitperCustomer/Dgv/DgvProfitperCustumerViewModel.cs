@@ -535,7 +535,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 // AutoFit runs first and the helper then widens columns 4 to 8 by
                                 // one, so the added width is on top of the fitted width.
                                 ws.Columns.AutoFit();
-                                Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
+                                Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
                                 // Freezing goes through ActiveWindow and any exception is
                                 // swallowed, so a failure here never stops the export.
                                 try
@@ -566,7 +566,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                             dataInArray[row, 0] = string.Format("{0}", indexCounter);
                             // Codes pass through NormaliceTextCodesForExcel before being stored,
                             // and a null name becomes an empty string.
-                            dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                            dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                             dataInArray[row, 2] = item.NameCustumer ?? "";
                             dataInArray[row, 3] = string.Format("{0}", item.SalesAmount);
                             dataInArray[row, 4] = string.Format("{0}", item.Discount);
@@ -649,7 +649,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 FillExcel(columns, columnInitImport, columnFinImport, columnMargin, InitRowValues, dataInArray, row, RequireTotals, RequireBorders, RequireNoTotals, false, false, 0, 0, ActionModeFormulaExcel.FormulaWithComplexSubtotal);
 
                                 ws.Columns.AutoFit();
-                                Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
+                                Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
                                 try
                                 {
                                     app.Application.ActiveWindow.SplitRow = InitRowValues - 1;
@@ -674,7 +674,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                     // the first product of the carried customer, so the header
                                     // uses its CodeCustumer and NameCustumer.
                                     dataInArray[row, 0] = string.Format("{0}", indexCounter);
-                                    dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                                    dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                                     dataInArray[row, 2] = item.NameCustumer ?? "";
                                     indexCounter += 1;
                                     row += 1;
@@ -723,7 +723,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                         row += 1;
                                     }
                                     dataInArray[row, 0] = string.Format("{0}", indexCounter);
-                                    dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                                    dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                                     dataInArray[row, 2] = item.NameCustumer ?? "";
                                     doc = false;
                                 }
@@ -744,7 +744,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                         row += 1;
                                     }
                                     dataInArray[row, 0] = string.Format("{0}", indexCounter);
-                                    dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                                    dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                                     dataInArray[row, 2] = item.NameCustumer ?? "";
                                     indexCounter += 1;
                                     doc = false;
@@ -754,7 +754,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                             {
                                 // Column one stays empty on product rows, so numbers appear only
                                 // beside customer headers.
-                                dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
+                                dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
                                 dataInArray[row, 2] = item.NameProduct ?? "";
                                 dataInArray[row, 3] = string.Format("{0}", item.UnitsHidden);
                                 dataInArray[row, 4] = string.Format("{0}", item.SalesAmount);
@@ -862,7 +862,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 TitlesOfCustomerProducts();
                                 FillExcel(columns, columnInitImport, columnFinImport, columnMargin, InitRowValues, dataInArray, row, RequireTotals, RequireBorders, RequireNoTotals, false, false, 0, 0, ActionModeFormulaExcel.FormulaWithComplexSubtotal);
                                 ws.Columns.AutoFit();
-                                Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
+                                Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
                                 try
                                 {
                                     app.Application.ActiveWindow.SplitRow = InitRowValues - 1;
@@ -881,9 +881,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
 
                             // Customer code and name come first here, with no running-number
                             // column.
-                            dataInArray[row, 0] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                            dataInArray[row, 0] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                             dataInArray[row, 1] = item.NameCustumer ?? "";
-                            dataInArray[row, 2] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
+                            dataInArray[row, 2] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
                             dataInArray[row, 3] = item.NameProduct ?? "";
                             dataInArray[row, 4] = string.Format("{0}", item.UnitsHidden);
                             dataInArray[row, 5] = string.Format("{0}", item.SalesAmount);
@@ -984,7 +984,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 {
                                     ws.Columns[ExcelColsWidht].ColumnWidth = 13;
                                 }
-                                Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
+                                Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, IncrementColumnWidth_maxColumn, IncrementColumnWidth_minColumn, IncrementColumnWidth_increment);
                                 try
                                 {
                                     app.Application.ActiveWindow.SplitRow = InitRowValues - 1;
@@ -1001,11 +1001,11 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 }
                             }
 
-                            dataInArray[row, 0] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
+                            dataInArray[row, 0] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeCustumer);
                             dataInArray[row, 1] = item.NameCustumer ?? "";
                             // Agent code goes through the same normalisation as the other codes,
                             // and a null agent name becomes an empty string.
-                            dataInArray[row, 2] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeAgent);
+                            dataInArray[row, 2] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeAgent);
                             dataInArray[row, 3] = item.NameAgent ?? "";
                             dataInArray[row, 4] = item.Serie ?? "";
                             dataInArray[row, 5] = string.Format("{0}", item.Invoice);
@@ -1013,7 +1013,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                             // arguments, so Excel evaluates a real date whatever the culture's
                             // date format.
                             dataInArray[row, 6] = string.Format("=DATE({0:yyyy,MM,dd})", item.Date);
-                            dataInArray[row, 7] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
+                            dataInArray[row, 7] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeProduct);
                             dataInArray[row, 8] = item.NameProduct ?? "";
                             dataInArray[row, 9] = string.Format("{0}", item.UnitsHidden);
                             dataInArray[row, 10] = string.Format("{0}", item.SalesAmount);
@@ -1220,7 +1220,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                             dataInArray, row, RequireTotals, RequireBorders, RequireNoTotals, false, false,
                             0, 0, ActionModeFormulaExcel.FormulaWithComplexSubtotal);
                         ws.Columns.AutoFit();
-                        Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, columns, IncrementColumnWidth_minColumn,
+                        Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, columns, IncrementColumnWidth_minColumn,
                             IncrementColumnWidth_increment);
                         try
                         {
@@ -1245,10 +1245,10 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                     // Uses the Number given at load time, not a running counter, so the exported
                     // numbering matches the grid.
                     dataInArray[row, 0] = string.Format("{0}", item.Number);
-                    dataInArray[row, 1] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.Code);
+                    dataInArray[row, 1] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.Code);
                     dataInArray[row, 2] = item.Name ?? "";
                     // CodeAltEntity and NameAltEntity fill the agent columns.
-                    dataInArray[row, 3] = Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeAltEntity);
+                    dataInArray[row, 3] = Domain.Utilities.UtilitiesForExcel.NormaliceTextCodesForExcel(item.CodeAltEntity);
                     dataInArray[row, 4] = item.NameAltEntity ?? "";
                     dataInArray[row, 5] = string.Format("{0}", item.SalesAmount);
                     dataInArray[row, 6] = string.Format("{0}", item.Discount);
@@ -1279,7 +1279,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                 try
                 {
                     ws.Columns.AutoFit();
-                    Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, columns, IncrementColumnWidth_minColumn,
+                    Domain.Utilities.UtilitiesForExcel.IncrementColumnWidth(ref ws, columns, IncrementColumnWidth_minColumn,
                         IncrementColumnWidth_increment);
                     app.Application.ActiveWindow.SplitRow = InitRowValues - 1;
                     app.Application.ActiveWindow.FreezePanes = true;
