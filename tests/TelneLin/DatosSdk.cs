@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace TableroComercial.Tests.TelneLin
 {
@@ -11,20 +10,6 @@ namespace TableroComercial.Tests.TelneLin
     /// </summary>
     internal static class DatosSdk
     {
-        [DllImport("libdl.so.2")]
-        private static extern IntPtr dlopen(string archivo, int modo);
-
-        /// <summary>
-        /// xunit runs the tests from a shadow copy of the assembly, where the SDK stand-in does not
-        /// lie; once loaded from the build folder, Mono finds it by name. Mono looks a P/Invoke up
-        /// when it compiles the calling method, so no method that runs before this calls the SDK.
-        /// </summary>
-        static DatosSdk()
-        {
-            string carpeta = Path.GetDirectoryName(new Uri(typeof(DatosSdk).Assembly.CodeBase).LocalPath);
-            dlopen(Path.Combine(carpeta, "MGWServicios.dll"), 2);
-        }
-
         private static readonly Dictionary<string, string> Archivos = new Dictionary<string, string>
         {
             ["usuarios.txt"] = "CUSUARIO|CCONTRASENIA\nSUPERVISOR|1234\n",
