@@ -13,6 +13,8 @@ namespace Microsoft.Office.Interop.Excel
         Application Application { get; }
         Workbooks Workbooks { get; }
         Window ActiveWindow { get; }
+        Range Cells { get; }
+        IndexedRange Range { get; }
         object StatusBar { get; set; }
         bool DisplayAlerts { get; set; }
         bool ScreenUpdating { get; set; }
@@ -38,6 +40,10 @@ namespace Microsoft.Office.Interop.Excel
         public Application Application => this;
         public Workbooks Workbooks { get; }
         public Window ActiveWindow => ActiveWorkbook?.ActiveSheet.Window;
+        /// <summary>The cells of the active sheet.</summary>
+        public Range Cells => ActiveWorkbook.ActiveSheet.Cells;
+        /// <summary>Range[...] of the active sheet.</summary>
+        public IndexedRange Range => ActiveWorkbook.ActiveSheet.Range;
         public object StatusBar { get; set; } = false;
         public bool DisplayAlerts { get; set; } = true;
         public bool ScreenUpdating { get; set; } = true;

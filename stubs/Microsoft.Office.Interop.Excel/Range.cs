@@ -50,6 +50,9 @@ namespace Microsoft.Office.Interop.Excel
             set => At(RowIndex, ColumnIndex).Value = value;
         }
 
+        /// <summary>The cells of this range.</summary>
+        public Range Cells => Sheet.Area(Row1, Column1, Row2, Column2, RangeKind.Cells);
+
         public dynamic Value
         {
             get => Read(cell => cell.Formula == null ? cell.Value : null);
@@ -186,7 +189,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic ClearContents()
         {
-            foreach (var cell in Cells())
+            foreach (var cell in CellsWithContent())
                 cell.Value = cell.Formula = null;
             return true;
         }
@@ -316,7 +319,7 @@ namespace Microsoft.Office.Interop.Excel
                     format(Sheet.Cell(row, column, true));
         }
 
-        private IEnumerable<Cell> Cells()
+        private IEnumerable<Cell> CellsWithContent()
         {
             var (lastRow, lastColumn) = Bounds();
             return Sheet.CellMap.Where(p => p.Key.Row >= Row1 && p.Key.Row <= lastRow && p.Key.Column >= Column1 && p.Key.Column <= lastColumn)

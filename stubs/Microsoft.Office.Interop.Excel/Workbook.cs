@@ -101,12 +101,12 @@ namespace Microsoft.Office.Interop.Excel
 
         public IEnumerator GetEnumerator() => workbook.List.ToList().GetEnumerator();
 
-        private int Position(object before, object after, Worksheet otherwiseBefore) =>
+        internal int Position(object before, object after, Worksheet otherwiseBefore) =>
             before is Worksheet b ? workbook.List.IndexOf(b)
             : after is Worksheet a ? workbook.List.IndexOf(a) + 1
             : otherwiseBefore == null ? workbook.List.Count : workbook.List.IndexOf(otherwiseBefore);
 
-        private string UniqueName(string name)
+        internal string UniqueName(string name)
         {
             var n = 2;
             while (workbook.List.Any(sheet => sheet.Name == $"{name} ({n})"))

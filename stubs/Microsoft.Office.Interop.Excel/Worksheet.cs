@@ -49,6 +49,20 @@ namespace Microsoft.Office.Interop.Excel
             Book.Activate();
         }
 
+        /// <summary>Puts this sheet before Before or after After.</summary>
+        public void Move([Optional] object Before, [Optional] object After)
+        {
+            Book.List.Remove((Worksheet)this);
+            Book.List.Insert(new Sheets(Book).Position(Before, After, null), (Worksheet)this);
+        }
+
+        /// <summary>Puts a copy of this sheet, named "Name (2)", before Before or after After.</summary>
+        public void Copy([Optional] object Before, [Optional] object After)
+        {
+            var sheets = new Sheets(Book);
+            Book.List.Insert(sheets.Position(Before, After, null), CopyAs(sheets.UniqueName(Name)));
+        }
+
         /// <summary>Saves the whole workbook, as Excel does.</summary>
         public void SaveAs(string Filename) => Book.SaveAs(Filename);
 

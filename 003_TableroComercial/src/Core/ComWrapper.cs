@@ -12,6 +12,16 @@ namespace Tablero_Comercial.Core
 
     public T ObjectCOM { get { return _comObject as T; } }
 
+    /// <summary>
+    /// Same object as ObjectCOM, under the name the sales report uses.
+    /// </summary>
+    public T Instance => ObjectCOM;
+
+    /// <summary>
+    /// Wraps comObject, as the constructor does.
+    /// </summary>
+    public static ComWrapper<T> Create(T comObject) => new ComWrapper<T>(comObject);
+
     public ComWrapper(object comObject)
     {
       _comObject = comObject ?? throw new ArgumentNullException("comObject");

@@ -14,5 +14,15 @@ namespace Tablero_Comercial.Domain
         /// out: with keys A, A, B and the condition "key is not A" it gives the two A's.
         /// </summary>
         public static IEnumerable<T> TakeUntil<T>(this IEnumerable<T> source, Func<T, bool> predicate) => source.TakeWhile(item => !predicate(item));
+
+        /// <summary>
+        /// Sets the value of the key (replacing one it had) and returns the same dictionary, so
+        /// it can be built inside an argument.
+        /// </summary>
+        public static Dictionary<TKey, TValue> SetItems<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
+        {
+            dictionary[key] = value;
+            return dictionary;
+        }
     }
 }

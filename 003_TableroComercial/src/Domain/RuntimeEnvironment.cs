@@ -90,6 +90,19 @@ namespace Tablero_Comercial.Domain
 
         public static Color FontColorHeaders { get; set; } = Color.White;
 
+        /// <summary>
+        /// Most ranges a parallel styling pass works on at once: the share of processors set in
+        /// the preferences.
+        /// </summary>
+        public static int TaskLimit => Utilities.UtilitiesForParallelism.GetDegreeOfParallelismFromPercentProcessor();
+
+        /// <summary>
+        /// First column of the kardex bands, by key: 8 the band of the movement labels (Entradas,
+        /// Salidas, Existencia) and 9 the first of the two three-column spans of the totals; both
+        /// start at column F, the first "Entradas".
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<int, int> Dictionary { get; } = new System.Collections.Generic.Dictionary<int, int> { [8] = 6, [9] = 6 };
+
 
         /// <summary>
         /// Returns the first open window of type T that is visible, or null when none is, so

@@ -27,6 +27,8 @@ namespace LiveCharts.Wpf.Charts.Base
         public bool DisableAnimations { get; set; }
         public bool Hoverable { get; set; }
         public ScrollMode ScrollMode { get; set; }
+        public ZoomingOptions Zoom { get => (ZoomingOptions)GetValue(ZoomProperty); set => SetValue(ZoomProperty, value); }
+        public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register(nameof(Zoom), typeof(ZoomingOptions), typeof(Chart));
 
         /// <summary>Redraws the chart: there is nothing to draw.</summary>
         public void Update(bool restartView, bool force) { }
@@ -65,6 +67,9 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty LabelsProperty = DependencyProperty.Register(nameof(Labels), typeof(IList<string>), typeof(Axis));
         public static readonly DependencyProperty LabelFormatterProperty = DependencyProperty.Register(nameof(LabelFormatter), typeof(Func<double, string>), typeof(Axis));
         public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register(nameof(Foreground), typeof(Brush), typeof(Axis));
+        public static readonly DependencyProperty ShowLabelsProperty = DependencyProperty.Register(nameof(ShowLabels), typeof(bool), typeof(Axis), new PropertyMetadata(true));
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public IList<string> Labels { get => (IList<string>)GetValue(LabelsProperty); set => SetValue(LabelsProperty, value); }
@@ -74,9 +79,10 @@ namespace LiveCharts.Wpf
         public double FontSize { get; set; }
         public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
-        public bool ShowLabels { get; set; } = true;
-        public double MinValue { get; set; }
-        public double MaxValue { get; set; }
+        public bool ShowLabels { get => (bool)GetValue(ShowLabelsProperty); set => SetValue(ShowLabelsProperty, value); }
+        /// <summary>NaN: taken from the data.</summary>
+        public double MinValue { get => (double)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public double MaxValue { get => (double)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
         public AxisPosition Position { get; set; }
         public bool DisableAnimations { get; set; }
         public double LabelsRotation { get; set; }

@@ -122,6 +122,14 @@ namespace Tablero_Comercial.Domain.Enums
             return new StructureEnumerables.HeaderValue<TSource, TAccumulate>(Header, AccValue);
         }
 
+        /// <summary>
+        /// Una celda de exportación leída como fila de un solo elemento: su llave con el dato escrito en ella.
+        /// </summary>
+        public static IEnumerable<TResult> Select<TSource, TAccumulate, TResult>(this StructureEnumerables.HeaderValue<TSource, TAccumulate> cell, System.Func<StructureEnumerables.HeaderValue<TAccumulate, object>, TResult> selector)
+        {
+            yield return selector(new StructureEnumerables.HeaderValue<TAccumulate, object>(cell.Value, cell.Data));
+        }
+
 
         /// <summary>
         /// Retorna una enumerable de tipo enumerable, se usa en la creacion de excel para segmentar los lotes de escritura en el archivo
@@ -253,6 +261,35 @@ namespace Tablero_Comercial.Domain.Enums
         public static bool In<TElement>(this System.IConvertible value, params TElement[] values)
         {
             return values.Contains((TElement)System.Convert.ChangeType(value, typeof(TElement)));
+        }
+
+        /// <summary>
+        /// The element as a sequence of one.
+        /// </summary>
+        public static IEnumerable<TElement> AsyieldEnumerable<TElement>(this TElement element)
+        {
+            yield return element;
+        }
+
+        /// <summary>
+        /// Members of the flags enum that the value holds, each with the text of its Description
+        /// attribute (its name when it has none), in declaration order.
+        /// </summary>
+        public static IEnumerable<(TEnum Member, string Description)> GetEnumMembersWithDescriptions<TEnum>(this TEnum value) where TEnum : struct, System.Enum
+        {
+            return System.Enum.GetValues(typeof(TEnum)).Cast<TEnum>()
+                .Where(member => System.Convert.ToInt64(member) != 0 && value.HasFlag(member))
+                .Select(member => (member, typeof(TEnum).GetField(member.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false)
+                    .Cast<System.ComponentModel.DescriptionAttribute>().FirstOrDefault()?.Description ?? member.ToString()));
+        }
+
+        /// <summary>
+        /// The method as a delegate of the type of typeOfFunction (a typed null), so it can be kept
+        /// in a variable.
+        /// </summary>
+        public static TFunc ParseFunc<TFunc>(TFunc function, TFunc typeOfFunction) where TFunc : System.Delegate
+        {
+            return function;
         }
 
         //Nota: Ultimo Recurso, No usar este recurso

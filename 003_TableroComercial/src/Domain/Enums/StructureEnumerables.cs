@@ -40,6 +40,15 @@ namespace Tablero_Comercial.Domain.Enums
                 Header = header;
                 Value = value;
             }
+
+            /// <summary>
+            /// One cell of an export: its key as the value, the data written in it and the record
+            /// it comes from as the header.
+            /// </summary>
+            public HeaderValue(TAccumulate value, object data, TSource header) : this(header, value)
+            {
+                Data = data;
+            }
             #endregion
 
             #region Properties
@@ -49,6 +58,14 @@ namespace Tablero_Comercial.Domain.Enums
             }
 
             public TAccumulate Value
+            {
+                get;
+            }
+
+            /// <summary>
+            /// Data of a cell built with its key; null otherwise.
+            /// </summary>
+            public object Data
             {
                 get;
             }
@@ -131,6 +148,14 @@ namespace Tablero_Comercial.Domain.Enums
             {
                 HeaderEntity = headerEntity;
                 CollectionEntity = collectionEntity;
+            }
+
+            /// <summary>
+            /// One group per header, each of its elements an owner without sub-records.
+            /// </summary>
+            public GroupEntity(HeaderEnumerable<TypeRecord> headerEnumerable)
+                : this(headerEnumerable.Header, headerEnumerable.Elements.Select(element => new GroupRecord<TypeRecord, TypeSubRecord>(element, null)))
+            {
             }
             #endregion
 

@@ -520,6 +520,26 @@ namespace Tablero_Comercial.Domain.UseCases
             this.ItDocumentGlobal.Add(tableDataChart);
         }
 
+        /// <summary>
+        /// Chart on one page and its table on the next, as AddChartAndTable; width gives the
+        /// relative widths of the table's columns (null keeps them) and header is the page title.
+        /// </summary>
+        public Task AddChartAndTable<TypeChart>(PdfPTable table, TypeChart chart, float[]? width, string header) where TypeChart : Chart, new()
+        {
+            if (width != null) table.SetWidths(width);
+            return AddChartAndTable(table, chart, Title: header);
+        }
+
+        /// <summary>
+        /// Chart and its table on the same page, as AddChartAndTableInTheSamePage; width gives the
+        /// relative widths of the table's columns (null keeps them) and header is the page title.
+        /// </summary>
+        public Task AddChartAndTableInTheSamePage<TypeChart>(PdfPTable table, TypeChart chart, float[]? width, string header) where TypeChart : Chart, new()
+        {
+            if (width != null) table.SetWidths(width);
+            return AddChartAndTableInTheSamePage(table, chart, Title: header);
+        }
+
         public async Task AddChartAndTableInTheSamePage<TypeChart>(PdfPTable tableDataChart, TypeChart chartOrigin, SeriesCollection? seriesCollectionAlt = null, string Title = "", bool forceprintAxisXLabels = false, bool forceHiddenAxisXLabels = false) where TypeChart : Chart, new()
         {
             float deductPDF = 0;

@@ -417,6 +417,7 @@ namespace Tablero_Comercial.Domain.UseCases
                         case ModeReportGeneration.summarized:
                         case ModeReportGeneration.DocumentsConcept:
                         case ModeReportGeneration.ProductsOfAgent:
+                        case ModeReportGeneration.ProductsOfCustomer:
                             Current.UnitsHidden = Math.Round(Current.Units * -1, Cant_Decimal_Units);
                             Current.SalesAmount *= -1;
 
@@ -1841,6 +1842,7 @@ namespace Tablero_Comercial.Domain.UseCases
                     case ModeReportGeneration.summarized:
                     case ModeReportGeneration.DocumentsConcept:
                     case ModeReportGeneration.ProductsOfAgent:
+                    case ModeReportGeneration.ProductsOfCustomer:
                         // A merged row holds a group total, so the per-line unit fields are zeroed
                         // and the total lives in UnitsHidden.
                         DocumentMovementsOut[curer].Units = 0;

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Tablero_Comercial.Domain.Utilities
@@ -23,5 +26,24 @@ namespace Tablero_Comercial.Domain.Utilities
             range.Interior.Color = ColorTranslator.ToOle(interior);
             range.Font.Color = ColorTranslator.ToOle(font);
         }
+
+        private Task<List<int>> _batchTitleRows;
+
+        /// <summary>
+        /// Starts finding, in the background, the rows of a block whose cells from indexColumnIni
+        /// on are all empty: the title rows of the block's groups.
+        /// </summary>
+        public void BeginInvokeBatchProcesingSheet(List<object[]> rows, int indexColumnIni) =>
+            _batchTitleRows = Task.Run(() => rows
+                .Select((row, index) => (row, index))
+                .Where(x => x.row.Skip(indexColumnIni - 1).All(cell => string.IsNullOrEmpty(cell?.ToString())))
+                .Select(x => x.index)
+                .ToList());
+
+        /// <summary>
+        /// Waits for the rows found by BeginInvokeBatchProcesingSheet (none when it was not
+        /// started).
+        /// </summary>
+        public List<int> GetResultBatchProcesingSheet() => _batchTitleRows?.Result ?? new List<int>();
     }
 }

@@ -598,7 +598,7 @@ namespace Tablero_Comercial.Domain.Utilities
             }
             catch (COMException ex)
             {
-                new COMException(ex.Message + "\nDescontrol en: Irregularidad en la inserción de la matriz de datos de la hoja 1", ex);
+                throw new COMException(ex.Message + "\nDescontrol en: Irregularidad en la inserción de la matriz de datos de la hoja 1", ex);
             }
             finally
             {

@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Data.Repositories;
 using Tablero_Comercial.Entities.Domain;
+using Tablero_Comercial.Model;
+using Tablero_Comercial.UI.Inventory.InventoryReport;
 
 namespace Tablero_Comercial.Domain.ViewModelsBase
 {
@@ -77,5 +81,48 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                 OnPropertyChanged(nameof(IsChecked_ProductState_InactiveProduct));
             }
         }
+
+        #region Progress
+        /// <summary>
+        /// Other names of the progress bar value and label, so a report that speaks of a percent
+        /// and a status text moves the same bar.
+        /// </summary>
+        public double PerCent { get => ValueProgress; set => ValueProgress = value; }
+        public string StatusInformation { get => DescriptionLabelProgress; set => DescriptionLabelProgress = value; }
+        #endregion
+
+        #region Print of a product
+        /// <summary>
+        /// Product, period, warehouse and mode of the print; a screen with its own selector
+        /// overrides it.
+        /// </summary>
+        public virtual ProductPrint ProductPrintItem { get; set; } = new ProductPrint();
+
+        /// <summary>
+        /// Queries of the product being printed.
+        /// </summary>
+        protected ProductModel ProductModel => new ProductModel(ProductPrintItem);
+
+        /// <summary>
+        /// Rows gathered by the Create methods: movements, the per-warehouse summary, the
+        /// complements (origin, characteristics, lot, customs) and the lot rows.
+        /// </summary>
+        protected List<object[]> ListOfArraysRows = new List<object[]>();
+        protected List<object[]> ArrayDataInventory { get; set; } = new List<object[]>();
+        protected List<object[]> ListOfArraysComplements { get; set; } = new List<object[]>();
+        protected List<object[]> ListOfArraysLot { get; set; } = new List<object[]>();
+
+        /// <summary>
+        /// While true the accept button prints nothing; the cancel button flips it.
+        /// </summary>
+        protected bool Turning { get; set; }
+
+        /// <summary>
+        /// Which optional blocks the movements need: the lot block when any movement carries a
+        /// lot, the customs block when any carries a pedimento.
+        /// </summary>
+        protected (bool Lot, bool Petition) ControllerOfColumnsVisible(List<ProductMovement> movements) =>
+            (movements.Any(x => !string.IsNullOrWhiteSpace(x.NoLote)), movements.Any(x => !string.IsNullOrWhiteSpace(x.Pedimento)));
+        #endregion
     }
 }

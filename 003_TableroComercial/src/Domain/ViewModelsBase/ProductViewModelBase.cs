@@ -23,6 +23,39 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
     /// </summary>
     abstract partial class ProductViewModelBase
     {
+        #region Worksheets of the export
+        /// <summary>
+        /// Sheets of the report being exported, each with its rows, columns and style coordinates;
+        /// the last one receives the rows being written.
+        /// </summary>
+        protected List<WorksheetProperties> WSpList = new List<WorksheetProperties>();
+
+        /// <summary>
+        /// First row of the values of a sheet: the heading takes rows 1 to 5, the column bands row
+        /// 6 and the column titles row 7.
+        /// </summary>
+        protected int RowInitialValues { get; } = 8;
+
+        /// <summary>
+        /// Times each step of the export, reported on the console.
+        /// </summary>
+        protected System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+
+        /// <summary>
+        /// Parallelism of the styling: the share of processors of the preferences, stopped by the
+        /// cancel of the run.
+        /// </summary>
+        protected ParallelOptions options
+        {
+            get
+            {
+                ParallelOptions parallelOptions = UtilitiesForParallelism.GetParallelOptionsFromPercentProcessor();
+                parallelOptions.CancellationToken = CancelTokenGlobal.Token;
+                return parallelOptions;
+            }
+        }
+        #endregion
+
         #region PrintProductInventory
         /// <summary>
         /// Returns (ArrayDataInventory, ListOfArraysRows); the first item is null when the query

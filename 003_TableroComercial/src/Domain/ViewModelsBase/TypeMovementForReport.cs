@@ -1,14 +1,15 @@
 namespace Tablero_Comercial.Domain.ViewModelsBase
 {
     /// <summary>
-    /// Kind of row of the inventory query (its TypeMovement column): the product summary, the lot
-    /// rows of assemblies and disassemblies, and the characteristic rows.
+    /// Kind of row of the inventory query (its TypeMovement column, numbered as ReportProducts
+    /// does): the product summary (1), the lot rows (2, layers; 4, series) and the characteristic
+    /// rows (3).
     /// </summary>
     enum TypeMovementForReport
     {
         INVENTORY = 1,
         ASSEMBLE = 2,
-        DECOMPOSE = 3,
-        CHANGE = 4
+        CHANGE = 3,
+        DECOMPOSE = 4
     }
 }

@@ -127,6 +127,20 @@ namespace Tablero_Comercial.Entities.Domain
         /// </summary>
         public TypeGroupDocument GroupDocument { get; set; }
 
+        /// <summary>
+        /// Document models the sales query reads for this filter: remissions, invoices and their
+        /// returns for a sales report, purchases otherwise (DocumentRepository.GetDocumentSells).
+        /// </summary>
+        public TypeDocumentShow TypeDocumentToShow => TypeReportValue == TypeReport.DocumentSell
+            ? TypeDocumentShow.Remision | TypeDocumentShow.Factura | TypeDocumentShow.DevolucionFactura | TypeDocumentShow.DevolucionRemision
+            : TypeDocumentShow.Compra;
+
+        /// <summary>
+        /// Warehouses the query reads: the chosen ones when IdWarehouseSelect holds any, otherwise
+        /// the profile's.
+        /// </summary>
+        public TypeStorageShow StoragesToShow => string.IsNullOrEmpty(IdWarehouseSelect) ? TypeStorageShow.ProfileWarehouses : TypeStorageShow.SelectedWarehouses;
+
         public ProductStatus ProductStatus { get; set; }
 
         public KardexOrder Kardex { get; set; }

@@ -99,6 +99,22 @@ namespace Tablero_Comercial.Entities.Domain
 
         public int IdCharacteristicValue3 { get; set; }
 
+        /// <summary>
+        /// Whether the movement carries characteristic values (its property rows in the
+        /// purchase report).
+        /// </summary>
+        public bool HasProperties => IdCharacteristicValue1 > 0 || IdCharacteristicValue2 > 0 || IdCharacteristicValue3 > 0;
+
+        /// <summary>
+        /// Key of the movement's document: its model, series and folio.
+        /// </summary>
+        public string IdDocument => $"{DocumentmModel}|{Serie}|{Folio}";
+
+        /// <summary>
+        /// Moment of the movement, as its document's date.
+        /// </summary>
+        public DateTime TimeStamp => Date;
+
         public string Characteristic1 { get; set; }
 
         public string Characteristic2 { get; set; }
@@ -341,6 +357,82 @@ namespace Tablero_Comercial.Entities.Domain
         public double VolumenCompra { get; set; }
 
         public double COGS { get; set; }
+
+        /// <summary>
+        /// Id of the line's document and key of its concept, the SAT keys of its product or
+        /// service and of its unit, and the group of the report it is listed under. The queries
+        /// of this program do not read them; a line built from its parts carries them.
+        /// </summary>
+        public int IdDocumentoComercial { get; set; }
+
+        public int CveDocto { get; set; }
+
+        public int IdClaveProdServicioSAT { get; set; }
+
+        public int Id4ID5ClaveUnidadSAT { get; set; }
+
+        public string KeyContextGroupLine { get; set; }
+
+        /// <summary>
+        /// Line of the document: the movement that every row of the line shares.
+        /// </summary>
+        public int NumberPartidaDocument => IdMovent;
+
+        /// <summary>
+        /// Date of the document line.
+        /// </summary>
+        public DateTime DocCommercialItemDateTime => Date;
+
+        /// <summary>
+        /// The line as its three parts: the document header, the item and the warehouse movement.
+        /// </summary>
+        public DocumentHeader DocumentHeader => new DocumentHeader { IdDocumentoComercial = IdDocumentoComercial, CveDocto = CveDocto, DocumentmModel = DocumentmModel, Serie = Serie, Folio = Folio, Date = Date, CodeCustumerProvider = CodeCustumerProvider, NameCustumerProvider = NameCustumerProvider };
+
+        public DocumentItem Item => new DocumentItem { ProductCode = ProductCode, ProductName = ProductName, Abbreviation = Abbreviation, IdClaveProdServicioSAT = IdClaveProdServicioSAT, Id4ID5ClaveUnidadSAT = Id4ID5ClaveUnidadSAT };
+
+        public WarehouseMovement WarehouseMovement => new WarehouseMovement { IdMovent = IdMovent, KeyContextGroupLine = KeyContextGroupLine, DocumentDestination = DocumentDestination, Units = Units, UnitsPending = UnitsPending, UnitsDestination = UnitsDestination, Price = Price, Net = Net, Discounts = Discounts, Taxe = Taxe, Total = Total };
+
+        #endregion
+
+        #region Constructors
+
+        public MovementDetail()
+        {
+        }
+
+        /// <summary>
+        /// A new line put together from the fields of a document header, an item and a warehouse
+        /// movement.
+        /// </summary>
+        public MovementDetail(DocumentHeader documentHeader, DocumentItem item, WarehouseMovement warehouseMovement)
+        {
+            IdDocumentoComercial = documentHeader.IdDocumentoComercial;
+            CveDocto = documentHeader.CveDocto;
+            DocumentmModel = documentHeader.DocumentmModel;
+            Serie = documentHeader.Serie;
+            Folio = documentHeader.Folio;
+            Date = documentHeader.Date;
+            CodeCustumerProvider = documentHeader.CodeCustumerProvider;
+            NameCustumerProvider = documentHeader.NameCustumerProvider;
+
+            ProductCode = item.ProductCode;
+            ProductName = item.ProductName;
+            Abbreviation = item.Abbreviation;
+            IdClaveProdServicioSAT = item.IdClaveProdServicioSAT;
+            Id4ID5ClaveUnidadSAT = item.Id4ID5ClaveUnidadSAT;
+
+            IdMovent = warehouseMovement.IdMovent;
+            KeyContextGroupLine = warehouseMovement.KeyContextGroupLine;
+            DocumentDestination = warehouseMovement.DocumentDestination;
+            Units = warehouseMovement.Units;
+            UnitsPending = warehouseMovement.UnitsPending;
+            UnitsDestination = warehouseMovement.UnitsDestination;
+            Price = warehouseMovement.Price;
+            Net = warehouseMovement.Net;
+            Discounts = warehouseMovement.Discounts;
+            Taxe = warehouseMovement.Taxe;
+            Total = warehouseMovement.Total;
+        }
 
         #endregion
 
@@ -843,6 +935,12 @@ namespace Tablero_Comercial.Entities.Domain
                 ValueClassAgent4 = ValueClassAgent4,
                 ValueClassAgent5 = ValueClassAgent5,
                 ValueClassAgent6 = ValueClassAgent6,
+
+                IdDocumentoComercial = IdDocumentoComercial,
+                CveDocto = CveDocto,
+                IdClaveProdServicioSAT = IdClaveProdServicioSAT,
+                Id4ID5ClaveUnidadSAT = Id4ID5ClaveUnidadSAT,
+                KeyContextGroupLine = KeyContextGroupLine,
             };
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Tablero_Comercial.UI.Inventory.InventoryReport;
 
 namespace Tablero_Comercial.Entities.Domain
 {
@@ -135,6 +137,14 @@ namespace Tablero_Comercial.Entities.Domain
         public ProductInventory ProductInitial { get; set; }
 
         public int EnterpriseId { get; set; }
+
+        /// <summary>
+        /// Lot and serie blocks of the row, and its lot and serie rows while the inventory report
+        /// orders them.
+        /// </summary>
+        public List<SerieGroup> Series { get; set; } = new List<SerieGroup>();
+        public List<ProductInventory> TmpListLote { get; set; }
+        public List<ProductInventory> TmpListSerie { get; set; }
 
         #endregion
 

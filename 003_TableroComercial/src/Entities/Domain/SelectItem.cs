@@ -35,6 +35,10 @@ namespace Tablero_Comercial.Entities.Domain
         /// </summary>
         public string Description { get => Name; set => Name = value; }
         /// <summary>
+        /// El mismo texto que Name, como título de la columna extra en el reporte de compras.
+        /// </summary>
+        public string Title => Name;
+        /// <summary>
         /// Determina cuando el item (checkbox) se ha marcado (seleccionar).
         /// </summary>
         public bool IsChecked

@@ -11,4 +11,16 @@ namespace Tablero_Comercial.Entities.Domain
         ByCustumer,
         NonAgrupedbyAlterFormTable
     }
+
+    /// <summary>
+    /// FilterReport.GroupDocument is not nullable, so the Value the sales report reads from it is
+    /// the grouping itself.
+    /// </summary>
+    internal static class TypeGroupDocumentExtensions
+    {
+        extension(TypeGroupDocument typeGroupDocument)
+        {
+            public TypeGroupDocument Value => typeGroupDocument;
+        }
+    }
 }

@@ -40,6 +40,21 @@ namespace Tablero_Comercial.Entities.Domain
 
         public int ColumnLote { get; set; }
 
+        /// <summary>
+        /// Columns of the kardex layout that the styles start from: the first styled column, the
+        /// label of the totals (and the description), the characteristics, the units and the first
+        /// of the import totals.
+        /// </summary>
+        public int ColumnInRange { get; set; }
+
+        public int ColumnInTotal { get; set; }
+
+        public int ColumnInCharact { get; set; }
+
+        public int ColumnInUnits { get; set; }
+
+        public int ColumnImportsTotal { get; set; }
+
         public bool RequireSeries { get; set; }
 
         public bool RequirePedimentos { get; set; }

@@ -1,5 +1,6 @@
 using Tablero_Comercial.Core;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace Tablero_Comercial.UI.Login
 {
@@ -16,6 +17,14 @@ namespace Tablero_Comercial.UI.Login
         }
 
         #endregion
+
+        /// <summary>
+        /// A PasswordBox cannot bind its password, so each change is copied to the view model.
+        /// </summary>
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel)DataContext).Password = ((PasswordBox)sender).Password;
+        }
 
     }
 }

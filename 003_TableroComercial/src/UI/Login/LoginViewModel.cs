@@ -243,7 +243,7 @@ namespace Tablero_Comercial.UI.Login
                     MessageBox.Show("Ocurrió un error en la generación de base de datos del sistema\nValidar con su distribuidor", "Generación de DB", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
                 RuntimeEnvironment.LevelUser = levelUser;
-                var AuthObject = new Authorization ();
+                var AuthObject = new Domain.Authorization ();
 
                 await AuthObject.EvaluateStructLevelBD();
                 if (levelUser == 1)

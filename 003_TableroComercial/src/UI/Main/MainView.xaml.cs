@@ -60,6 +60,15 @@ namespace Tablero_Comercial.UI.Main
 				new Configuracion().GuardarError(ex.ToString());
 			}
 		}
+		/// <summary>
+		/// Closes with a true result, which LoginViewModel reads as "keep this view model": the
+		/// login window then offers to continue, and the next main window resumes the open report.
+		/// Closing the window any other way gives false and the view model is disposed.
+		/// </summary>
+		private void BtnLogout_Click(object sender, RoutedEventArgs e)
+		{
+			DialogResult = true;
+		}
 		private async void OnWindowLoadedNoResume(object sender, RoutedEventArgs e)
 		{
 			try

@@ -15,6 +15,14 @@ namespace Tablero_Comercial.UI.Report8020
 		{
 			InitializeComponent();
 		}
+		/// <summary>
+		/// Shows the 80/20 rows of the report's grid, owned by the given window.
+		/// </summary>
+		internal Report8020View(Window owner, IBaseReportExport report) : this()
+		{
+			this.TryToAssignOwner(owner);
+			DataContext = new Report8020ViewModel(report);
+		}
 		public void CloseCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			DialogResult = false;

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Tablero_Comercial.Domain.Utilities;
+using Tablero_Comercial.Domain.ViewModelsBase;
 
 namespace Tablero_Comercial.UI.Analysis.CustomerABC {
     public partial class CustomerABCView {
@@ -29,6 +30,16 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC {
             // The null-conditional call skips the move when OriginalSource is not a ComboBox.
             if (e.Key == Key.Return) {
                 (e.OriginalSource as ComboBox)?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+            }
+        }
+        /// <summary>
+        /// Passes the chosen representation to SelChangeCommand, which re-sorts the calculated
+        /// rows by it; the command refuses while there are no rows or a process runs.
+        /// </summary>
+        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            object item = ((ComboBox) sender).SelectedItem;
+            if (DataContext is ABCReportsViewModelBase vm && vm.SelChangeCommand?.CanExecute(item) == true) {
+                vm.SelChangeCommand.Execute(item);
             }
         }
     }

@@ -499,4 +499,28 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
             }
         }
     }
+
+    /// <summary>
+    /// Lógica de interacción para CustomerAnalysisGroupAssistanceDialogView.xaml: modal assistant
+    /// that analyses and saves the payment behaviour of the customers listed in the general
+    /// customer analysis.
+    /// </summary>
+    public partial class CustomerAnalysisGroupAssistanceDialogView : Window
+    {
+        internal CustomerAnalysisGroupAssistanceDialogView(Window owner, List<Entities.Domain.CustomerAnalysis> customerList)
+        {
+            this.TryToAssignOwner(owner);
+            InitializeComponent();
+            DataContext = new CustomerAnalysisGroupAssistanceDialogViewModel(customerList, this);
+        }
+
+        /// <summary>
+        /// A new sale type reloads the concepts offered by the concept dialog.
+        /// </summary>
+        private void ComboBoxTypeConcept_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is CustomerAnalysisGroupAssistanceDialogViewModel vm && vm.SelectChangedCommand.CanExecute(null))
+                vm.SelectChangedCommand.Execute(null);
+        }
+    }
 }

@@ -14,6 +14,17 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit
     /// </summary>
     public partial class CustomerCreditAnalysisView : Window
     {
+        /// <summary>
+        /// Credit analysis of one customer at the cut date, opened from a bar of the debtor
+        /// customers chart: limit, days and balance, the summary, the documents with balance and
+        /// the paged history of its documents.
+        /// </summary>
+        public CustomerCreditAnalysisView(Window owner, int idCustomer, DateTime cutDate)
+        {
+            this.TryToAssignOwner(owner);
+            InitializeComponent();
+            DataContext = new CustomerCreditAnalysisViewModel(idCustomer, cutDate);
+        }
     }
 
 

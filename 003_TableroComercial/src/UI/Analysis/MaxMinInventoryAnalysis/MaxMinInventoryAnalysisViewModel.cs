@@ -629,7 +629,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                 {
                     _isThrowEx = true;
                     MessageBox.Show(ex.Message + "\nVuelva a Calcular Reporte", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteCalculateCommand" + "\tErrorMessage:" + ex.Message);
+                    Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteCalculateCommand" + "\tErrorMessage:" + ex.Message);
                 }
             }
             finally
@@ -741,7 +741,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                 if (!(ex is TaskCanceledException))
                 {
                     MessageBox.Show(ex.Message + "\nVuelva a Exportar Reporte", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteExportCommand" + "\tErrorMessage:" + ex.Message);
+                    Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteExportCommand" + "\tErrorMessage:" + ex.Message);
                 }
             }
             finally
@@ -993,7 +993,7 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + "\nVuelva a Aplicar Valores", "Se ha producido una excepción", MessageBoxButton.OK, MessageBoxImage.Error);
-                Properties.Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteAplicationValuesCommand" + "\tErrorMessage:" + ex.Message);
+                Configuracion.GuardarError("TrowIn: " + GetType().Name + ".ExecuteAplicationValuesCommand" + "\tErrorMessage:" + ex.Message);
             }
             finally
             {

@@ -90,6 +90,18 @@ namespace Tablero_Comercial.UI.AuxiliarContentDialogs.ContentConcept
                 OnPropertyChanged("PluralEntityName");
             }
         }
+
+        /// <summary>
+        /// The current choice as one item for report headers: the selected names joined with
+        /// commas, or "Todos los ..." when nothing is selected, because an empty selection filters
+        /// nothing.
+        /// </summary>
+        public SelectItem SelectFilter => new SelectItem
+        {
+            Description = SelectList?.Any() == true
+                ? string.Join(", ", SelectList.Select(x => x.Name))
+                : $"Todos los {PluralEntityName?.ToLower()}"
+        };
         #endregion
 
         #region constructors

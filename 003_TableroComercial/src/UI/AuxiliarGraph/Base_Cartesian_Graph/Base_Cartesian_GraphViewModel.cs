@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Input;
 using Tablero_Comercial.UI.AuxiliarGraph.OthersComponents;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
-using System.Printing;
 using System.Linq;
 using System.Windows.Threading;
 

@@ -83,5 +83,15 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
             (sender as TextBox).SelectionLength = 0;
             (sender as TextBox).SelectionStart = (sender as TextBox).Text?.Length ?? 0; //Si está presente, selecciona el texto
         }
+
+        /// <summary>
+        /// Hands every text change to the view model's search; the view model ignores the changes
+        /// that its own selections cause.
+        /// </summary>
+        private void TbElementInitial_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (DataContext is SearchAproximationViewModel vm && vm.TextChangedCommand.CanExecute(sender))
+                vm.TextChangedCommand.Execute(sender);
+        }
     }
 }

@@ -232,14 +232,14 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
         /// Default Builder for Instance's Parameters
         /// </summary>
         /// <param name="searchRepository">Repository's Instance for use</param>
-        public SearchAproximationViewModel(ISearchRepository searchRepository, Func<Search, bool>? AnyConditionToApplicate = null, params object[] parametersData)
+        public SearchAproximationViewModel(ISearchRepository searchRepository, Func<Search, bool>? AnyConditionToApplicate = null, params object[] data)
             : this()
         {
             this.AnyConditionToApplicate = AnyConditionToApplicate;
             SearchRepository = searchRepository;
             // This assignment comes last because the ParametersData setter immediately uses
             // SearchRepository and ParametersData.
-            ParametersData = parametersData;
+            ParametersData = data;
 
         }
 

@@ -104,6 +104,18 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators
             }
         }
 
+        /// <summary>
+        /// A presentation change that Presentation_SelectionChanged did not veto bubbles up to the
+        /// panel of the three presentation combo boxes and recalculates the charts with it.
+        /// </summary>
+        private void PresentationPanel_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (this.DataContext is SalesIndicatorsViewModel model && model.SelectChangedCommand.CanExecute(null))
+            {
+                model.SelectChangedCommand.Execute(null);
+            }
+        }
+
         private void CardUtility_TargetUpdated(object sender, DataTransferEventArgs e)
         {
             if (e.Property.Name.Equals("Visibility"))

@@ -514,7 +514,7 @@ internal class SalesIndicatorsViewModel : ViewModelBase
                 return;
             }
             FileStream FileStreamDestiny = UtilitiesForPdf.GetFileStreamCreateBy(nameForPdf);
-            UseExportPdfChartsWithTable ExportPDF = new(FileStreamDestiny, UtilitiesForPdf.GetNewDocument(null,Orientation: OrientationReport));
+            UseExportPdfChartsWithTable ExportPDF = new(FileStreamDestiny, UtilitiesForPdf.GetNewDocument(null,orientation: OrientationReport));
 
             ExportPdf_PdfPageEventHelperWithHeader PageEventHelper = new()
             {

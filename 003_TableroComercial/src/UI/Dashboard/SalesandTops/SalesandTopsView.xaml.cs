@@ -18,6 +18,16 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the command that the changed combo box carries in its Tag, with the combo box as
+        /// the parameter, when the view model allows it.
+        /// </summary>
+        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (sender is ComboBox comboBox && comboBox.Tag is System.Windows.Input.ICommand command && command.CanExecute(comboBox))
+                command.Execute(comboBox);
+        }
     }
 
     internal class ItemComboEnum

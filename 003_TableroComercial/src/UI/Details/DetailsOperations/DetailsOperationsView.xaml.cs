@@ -1,4 +1,7 @@
 using System.Windows;
+using Tablero_Comercial.Core;
+using Tablero_Comercial.Domain.ViewModelsBase;
+using Tablero_Comercial.Entities.Domain;
 
 namespace Tablero_Comercial.UI.Details.DetailsOperations
 {
@@ -15,6 +18,16 @@ namespace Tablero_Comercial.UI.Details.DetailsOperations
     public DetailsOperationsView()
     {
       InitializeComponent();
+    }
+
+    /// <summary>
+    /// Operations of the agent or customer whose id the filter carries in IdAgentCustumer; the
+    /// view model loads both tabs for the filter dates.
+    /// </summary>
+    internal DetailsOperationsView(Window owner, bool Permission_Excel, FilterReport Filter, ByWay Dock) : this()
+    {
+      this.TryToAssignOwner(owner);
+      DataContext = new DetailsOperationsViewModel(this, Permission_Excel, Filter, Dock);
     }
 
     #endregion

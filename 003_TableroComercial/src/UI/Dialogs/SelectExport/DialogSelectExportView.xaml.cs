@@ -56,6 +56,16 @@ namespace Tablero_Comercial.UI.Dialogs.SelectExport
             // Escape and Close always end with a false DialogResult.
             DialogResult = false;
         }
+
+        /// <summary>
+        /// Hands each change of export to the view model, which clears the classifier tick and
+        /// shows or hides its checkbox for the new export.
+        /// </summary>
+        private void ComboBoxExport_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (DataContext is DialogSelectExportViewModel vm && vm.SelectChangedCommand?.CanExecute(null) == true)
+                vm.SelectChangedCommand.Execute(null);
+        }
     }
 
     internal class OrientationPar

@@ -15,9 +15,9 @@ namespace Tablero_Comercial.UI.Dialogs.SelectOrientation
         /// </summary>
         internal Orientation OrientationResponse { get; set; }
 
-        public SelectOrientationView(Window pOwner)
+        public SelectOrientationView(Window owner)
         {
-            this.TryToAssignOwner(pOwner);
+            this.TryToAssignOwner(owner);
             // Set before InitializeComponent so the ComboBox binds to a collection already filled.
             DataContext = new SelectOrientationViewModel();
             InitializeComponent();

@@ -55,10 +55,10 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             // The merged title rows span from column A to the last header column.
             var lastIndex = GetColumnName(headers.Length);
 
-            Excel["A1", "B1"].Merge();
+            Excel.Range["A1", "B1"].Merge();
             Excel.Cells[1, 1] = "Reporte Cobranza de Periodo";
             Excel.Cells[1, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
-            Excel["A1", "B1"].Font.Bold = true;
+            Excel.Range["A1", "B1"].Font.Bold = true;
 
             // Today's date goes in row 1, in the column of the last header.
             Excel.Cells[currentLine, headers.Length] = DateTime.Now.ToString("yyyy/MM/dd");
@@ -67,13 +67,13 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
 
             currentLine++;
 
-            Excel["A2", $"{lastIndex}{currentLine}"].Merge();
+            Excel.Range["A2", $"{lastIndex}{currentLine}"].Merge();
             Excel.Cells[currentLine, 1] = "Tablero Comercial";
             Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
-            Excel["A2", $"{lastIndex}{currentLine}"].Font.Bold = true;
+            Excel.Range["A2", $"{lastIndex}{currentLine}"].Font.Bold = true;
 
             currentLine++;
-            Excel["A3", $"{lastIndex}{currentLine}"].Merge();
+            Excel.Range["A3", $"{lastIndex}{currentLine}"].Merge();
             Excel.Cells[currentLine, 1] = title;
             Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
 
@@ -83,7 +83,7 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             // the blank spacer and the header moves up one row.
             if (!string.IsNullOrEmpty(dateRange))
             {
-                Excel["A4", $"{lastIndex}{currentLine}"].Merge();
+                Excel.Range["A4", $"{lastIndex}{currentLine}"].Merge();
                 Excel.Cells[currentLine, 1] = dateRange;
                 Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
                 currentLine++;
@@ -95,7 +95,7 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             var firstCell = ExcelRange(currentLine, 1);
             var finalCell = ExcelRange(currentLine, headers.Length);
 
-            ElExcel.Range header1 = Excel[firstCell, finalCell];
+            ElExcel.Range header1 = Excel.Range[firstCell, finalCell];
 
             // The array fills the row from left to right, one header per cell, matching the range
             // width of headers.Length.
@@ -103,7 +103,7 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             header1.Interior.Color = ElExcel.XlRgbColor.rgbGreen;
             header1.Font.Color = ElExcel.XlRgbColor.rgbWhite;
 
-            Excel[$"A{currentLine}", $"{lastIndex}{currentLine}"].Borders.LineStyle = ElExcel.XlLineStyle.xlContinuous;
+            Excel.Range[$"A{currentLine}", $"{lastIndex}{currentLine}"].Borders.LineStyle = ElExcel.XlLineStyle.xlContinuous;
 
             // Freezing at the header row keeps the title block and headers visible while
             // scrolling. It uses the active window, so it applies to the sheet currently shown.
@@ -129,10 +129,10 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
 
             var lastIndex = GetColumnName(headers.Length);
 
-            Excel["A1", "B1"].Merge();
+            Excel.Range["A1", "B1"].Merge();
             Excel.Cells[1, 1] = "Reporte Cobranza de Periodo Anteriores ";
             Excel.Cells[1, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
-            Excel["A1", "B1"].Font.Bold = true;
+            Excel.Range["A1", "B1"].Font.Bold = true;
 
             Excel.Cells[currentLine, headers.Length] = DateTime.Now.ToString("yyyy/MM/dd");
             Excel.Cells[currentLine, headers.Length].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
@@ -140,13 +140,13 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
 
             currentLine++;
 
-            Excel["A2", $"{lastIndex}{currentLine}"].Merge();
+            Excel.Range["A2", $"{lastIndex}{currentLine}"].Merge();
             Excel.Cells[currentLine, 1] = "Tablero Comercial";
             Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
-            Excel["A2", $"{lastIndex}{currentLine}"].Font.Bold = true;
+            Excel.Range["A2", $"{lastIndex}{currentLine}"].Font.Bold = true;
 
             currentLine++;
-            Excel["A3", $"{lastIndex}{currentLine}"].Merge();
+            Excel.Range["A3", $"{lastIndex}{currentLine}"].Merge();
             Excel.Cells[currentLine, 1] = title;
             Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
 
@@ -154,7 +154,7 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
 
             if (!string.IsNullOrEmpty(dateRange))
             {
-                Excel["A4", $"{lastIndex}{currentLine}"].Merge();
+                Excel.Range["A4", $"{lastIndex}{currentLine}"].Merge();
                 Excel.Cells[currentLine, 1] = dateRange;
                 Excel.Cells[currentLine, 1].HorizontalAlignment = ElExcel.XlHAlign.xlHAlignCenter;
                 currentLine++;
@@ -165,13 +165,13 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             var firstCell = ExcelRange(currentLine, 1);
             var finalCell = ExcelRange(currentLine, headers.Length);
 
-            ElExcel.Range header1 = Excel[firstCell, finalCell];
+            ElExcel.Range header1 = Excel.Range[firstCell, finalCell];
 
             header1.Value = headers;
             header1.Interior.Color = ElExcel.XlRgbColor.rgbGreen;
             header1.Font.Color = ElExcel.XlRgbColor.rgbWhite;
 
-            Excel[$"A{currentLine}", $"{lastIndex}{currentLine}"].Borders.LineStyle = ElExcel.XlLineStyle.xlContinuous;
+            Excel.Range[$"A{currentLine}", $"{lastIndex}{currentLine}"].Borders.LineStyle = ElExcel.XlLineStyle.xlContinuous;
 
             Excel.ActiveWindow.SplitRow = currentLine;
             Excel.ActiveWindow.FreezePanes = true;

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain.Utilities;
+using Tablero_Comercial.Entities.Domain.Filter;
 
 namespace Tablero_Comercial.UI.Documents.CollectionStatus
 {
@@ -20,6 +22,17 @@ namespace Tablero_Comercial.UI.Documents.CollectionStatus
         {
            "GlobalInterest"
         };
+
+        /// <summary>
+        /// Documents of one segment of the collection-status chart (the due dates of the filter);
+        /// they are exported to Excel only when permission_Excel is set.
+        /// </summary>
+        internal CollectionStatusView(Window owner, FilterCollectionIndicator filter, bool permission_Excel)
+        {
+            this.TryToAssignOwner(owner);
+            InitializeComponent();
+            DataContext = new CollectionStatusViewModel(filter, permission_Excel);
+        }
 
         /// <summary>
         /// Resizes on every binding update of the grid; the sender cast assumes the handler is

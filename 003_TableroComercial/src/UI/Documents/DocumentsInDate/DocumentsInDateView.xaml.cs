@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain.Utilities;
+using Tablero_Comercial.Entities.Domain;
 
 namespace Tablero_Comercial.UI.Documents.DocumentsInDate
 {
@@ -26,6 +28,16 @@ namespace Tablero_Comercial.UI.Documents.DocumentsInDate
             // columns are hidden by permission.
             GlobalActionsForEvents.Hidden_ColunmDGV_ByPermission(Dgv, new List<string> {"AmountCost", "Utility", "Margin"});
 
+        }
+
+        /// <summary>
+        /// Documents of a day or month of the sales/cost/utility chart; the rows
+        /// are exported to Excel only when permission_Excel is set.
+        /// </summary>
+        internal DocumentsInDateView(Window owner, bool permission_Excel, FilterReport filter) : this()
+        {
+            this.TryToAssignOwner(owner);
+            DataContext = new DocumentsViewModel(filter, permission_Excel);
         }
 
         /*QUALIFY THE COLUMNS OF THE DATAGRID TO APPLY THE RELATIVE WIDTH */

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain.Utilities;
+using Tablero_Comercial.Entities.Domain;
 
 namespace Tablero_Comercial.UI.Documents.DocumentsOfProduct
 {
@@ -23,6 +25,16 @@ namespace Tablero_Comercial.UI.Documents.DocumentsOfProduct
                 "Utility",
                 "Margin"
             });
+        }
+
+        /// <summary>
+        /// Documents of one product of the top-products chart or of the profit per product grid;
+        /// the rows are exported to Excel only when permission_Excel is set.
+        /// </summary>
+        internal DocumentsOfProductView(Window owner, bool permission_Excel, FilterReport filter) : this()
+        {
+            this.TryToAssignOwner(owner);
+            DataContext = new DocumentsViewModel(filter, permission_Excel);
         }
 
         private void Dgv_OnTargetUpdated(object sender, DataTransferEventArgs e)

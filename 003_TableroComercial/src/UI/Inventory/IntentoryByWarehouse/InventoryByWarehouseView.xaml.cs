@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Utilities;
 
@@ -22,6 +23,22 @@ namespace Tablero_Comercial.UI.Inventory.IntentoryByWarehouse
             this.DataContext = new InventoryByWarehouseViewModel(this);
             
             InitializeComponent();
+        }
+
+        public InventoryByWarehouseView(Window pOwner) : this()
+        {
+            this.TryToAssignOwner(pOwner);
+        }
+
+        /// <summary>
+        /// Opens the window again over the view model of an earlier one, keeping its choices.
+        /// </summary>
+        internal InventoryByWarehouseView(Window pOwner, InventoryByWarehouseViewModel pVM)
+        {
+            this.TryToAssignOwner(pOwner);
+            pVM.WinTeam = this;
+            InitializeComponent();
+            DataContext = pVM;
         }
         
         private void DatePicker_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Entities;
-using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 
 namespace Tablero_Comercial.UI.Inventory.InventoryReport

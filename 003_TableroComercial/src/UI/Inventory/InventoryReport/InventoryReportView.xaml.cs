@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.CustomControls;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Entities.Domain;
@@ -31,6 +32,22 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
         {
             InitializeComponent();
             DataContext = new InventoryReportViewModel(this);
+        }
+
+        public InventoryReportView(Window pOwner) : this()
+        {
+            this.TryToAssignOwner(pOwner);
+        }
+
+        /// <summary>
+        /// Opens the window again over the view model of an earlier one, keeping its choices.
+        /// </summary>
+        internal InventoryReportView(Window pOwner, InventoryReportViewModel pVM)
+        {
+            this.TryToAssignOwner(pOwner);
+            pVM.WinTeam = this;
+            InitializeComponent();
+            DataContext = pVM;
         }
 
         #region Evento para el teclado 

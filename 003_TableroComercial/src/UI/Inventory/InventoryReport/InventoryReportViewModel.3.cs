@@ -21,7 +21,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             /// sheets near the 1,000,000-row limit; groups with no qualifying entrance row are
             /// skipped entirely.
             /// </summary>
-            private async Task OpenTheBook(List<ProductInventory> GroupEntity)
+            internal async Task OpenTheBook(List<ProductInventory> GroupEntity)
             {
                 // Needs at least one worksheet already in WSpList, since the last one is read as
                 // the current sheet.

@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Domain.Utilities;

@@ -209,12 +209,13 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
         internal async Task GenerateReportGlobalAsync(List<ProductInventory> ListProductInventory, int RowInitialValues, bool IsChecked_ProductState_All, bool IsChecked_ProductState_ActiveProduct, bool IsChecked_ProductState_InactiveProduct, ProductPrint ProductPrintItem)
         {
             //Se declara la lista de worksheets
-            var WSpList = new List<WorksheetProperties>();
+            WSpList = new List<WorksheetProperties>();
+            this.ListProductInventory = ListProductInventory;
 
             // These starting values are replaced once the header list is built. Both end up as
             // 1-based column numbers of the two "Inventario Inicial" headers.
-            var columnInvIniUnit = 4;
-            var columnInvIniImport = 8;
+            columnInvIniUnit = 4;
+            columnInvIniImport = 8;
 
             // GetWorkSheetParams writes the full header block to worksheet 1. The block further
             // down writes the same headers to that same sheet again.

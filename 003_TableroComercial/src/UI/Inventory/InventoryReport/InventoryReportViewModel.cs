@@ -49,7 +49,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
         }
 
         ProductPrint _ProductPrintItem = new ProductPrint { ModePrintProduct = ModePrintProduct.All, Description = "Todos" };
-        public ProductPrint ProductPrintItem
+        public override ProductPrint ProductPrintItem
         {
             get => _ProductPrintItem; set
             {
@@ -264,6 +264,10 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
 
         private async Task GenerateExcel(string path, bool IsChecked_InventoryType_Global, bool IsChecked_ProductState_All, bool IsChecked_ProductState_ActiveProduct, bool IsChecked_ProductState_InactiveProduct, bool IsChecked_InventoryType_Store, ProductPrint ProductPrintItem)
         {
+            // The workbook the report methods write into.
+            app = new Microsoft.Office.Interop.Excel.Application();
+            wb = app.Workbooks.Add(Type.Missing);
+
             List<ProductInventory> ListProductInventory = new List<ProductInventory>();
             FilterReport Filter = new FilterReport
             {
@@ -340,6 +344,12 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             int columnInvIniUnit = HeaderReportRowList.IndexOf(HeaderReportRowList.Single(X => X.AliasName == nameof(WSProdInvStoreAux.InitialStock))) + 1;
             int columnInvIniImport = HeaderReportRowList.IndexOf(HeaderReportRowList.Single(X => X.AliasName == nameof(WSProdInvStoreAux.InitialImport))) + 1;
 
+            // The first sheet gets the headers of the report and is the template every product
+            // sheet is copied from; only products with a warehouse row that the print mode keeps
+            // get a sheet.
+            this.RowInitialValues = RowInitialValues;
+            WorksheetProperties WSpTemplate = await wsConfigHeaderAsync(new WorksheetProperties(), wb.Worksheets[1]);
+            HashSet<string> PrintableProducts = ListProductInventory.Where(x => x.TypeMovement == 1 && Filtro(x)).Select(x => x.LargeCode).ToHashSet();
 
             List<WorksheetProperties> WSpList = new List<WorksheetProperties>();
 
@@ -369,6 +379,10 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                 }
 
 
+                // One sheet per product.
+                if (!PrintableProducts.Contains(item.LargeCode) || WSpList.Exists(x => x.CurrentCodeProduct == item.LargeCode))
+                { continue; }
+
                 string nameWorksheet = item.LargeCode;
                 int n2 = 1;
                 // The name is checked only against sheets planned so far in WSpList, not against
@@ -385,16 +399,21 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     WorksheetName = nameWorksheet,
                     Columns = HeaderReportRowList.Count,
                     RowInitialValues = RowInitialValues,
+                    RowIteration = RowInitialValues,
+                    ColumnLote = WSpTemplate.ColumnLote,
+                    ColumnSeries = WSpTemplate.ColumnSeries,
+                    ColumnPetition = WSpTemplate.ColumnPetition,
+                    ColumnExchangeRate = WSpTemplate.ColumnExchangeRate,
                     CurrentCodeProduct = item.LargeCode,
-                    CoordinatesCharact = new Dictionary<string, int>(),
-                    CoordinatesLote = new Dictionary<string, int>()
+                    CoordinatesCharact = new List<(int Row, int Column)>(),
+                    CoordinatesLote = new List<(int Row, int Column)>()
                 };
 
 
-                // Lot coordinates map each abbreviated header name to its one-based column; those
-                // without coordinates are left out.
-                HeaderReportRowList.Where(x => x is WSInvStoreLoteAux y && y.Coordinates.Length > 0).ToList().ForEach(x => wsp.CoordinatesLote.Add(x.AliasName?.Abbreviate(), x is WSInvStoreLoteAux y ? HeaderReportRowList.IndexOf(y) + 1 : -1));
-                HeaderReportRowList.Where(x => x is WSInvStoreSerieAux y && y.Visible == true).ToList().ForEach(x => wsp.CoordinatesCharact.Add(x.AliasName?.Abbreviate(), HeaderReportRowList.IndexOf(x) + 1));
+                // Lot coordinates are the header cells (title row, one-based column) of the lot
+                // and customs columns; those without coordinates are left out.
+                HeaderReportRowList.Where(x => x is WSInvStoreLoteAux y && y.Coordinates.Length > 0).ToList().ForEach(x => wsp.CoordinatesLote.Add((RowInitialValues - 1, HeaderReportRowList.IndexOf(x) + 1)));
+                HeaderReportRowList.Where(x => x is WSInvStoreSerieAux y && y.Visible == true).ToList().ForEach(x => wsp.CoordinatesCharact.Add((RowInitialValues - 1, HeaderReportRowList.IndexOf(x) + 1)));
 
                 WSpList.Add(wsp);
 
@@ -407,10 +426,10 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             //Ruta para copiar las hojas
             foreach (WorksheetProperties WSp in WSpList)
             {
-                // Each new sheet is a copy of the current last sheet, appended after it, so every
+                // Each new sheet is a copy of the first sheet, appended after the last one, so every
                 // product sheet inherits the template's headers and layout; the copy must finish
                 // before the next step takes the last sheet as the new one.
-                await Task.Run(async () => { wb.Worksheets.Copy(Missing.Value, wb.Worksheets[wb.Worksheets.Count]); }, CancelTokenGlobal.Token);
+                await Task.Run(async () => { wb.Worksheets[1].Copy(Missing.Value, wb.Worksheets[wb.Worksheets.Count]); }, CancelTokenGlobal.Token);
 
                 await Task.Run(async () =>
                 {
@@ -424,6 +443,11 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             #endregion
 
             await InsertColumnsXSelection(WSpList, ListProductInventory);
+
+            // Each product sheet gets its product: title, warehouse rows, lots, characteristics
+            // and the product total.
+            foreach (var WSp in WSpList)
+            { await new InventoryWorkbookBuilder(this, WSp).OpenTheBook(ListProductInventory.Where(x => x.LargeCode == WSp.CurrentCodeProduct).ToList()); }
 
             Stopwatch stopwatch;
 
@@ -571,220 +595,6 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                         (WSp.Worksheet.Range[$"{CellRemoveColumnA}{WSp.RowInitialValues - 1}:{CellRemoveColumnB}{WSp.RowIteration + 1}", Missing.Value]).Delete(Missing.Value);
 
                         // The lot block is two columns, so the indexes to its right drop by two.
-                        WSp.ColumnExchangeRate -= 2;
-                        WSp.ColumnPetition -= 2;
-                        WSp.ColumnSeries -= 2;
-
-                        WSp.ColumnLote = -1;
-                        WSp.Columns -= 2;
-                    }
-                }
-
-            }, CancelTokenGlobal.Token);
-        }
-
-        private async Task GenerateReportGlobalAsync(List<ProductInventory> ListProductInventory, int RowInitialValues, bool IsChecked_ProductState_All, bool IsChecked_ProductState_ActiveProduct, bool IsChecked_ProductState_InactiveProduct, ProductPrint ProductPrintItem)
-        {
-            List<HeaderPropertyBase> HeaderReportRowList = ExcelReportFactory.CreateHeaderPropertyList<WSProdInvGblAux>();
-
-            int columnInitialUnit = HeaderReportRowList.IndexOf(HeaderReportRowList.Single(X => X.AliasName == nameof(WSProdInvGblAux.InitialStock))) + 1;
-            int columnInitialImport = HeaderReportRowList.IndexOf(HeaderReportRowList.Single(X => X.AliasName == nameof(WSProdInvGblAux.InitialImport))) + 1;
-
-            List<WorksheetProperties> WSpList = new List<WorksheetProperties>();
-
-            for (int i = 0; i < ListProductInventory.Count; i++)
-            {
-                ProductInventory item = ListProductInventory[i];
-
-                if (ProductPrintItem.ModePrintProduct != ModePrintProduct.All)
-                {
-                    if (ProductPrintItem.ModePrintProduct == ModePrintProduct.OnlyWithMovements)
-                    {
-                        if (item.TypeMovement == null)
-                        { continue; }
-
-                    }
-                    else if (ProductPrintItem.ModePrintProduct == ModePrintProduct.OnlyWithStock)
-                    {
-                        if (item.Existence <= 0)
-                        { continue; }
-
-                    }
-                    else if (ProductPrintItem.ModePrintProduct == ModePrintProduct.WithMovementsOrStock)
-                    {
-                        if (item.TypeMovement == null && item.Existence <= 0)
-                        { continue; }
-                    }
-                }
-
-                string nameWorksheet = item.LargeCode;
-                int n2 = 1;
-                // This version checks names against sheets already in the workbook, but the
-                // planned sheets are only copied in after this loop, so two equal codes in the
-                // same list both keep the bare code here.
-                while (wb.Worksheets.Cast<Worksheet>().Any(x => x.Name == nameWorksheet))
-                {
-                    nameWorksheet = item.LargeCode + " _dup-" + n2;
-                    n2++;
-                }
-
-
-                WorksheetProperties wsp = new WorksheetProperties
-                {
-                    WorksheetName = nameWorksheet,
-                    Columns = HeaderReportRowList.Count,
-                    RowInitialValues = RowInitialValues,
-                    CurrentCodeProduct = item.LargeCode,
-                    CoordinatesCharact = new Dictionary<string, int>(),
-                    CoordinatesLote = new Dictionary<string, int>()
-                };
-
-                HeaderReportRowList.Where(x => x is WSInvGblLoteAux y && y.Coordinates.Length > 0).ToList().ForEach(x => wsp.CoordinatesLote.Add(x.AliasName?.Abbreviate(), x is WSInvGblLoteAux y ? HeaderReportRowList.IndexOf(y) + 1 : -1));
-                HeaderReportRowList.Where(x => x is WSInvGblSerieAux y && y.Visible == true).ToList().ForEach(x => wsp.CoordinatesCharact.Add(x.AliasName?.Abbreviate(), HeaderReportRowList.IndexOf(x) + 1));
-
-                WSpList.Add(wsp);
-
-                //Reset consecurive series and lotes
-                wsp.SerieSelects = 0;
-                wsp.LoteSelects = 0;
-            }
-
-            #region Copia Hojas
-            //Ruta para copiar las hojas
-            foreach (WorksheetProperties WSp in WSpList)
-            {
-                await Task.Run(async () => { wb.Worksheets.Copy(Missing.Value, wb.Worksheets[wb.Worksheets.Count]); }, CancelTokenGlobal.Token);
-
-                await Task.Run(async () =>
-                {
-                    Worksheet NewWorksheet = wb.Worksheets[wb.Worksheets.Count];
-                    NewWorksheet.Name = WSp.WorksheetName;
-                    WSp.Worksheet = NewWorksheet;
-                }, CancelTokenGlobal.Token);
-            }
-            #endregion
-
-            #region Insertar columnas extras (Caracteriscticas, Series y Lotes) | Optional
-            await InsertColumnsXSelection(WSpList, ListProductInventory);
-            #endregion
-
-            #region InsertDataInWorksheets
-            await Task.Run(() =>
-            {
-                DescriptionLabelProgress = "Proceso 5 / 9 Insertando Datos";
-
-                foreach (var WSp in WSpList)
-                {
-                    object[,] dataTablePropertyArrays = new object[WSp.ListOfArraysRows.Count, WSp.Columns];
-                    for (int z = 0; z < dataTablePropertyArrays.GetLength(0); z++)
-                    {
-                        for (int n = 0; n < WSp.ListOfArraysRows[z].Length && n < WSp.Columns; n++)
-                        { dataTablePropertyArrays[z, n] = WSp.ListOfArraysRows[z][n]; }
-                    }
-
-                    string CellEndColumn = GetExcelColumnName(WSp.Columns);
-                    WSp.Worksheet.Range[$"A{WSp.RowInitialValues}:{CellEndColumn}{WSp.RowInitialValues + dataTablePropertyArrays.GetLength(0) - 1}"].Value = dataTablePropertyArrays;
-                }
-
-            }, CancelTokenGlobal.Token);
-            #endregion
-
-            #region Aplicando Formulas | GridCells Styles | FreezePanes
-
-            await Task.Run(() =>
-            {
-                DescriptionLabelProgress = "Proceso 4 / 9 Aplicando Fórmulas y Estilos Globales";
-
-                foreach (var WSp in WSpList)
-                {
-
-                    if (WSp.ColumnExchangeRate > 0)
-                    {
-                        string CellColumnExchangeRate = GetExcelColumnName(WSp.ColumnExchangeRate);
-                        (WSp.Worksheet.Range[$"{CellColumnExchangeRate}{WSp.RowInitialValues}:{CellColumnExchangeRate}{WSp.RowIteration - 1}", Missing.Value]).NumberFormat = "$#,##0.00_);[Red]($#,##0.00)";
-                    }
-
-                    //Agregando fila para los totales generales
-                    string CellColumnIniGlobalA = GetExcelColumnName(columnInitialUnit - 2);
-                    string CellColumnIniGlobalB = GetExcelColumnName(columnInitialUnit - 1);
-                    var range = WSp.Worksheet.Range[$"{CellColumnIniGlobalA}{WSp.RowIteration + 1}:{CellColumnIniGlobalB}{WSp.RowIteration + 1}", Missing.Value];
-
-                    range.Merge();
-                    range.Value = "Total General";
-
-                    string CellColumnIniGlobalC = GetExcelColumnName(columnInitialUnit);
-                    string CellColumnIniGlobalD = GetExcelColumnName(columnInitialImport + 3);
-                    WSp.Worksheet.Range[$"{CellColumnIniGlobalC}{WSp.RowIteration + 1}:{CellColumnIniGlobalD}{WSp.RowIteration + 1}", Missing.Value].FormulaLocal = $"=SUMAR.SI(${CellColumnIniGlobalB}{WSp.RowInitialValues}:${CellColumnIniGlobalB}{WSp.RowIteration - 1},\"Total\",{CellColumnIniGlobalC}{WSp.RowInitialValues}:{CellColumnIniGlobalC}{WSp.RowIteration - 1})";
-
-                    var rangeApply = WSp.Worksheet.Range[$"{CellColumnIniGlobalA}{WSp.RowIteration + 1}:{CellColumnIniGlobalD}{WSp.RowIteration + 1}", Missing.Value];
-                    rangeApply.Font.Bold = true;
-                    rangeApply.Borders.LineStyle = XlLineStyle.xlContinuous;
-
-                    string CellColumnIniGlobalF = GetExcelColumnName(columnInitialUnit + 3);
-                    (WSp.Worksheet.Range[$"{CellColumnIniGlobalC}{WSp.RowInitialValues}:{CellColumnIniGlobalF}{WSp.RowIteration + 1}", Missing.Value]).NumberFormat = "#,##0.00_);[Red](#,##0.00)";
-
-                    string CellColumnIniGlobalE = GetExcelColumnName(columnInitialImport);
-                    (WSp.Worksheet.Range[$"{CellColumnIniGlobalE}{WSp.RowInitialValues}:{CellColumnIniGlobalD}{WSp.RowIteration + 1}", Missing.Value]).NumberFormat = "$#,##0.00_);[Red]($#,##0.00)";
-
-                    try
-                    {
-                        WSp.Worksheet.Columns.AutoFit();
-                        WSp.Worksheet.Activate();
-                        app.ActiveWindow.SplitRow = 7;
-                        app.ActiveWindow.FreezePanes = true;
-                    }
-                    catch (Exception)
-                    {
-
-                    }
-                }
-
-            }, CancelTokenGlobal.Token);
-            #endregion
-
-            await Task.Run(() =>
-            {
-                DescriptionLabelProgress = "Proceso 6 / 9 Retirando Columnas Innesarias";
-
-                foreach (var WSp in WSpList)
-                {
-                    if (!WSp.RequireSeries)
-                    {
-                        string CellRemoveColumn = GetExcelColumnName(WSp.ColumnExchangeRate + 1);
-
-                        (WSp.Worksheet.Range[$"{CellRemoveColumn}{WSp.RowInitialValues - 1}:{CellRemoveColumn}{WSp.RowIteration + 1}", Missing.Value]).Delete(Missing.Value);
-
-                        WSp.Columns -= 1;
-                    }
-
-                    if (!WSp.RequirePedimentos)
-                    {
-                        string CellRemoveColumnA = GetExcelColumnName(WSp.ColumnPetition);
-                        string CellRemoveColumnB = GetExcelColumnName(WSp.ColumnPetition + 5);
-                        (WSp.Worksheet.Range[$"{CellRemoveColumnA}{WSp.RowInitialValues - 1}:{CellRemoveColumnB}{WSp.RowIteration + 1}", Missing.Value]).Delete(Missing.Value);
-
-                        WSp.ColumnExchangeRate = -1;
-                        WSp.Columns -= 6;
-                    }
-
-                    if (!WSp.RequireSeries)
-                    {
-                        string CellRemoveColumn = GetExcelColumnName(WSp.ColumnSeries);
-                        (WSp.Worksheet.Range[$"{CellRemoveColumn}{WSp.RowInitialValues - 1}:{CellRemoveColumn}{WSp.RowIteration + 1}", Missing.Value]).Delete(Missing.Value);
-
-                        WSp.ColumnExchangeRate -= 1;
-                        WSp.ColumnPetition -= 1;
-
-                        WSp.ColumnSeries = -1;
-                        WSp.Columns -= 1;
-                    }
-
-                    if (!WSp.RequireLotes)
-                    {
-                        string CellRemoveColumnA = GetExcelColumnName(WSp.ColumnLote);
-                        string CellRemoveColumnB = GetExcelColumnName(WSp.ColumnLote + 1);
-                        (WSp.Worksheet.Range[$"{CellRemoveColumnA}{WSp.RowInitialValues - 1}:{CellRemoveColumnB}{WSp.RowIteration + 1}", Missing.Value]).Delete(Missing.Value);
-
                         WSp.ColumnExchangeRate -= 2;
                         WSp.ColumnPetition -= 2;
                         WSp.ColumnSeries -= 2;

@@ -8,6 +8,9 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
         All,
         OnlyWithMovements,
         OnlyWithStock,
-        WithMovementsOrStock
+        WithMovementsOrStock,
+        OnlyEntrances,
+        OnlyExits,
+        IncomeAndStock
     }
 }

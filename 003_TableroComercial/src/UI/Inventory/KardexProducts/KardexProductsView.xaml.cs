@@ -5,6 +5,7 @@
  */
 using System.Windows;
 using System.Windows.Input;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Core.CustomControls;
 using Tablero_Comercial.Domain.Utilities;
 using System.Windows.Controls;
@@ -17,6 +18,26 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
         {
             InitializeComponent();
             DataContext = new KardexProductsViewModel(this);
+        }
+
+        /// <summary>
+        /// Opened from the main menu: the main window owns it and it makes its own view model.
+        /// </summary>
+        public KardexProductsView(Window pOwner) : this()
+        {
+            this.TryToAssignOwner(pOwner);
+        }
+
+        /// <summary>
+        /// Opened again over the view model of the window it replaces, so the options, ranges and
+        /// run chosen there stay; the view model then works with this window.
+        /// </summary>
+        internal KardexProductsView(Window pOwner, KardexProductsViewModel pViewModel)
+        {
+            this.TryToAssignOwner(pOwner);
+            pViewModel.WinTeam = this;
+            InitializeComponent();
+            DataContext = pViewModel;
         }
 
         private void OnWindowLoaded(object sender, RoutedEventArgs e)

@@ -362,6 +362,50 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             RowIteration++;
         }
+
+        /// <summary>
+        /// Document row of a movement whose lines follow below it (characteristics, series or
+        /// customs entries): the movement with its units, its running stock from the row
+        /// RowReferenceFormula and its costs, without traceability columns.
+        /// </summary>
+        internal static void OneRowPreparationOfDocumentKardex(Kardex item, int RowReferenceFormula, ref List<object[]> ListOfArraysRows, ref int RowIteration) => AddKardexRowSimple(item, RowReferenceFormula, ref ListOfArraysRows, ref RowIteration);
+
+        internal static void ArmInitWareHouse(Kardex item, int RowReferenceFormula, ref List<object[]> ListOfArraysRows, ref int RowIteration) => AddKardexRowSimple(item, RowReferenceFormula, ref ListOfArraysRows, ref RowIteration);
+
+        /// <summary>
+        /// Complete row of a movement that has no lines below it, with its lot, series and customs
+        /// columns; RowReferenceFormula is the row holding the previous balance.
+        /// </summary>
+        internal static void OneRowDocumentKardex(Kardex item, int RowReferenceFormula, ref List<object[]> ListOfArraysRows, ref int RowIteration) => AddKardexRowWithTraceability(item, RowReferenceFormula, ref ListOfArraysRows, ref RowIteration);
+
+        internal static void ArmComplete(Kardex item, int RowReferenceFormula, ref List<object[]> ListOfArraysRows, ref int RowIteration) => AddKardexRowWithTraceability(item, RowReferenceFormula, ref ListOfArraysRows, ref RowIteration);
+
+        /// <summary>
+        /// Line of a characteristics movement under its document row: the characteristics and the
+        /// units of that combination on the entry or exit side.
+        /// </summary>
+        internal static void ArmEntrada(Kardex item, ref List<object[]> ListOfArraysRows, ref int RowIteration) => AddCharacteristicsRowLocal(item, ref ListOfArraysRows, ref RowIteration);
+
+        /// <summary>
+        /// Line of a series or customs movement under its document row: the units of this series
+        /// (one) or of this layer on the entry or exit side, and its lot, series and customs data in
+        /// the traceability columns. It takes no part in the running stock, which the document row
+        /// carries.
+        /// </summary>
+        internal static void OneRowKardex(Kardex item, ref List<object[]> ListOfArraysRows, ref int RowIteration)
+        {
+            object units = string.IsNullOrEmpty(item.NumberSerie) ? item.LayerUnits : 1;
+            bool hasLot = !string.IsNullOrEmpty(item.LotNumber) && item.LotNumber != "0";
+            bool hasPetition = !string.IsNullOrEmpty(item.Petition) && item.Petition != "0";
+
+            ListOfArraysRows.Add(new object[] { "", "", "", "", "",
+                item.AffectsStocks == 1 ? units : "", item.AffectsStocks == 2 ? units : "", "", "", "", "", "",
+                hasLot ? item.LotNumber : "", hasLot ? string.Format("=DATE({0:yyyy,MM,dd})", item.ExpirationDate) : "",
+                UtilitiesForExcel.NormaliceTextCodesForExcel(item.NumberSerie),
+                hasPetition ? item.Petition : "", hasPetition ? string.Format("=DATE({0:yyyy,MM,dd})", item.PetitionDate) : "",
+                hasPetition ? item.CustumsNumber : (object)"", hasPetition ? item.Customs : "", hasPetition ? item.KeySat : "", hasPetition ? item.ExchangeRate : (object)"" });
+            RowIteration++;
+        }
         #endregion
     }
 }

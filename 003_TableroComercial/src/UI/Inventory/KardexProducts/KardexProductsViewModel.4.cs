@@ -16,6 +16,33 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
     partial class KardexProductsViewModel : ProductViewModelBase
     {
+        #region Estado de los estilos
+        /// <summary>
+        /// Progress of the styling phase running: ranges styled so far, their running counts and
+        /// the ranges of the phase on every sheet.
+        /// </summary>
+        int CountStyle;
+        ConcurrentBag<int> progress = new ConcurrentBag<int>();
+        int totalStyles;
+
+        /// <summary>
+        /// One lock per styling phase, so its parallel workers show their errors one at a time.
+        /// </summary>
+        object lockErrorSaveTitleEntity = new object(), lockErrorSaveRowInitialInv = new object(), lockErrorSaveDataEntity = new object(), lockErrorSaveImportsTotEntity = new object(), lockErrorSaveCharact = new object();
+
+        /// <summary>
+        /// Shows a message on the UI thread, from whatever thread the styling runs on.
+        /// </summary>
+        void DisplayMessage(string message, string caption, MessageBoxImage icon) =>
+            Application.Current.Dispatcher.Invoke(() => MessageBox.Show(message, caption, MessageBoxButton.OK, icon));
+
+        /// <summary>
+        /// Writes the kardex block of one product (its rows, all with the same IdProducto) on the
+        /// last sheet of WSpList.
+        /// </summary>
+        Task ProductList(List<Kardex> GroupEntity) => ListKardexGroupEntitiesProductsGlobal(GroupEntity);
+        #endregion
+
         #region Método que procesa la información que exportará en el reporte
         private async Task ProcessData()
         {
@@ -129,8 +156,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                             // Blocks are sorted by row count, largest first, and ties by the
                             // higher start row. Each block is styled on a pool thread against the
                             // same worksheet.
-                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesTitleEntity.OrderByDescending(OrBy => OrBy.end - OrBy.start + 1)
-                                .ThenByDescending(ThBy => ThBy.start)), options, (item) =>
+                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesTitleEntity.OrderByDescending(OrBy => OrBy.Item2 - OrBy.Item1 + 1)
+                                .ThenByDescending(ThBy => ThBy.Item1)), options, (item) =>
                             {
                                 try
                                 {
@@ -288,8 +315,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                             // column.
                             string ColMax = GetExcelColumnName(WSpItem.Columns);
 
-                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesDataEntity.OrderByDescending(OrBy => OrBy.end - OrBy.start + 1)
-                                .ThenByDescending(ThBy => ThBy.start)), options, (item) =>
+                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesDataEntity.OrderByDescending(OrBy => OrBy.Item2 - OrBy.Item1 + 1)
+                                .ThenByDescending(ThBy => ThBy.Item1)), options, (item) =>
                             {
                                 try
                                 {
@@ -360,8 +387,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                             string ColLeft2 = GetExcelColumnName(columnInImports);
                             string ColRight2 = GetExcelColumnName(columnInImports + 2);
 
-                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesImportsTotEntity.OrderByDescending(OrBy => OrBy.end - OrBy.start + 1)
-                                .ThenByDescending(ThBy => ThBy.start)), options, (item) =>
+                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesImportsTotEntity.OrderByDescending(OrBy => OrBy.Item2 - OrBy.Item1 + 1)
+                                .ThenByDescending(ThBy => ThBy.Item1)), options, (item) =>
                             {
                                 try
                                 {
@@ -439,8 +466,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                             string ColIzq = GetExcelColumnName(columnInUnits - 1);
                             string ColRight = GetExcelColumnName(columnInUnits + 2);
 
-                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesCharact.OrderByDescending(OrBy => OrBy.end - OrBy.start + 1)
-                                .ThenByDescending(ThBy => ThBy.start)), options, (item) =>
+                            Parallel.ForEach(new ConcurrentBag<(int start, int end)>(WSpItem.CoordinatesCharact.OrderByDescending(OrBy => OrBy.Item2 - OrBy.Item1 + 1)
+                                .ThenByDescending(ThBy => ThBy.Item1)), options, (item) =>
                             {
                                 try
                                 {

@@ -19,6 +19,17 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts;
 
 internal partial class KardexProductsViewModel : ProductViewModelBase
 {
+    /// <summary>
+    /// Palette of the highlighted returns: light fills on a light workbook, dark fills otherwise.
+    /// </summary>
+    public bool LightTheme { get; set; } = true;
+
+    /// <summary>
+    /// Writes the summary block of one product (its rows, all with the same IdProducto), one
+    /// section per warehouse, on the last sheet of WSpList.
+    /// </summary>
+    private Task SaveDataOfDataSource(List<Kardex> GroupEntity) => PrintSummaryAsync(GroupEntity);
+
     private async Task ProcessKardex()
     {
         // The stopwatch is created again on the dispatcher thread. From then on it is started,
@@ -110,7 +121,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                 // RowIteration + 1 (the grand total row), so header, data and total all shift left
                 // together. For example, with ColumnPetition 10 the 6 columns J through O are
                 // removed.
-                wSp.Worksheet[colExchange + (wSp.RowInitialValues - 1) + $":{colEnd}" + (wSp.RowIteration + 1)]
+                wSp.Worksheet.Range[colExchange + (wSp.RowInitialValues - 1) + $":{colEnd}" + (wSp.RowIteration + 1)]
                     .Delete();
 
                 // -1 marks the exchange rate column as gone. SaveFormat only formats it when the
@@ -125,7 +136,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
             {
                 var col = GetExcelColumnName(wSp.ColumnSeries);
 
-                wSp.Worksheet[col + (wSp.RowInitialValues - 1) + $":{col}" + (wSp.RowIteration + 1)]
+                wSp.Worksheet.Range[col + (wSp.RowInitialValues - 1) + $":{col}" + (wSp.RowIteration + 1)]
                     .Delete();
                     
                 // Deleting one column moves every later column one to the left. The exchange rate
@@ -144,7 +155,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
                 // The lot data takes two side-by-side columns, ColumnLote and ColumnLote + 1, and
                 // both are deleted for the same rows.
-                wSp.Worksheet[
+                wSp.Worksheet.Range[
                         $"{col}" + (wSp.RowInitialValues - 1) + $":{colEnd}" + (wSp.RowIteration + 1)].Delete();
 
                 // The exchange rate, petition and series columns lie to the right of the lots, so
@@ -180,7 +191,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     // Only the data rows get the exchange rate format, from RowInitialValues to
                     // RowIteration - 1. RowIteration itself is not included, and the grand total
                     // is at RowIteration + 1.
-                    var r = wSp.Worksheet[
+                    var r = wSp.Worksheet.Range[
                         $"{col}" + (wSp.RowInitialValues) + $":{col}" + (wSp.RowIteration - 1), Type.Missing];
 
                     if (r != null) r.NumberFormat = "$#,##0.00_);[Red]($#,##0.00)";
@@ -190,7 +201,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
             // Unimos el nombre con respecto a la etiqueta principal
             if (!CancelTokenGlobal.Token.IsCancellationRequested)
             {
-                var r = wSp.Worksheet[
+                var r = wSp.Worksheet.Range[
                     $"{colType}" + (wSp.RowIteration + 1) + $":{colInTotal}" + (wSp.RowIteration + 1),
                     Type.Missing];
 
@@ -209,7 +220,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
             if (!CancelTokenGlobal.Token.IsCancellationRequested)
             {
-                var rColumnUnits = wSp.Worksheet[
+                var rColumnUnits = wSp.Worksheet.Range[
                     $"{colTotal}" + (wSp.RowIteration + 1) + $":{colSecondTotal}" + (wSp.RowIteration + 1)];
 
                 // One formula goes into three cells, from colTotal to colTotal + 2. The label
@@ -228,7 +239,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
             if (!CancelTokenGlobal.Token.IsCancellationRequested)
             {
-                var rColumnUnits = wSp.Worksheet[
+                var rColumnUnits = wSp.Worksheet.Range[
                     $"{colImports}" + (wSp.RowIteration + 1) + $":{colSecondImports}" + (wSp.RowIteration + 1)];
 
                 // This is the same three-column SUMIF as for units, but it is anchored at
@@ -248,7 +259,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
             {
                 // The plain number format covers the data rows down to the grand total row, from
                 // the units column to units + 2.
-                var r = wSp.Worksheet[
+                var r = wSp.Worksheet.Range[
                     $"{colTotal}" + wSp.RowInitialValues + $":{colUnitsTotal}" + (wSp.RowIteration + 1),
                     Type.Missing];
 
@@ -264,7 +275,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                 // The currency format starts one column before columnInImports and ends at
                 // columnInImports + 2. It is applied after the plain format, so it wins where the
                 // two ranges overlap.
-                var r = wSp.Worksheet[
+                var r = wSp.Worksheet.Range[
                     $"{colImport}" + wSp.RowInitialValues + $":{colSecondImports}" + (wSp.RowIteration + 1),
                     Type.Missing];
 
@@ -279,7 +290,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
             {
                 // The bold and border cover the merged label through the last units total cell,
                 // all on the grand total row.
-                var r = wSp.Worksheet[
+                var r = wSp.Worksheet.Range[
                     $"{colStrType}" + (wSp.RowIteration + 1) + $":{colUnitsTotal}" + (wSp.RowIteration + 1),
                     Type.Missing];
 
@@ -292,7 +303,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
             if (!CancelTokenGlobal.Token.IsCancellationRequested)
             {
-                var r = wSp.Worksheet[
+                var r = wSp.Worksheet.Range[
                     $"{colImports}" + (wSp.RowIteration + 1) + $":{colSecondImports}" + (wSp.RowIteration + 1),
                     Type.Missing];
 
@@ -381,7 +392,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     var colEnd = GetExcelColumnName(wSpItem.Columns);
 
                     // Letras que indican Inicio y fin
-                    var rStart = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colInRange + orderItem.Item1,
+                    var rStart = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colInRange + orderItem.Item1,
                         Type.Missing];
                                     
                     // Alinear a la derecha
@@ -394,7 +405,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     // The title style covers rows Item1 to Item2, from ColumnInTotal out to the
                     // last table column, wSpItem.Columns. That last index already reflects the
                     // columns removed in SaveFormatInformation.
-                    var rStyleTitle = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colEnd + orderItem.Item2,
+                    var rStyleTitle = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colEnd + orderItem.Item2,
                         Type.Missing];
                                     
                     if (rStyleTitle != null) rStyleTitle.Style = "StyleTitle";
@@ -484,10 +495,10 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     var colEnd = GetExcelColumnName(wSpItem.ColumnImportsTotal + 2);
 
                     // Letras que indican Inicio y fin
-                    var rStart = wSpItem.Worksheet[colInRange + orderItem + ":" + colInRange + orderItem,
+                    var rStart = wSpItem.Worksheet.Range[colInRange + orderItem + ":" + colInRange + orderItem,
                         Type.Missing];
 
-                    var rImports = wSpItem.Worksheet[colInImports + orderItem + ":" + colInImports + orderItem,
+                    var rImports = wSpItem.Worksheet.Range[colInImports + orderItem + ":" + colInImports + orderItem,
                         Type.Missing];
                                     
                     // Alineación a la derecha
@@ -502,7 +513,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
                     // Alignment and fill are set before the cancellation check. A cancelled item
                     // may keep those but not the style.
-                    var rStyleInitialInv = wSpItem.Worksheet[colInRange + orderItem + ":" + colEnd + orderItem,
+                    var rStyleInitialInv = wSpItem.Worksheet.Range[colInRange + orderItem + ":" + colEnd + orderItem,
                         Type.Missing];
 
 
@@ -586,16 +597,16 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     var colInTotal = GetExcelColumnName(wSpItem.ColumnInTotal - 1);
 
                     // Letras que indican Inicio, fin y Descripción
-                    var r = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colMax + orderItem.Item1,
+                    var r = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colMax + orderItem.Item1,
                         Type.Missing];
 
                     // The description cell is ColumnInTotal, and the movement type is in the
                     // column just before it.
-                    var rDescription = wSpItem.Worksheet[
+                    var rDescription = wSpItem.Worksheet.Range[
                         $"{colDescription}" + (orderItem.Item1) + ":" + colDescription + (orderItem.Item1),
                         Type.Missing];
                     
-                    var rImports = wSpItem.Worksheet[
+                    var rImports = wSpItem.Worksheet.Range[
                         $"{colImports}" + (orderItem.Item1) + ":" + colImports + (orderItem.Item1),
                         Type.Missing];
                     
@@ -604,7 +615,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                         rDescription.HorizontalAlignment = XlHAlign.xlHAlignLeft;
 
                     // Alineamos la columna [tipo de movimiento] a la derecha
-                    var rInTotal = wSpItem.Worksheet[colInTotal + orderItem.Item1 + ":" + colInTotal + orderItem.Item1,
+                    var rInTotal = wSpItem.Worksheet.Range[colInTotal + orderItem.Item1 + ":" + colInTotal + orderItem.Item1,
                         Type.Missing];
                     if (rInTotal != null)
                         rInTotal.HorizontalAlignment = XlHAlign.xlHAlignRight;
@@ -715,20 +726,20 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     var colImportsFin = GetExcelColumnName(wSpItem.ColumnImportsTotal + 2);
 
                     // Letras que indican Inicio, fin y Descripción
-                    var rStart = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colDescription + orderItem.Item1,
+                    var rStart = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colDescription + orderItem.Item1,
                         Type.Missing];
-                    var rEnd = wSpItem.Worksheet[colInRange + orderItem.Item2 + ":" + colDescription + orderItem.Item2,
+                    var rEnd = wSpItem.Worksheet.Range[colInRange + orderItem.Item2 + ":" + colDescription + orderItem.Item2,
                         Type.Missing];
 
-                    var rDescription = wSpItem.Worksheet[
+                    var rDescription = wSpItem.Worksheet.Range[
                         $"{colDescription}" + (orderItem.Item1) + $":{colDescriptionFin}" + (orderItem.Item1),
                         Type.Missing];
 
-                    var rInUnits = wSpItem.Worksheet[
+                    var rInUnits = wSpItem.Worksheet.Range[
                         $"{colInUnits}" + (orderItem.Item1) + $":{colInUnits}" + (orderItem.Item1),
                         Type.Missing];
                         
-                    var rInTotal = wSpItem.Worksheet[
+                    var rInTotal = wSpItem.Worksheet.Range[
                         $"{colImports}" + (orderItem.Item1) + $":{colImportsFin}" + (orderItem.Item1),
                         Type.Missing];
                         
@@ -750,7 +761,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
                     // The style block runs from row Item1 to row Item2, across from ColumnInRange
                     // to ColumnImportsTotal + 2.
-                    var rStyleImportsTot = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colImportsFin + orderItem.Item2,
+                    var rStyleImportsTot = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colImportsFin + orderItem.Item2,
                         Type.Missing];
 
                     if (rStyleImportsTot != null) rStyleImportsTot.Style = "StyleImportsTot";
@@ -828,37 +839,37 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                 var colInImportsFin = GetExcelColumnName(wSpItem.ColumnImportsTotal + 2);
 
                 // Letras que indican Inicio, fin y Descripción
-                var rStart = wSpItem.Worksheet[
+                var rStart = wSpItem.Worksheet.Range[
                     colInRange + orderItem.Item1 + ":" + colDescription + orderItem.Item1,
                     Type.Missing];
 
                 // Only the last row of each range is boxed, from ColumnInRange to the description
                 // column.
-                var rEnd = wSpItem.Worksheet[
+                var rEnd = wSpItem.Worksheet.Range[
                     colInRange + orderItem.Item2 + ":" + colDescription + orderItem.Item2,
                     Type.Missing];
 
-                var rDescription = wSpItem.Worksheet[
+                var rDescription = wSpItem.Worksheet.Range[
                     $"{colDescription}" + (orderItem.Item1) + ":" + colInUnits + (orderItem.Item1),
                     Type.Missing];
 
                 // The group fill runs from ColumnInRange up to and including the characteristic
                 // column. The characteristic cell is then filled again with its own color.
-                var rGroup = wSpItem.Worksheet[
+                var rGroup = wSpItem.Worksheet.Range[
                     $"{colInRange}" + (orderItem.Item1) + ":" + colInCharact + (orderItem.Item1),
                     Type.Missing];
 
-                var rCharact = wSpItem.Worksheet[
+                var rCharact = wSpItem.Worksheet.Range[
                     $"{colInCharact}" + (orderItem.Item1),
                     Type.Missing];
                 
                 // Resultado de las columnas de unidades y el total
-                var rCalculateUnits = wSpItem.Worksheet[$"{colInUnits}" + (orderItem.Item1),
+                var rCalculateUnits = wSpItem.Worksheet.Range[$"{colInUnits}" + (orderItem.Item1),
                     Type.Missing];
 
                 // The totals fill covers ColumnImportsTotal to ColumnImportsTotal + 2 on the first
                 // row only.
-                var rCalculateTotal = wSpItem.Worksheet[$"{colImports}" + (orderItem.Item1) + $":{colInImportsFin}" + (orderItem.Item1),
+                var rCalculateTotal = wSpItem.Worksheet.Range[$"{colImports}" + (orderItem.Item1) + $":{colInImportsFin}" + (orderItem.Item1),
                     Type.Missing];
 
                 if (rDescription != null)
@@ -884,7 +895,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
 
                 // The range style covers every row from Item1 to Item2. It is applied after the
                 // fills and the border.
-                var r = wSpItem.Worksheet[colInRange + orderItem.Item1 + ":" + colInImportsFin + orderItem.Item2,
+                var r = wSpItem.Worksheet.Range[colInRange + orderItem.Item1 + ":" + colInImportsFin + orderItem.Item2,
                     Type.Missing];
 
                 if (r != null) r.Style = "StyleCharact";

@@ -8,6 +8,33 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
 	internal partial class KardexProductsViewModel : ProductViewModelBase
 	{
+		/// <summary>
+		/// Formulas and formats of the sheets: the grand totals, the number formats and the bold
+		/// borders of the totals, column widths and frozen titles.
+		/// </summary>
+		private void FormulasYEstilos() => SaveFormat();
+
+		/// <summary>
+		/// Styles of the titles, opening rows, data, totals and characteristics of every sheet, one
+		/// phase after the other.
+		/// </summary>
+		private Task TimerEstilos() => Task.Run(SaveFormatStylesCells);
+
+		/// <summary>
+		/// Groups the kardex rows by product into the sheets of WSpList and writes them on their
+		/// sheets.
+		/// </summary>
+		private async Task StartkardexMayoresAMil()
+		{
+			await ProcessKardex();
+			InsertDataMatrix();
+		}
+
+		/// <summary>
+		/// Removes from every sheet the customs, series and lot columns that none of its rows uses.
+		/// </summary>
+		private void FiltrarDatos() => SettingColumnsIfTheyExists();
+
 		private async Task DownloadKardexProductsMayorTasks()
 		{
 			try

@@ -10,6 +10,8 @@ using Excel = Microsoft.Office.Interop.Excel;
 using Tablero_Comercial.Entities.Domain;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Controls;
+using Tablero_Comercial.Domain;
+using Tablero_Comercial.Properties;
 #nullable enable
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
@@ -363,6 +365,57 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             });
 
             return WSpParam;
+        }
+
+        /// <summary>
+        /// Writes the block of one warehouse of the product (GroupEntity, whose first row is at
+        /// IndexGE among the product's rows) from RowIteration on the rows and the characteristic
+        /// coordinates of the product; the product's titles, opening and totals are recorded by the
+        /// caller.
+        /// </summary>
+        private (bool, bool, bool, int, (bool, bool, bool)) AnalysisDetailsKardexGroupedProductLiability(List<Kardex> GroupEntity, int IndexGE)
+        {
+            SKGRPTRPT6 block = new SKGRPTRPT6 { RowIteration = RowIteration, RowInitialTitles = RowInitialTitles, ListOfArraysRows = ListOfArraysRows, CoordinatesCharact = CoordinatesCharact };
+            var result = DocumentAPressExcelEntityWareHouse(GroupEntity, IndexGE, ref block);
+            RowIteration = block.RowIteration;
+            return result;
+        }
+
+        /// <summary>
+        /// Keeps in the newest sheet the series, customs and lot columns that a block needs.
+        /// </summary>
+        private void RemoveValueFile((bool, bool, bool) RequiresColumns) => SetRequiresColumns(RequiresColumns);
+
+        private void SetProgressNewWorksheet() => ShowGeneratingHeadersProgress();
+
+        /// <summary>
+        /// Titles of a new sheet of the global kardex: the column titles and their bands, as the
+        /// warehouse kardex has them, under the heading of the global kardex for the product range
+        /// (an empty range is taken from the product search). The styles start from column A, take
+        /// the labels of the totals and the characteristics from E (Almacén) and the units and
+        /// amounts from their bands.
+        /// </summary>
+        private void WriteTitlesGlobalKardex(WorksheetProperties WSpParam, string ProductIni, string ProductFin)
+        {
+            HeaderColumns(WSpParam);
+            WSpParam.ColumnInRange = 1;
+            WSpParam.ColumnInTotal = WSpParam.ColumnInCharact = 5;
+            WSpParam.ColumnInUnits = columnInUnits;
+            WSpParam.ColumnImportsTotal = columnInImports;
+            Application.Current.Dispatcher.Invoke(() => ExportKitAddInMicrosoftOfficeInteropExcel.Headers.HeaderExportWorksheetBy(new ExportKitAddInMicrosoftOfficeInteropExcel.Models.ParamsHeaderExportWorksheet
+            {
+                Workbook = wb,
+                Worksheet = WSpParam.Worksheet,
+                FirstColumn = 1,
+                LastColumn = 10,
+                SystemName = RuntimeEnvironment.SystemName,
+                SystemVersion = RuntimeEnvironment.Version,
+                DTGeneration = DateTime.Now,
+                Company = Settings.Default.CompanyName,
+                ExportTitle = IsChecked_ProductState_All ? "Kardex Global Todos los Productos" : IsChecked_ProductState_ActiveProduct ? "Kardex Global Productos Activos" : IsChecked_ProductState_InactiveProduct ? "Kardex Global Productos Inactivos" : "",
+                DescriptionLabel1 = $"Del {InitialDate:dd/MM/yyyy} Al {FinalDate:dd/MM/yyyy}",
+                DescriptionLabel2 = $"Del Producto: {(ProductIni == "" ? this.ProductIni : ProductIni)} {(ProductFin == "" ? this.ProductFin : ProductFin)}"
+            }));
         }
     }
 }

@@ -24,7 +24,115 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
     partial class KardexProductsViewModel : ProductViewModelBase
     {
-        
+        #region Datos del reporte de productos
+        /// <summary>
+        /// Entities of the report (the company of the session; those whose name holds "Sede" get a
+        /// title block per warehouse), the warehouses (by id, as text), the tax id printed with the
+        /// opening and entry labels, and the column counters of the layout.
+        /// </summary>
+        List<string> mTipoEmpresa = new List<string> { Settings.Default.CompanyName };
+        int cantEmpresas => mTipoEmpresa.Count;
+        List<string> mWharehouse = new List<string>();
+        int cantWharehouse => mWharehouse.Count;
+        string mNit = string.Empty;
+        int column;
+        int columnIWd;
+
+        /// <summary>
+        /// Dates of the heading: the working day and the period queried.
+        /// </summary>
+        DateTime mWorkingDate => DateTime.Today;
+        string DateSelected => $"{InitialDate:dd/MM/yyyy} - {FinalDate:dd/MM/yyyy}";
+
+        /// <summary>
+        /// Visibility of the percent bar once the heading is built.
+        /// </summary>
+        string showBarPorcentaje = "Hidden";
+
+        /// <summary>
+        /// Formats the report is copied into, each copy built in ListOfDefaultValues at the same
+        /// index, and the product rows that the copies take.
+        /// </summary>
+        List<string> ListFormat = new List<string> { "PrintProducts", "WarehouseReport", "WarehouseProduct" };
+        List<List<object[]>> ListOfDefaultValues = new List<List<object[]>>();
+        List<object[]> ProductRows = new List<object[]>();
+
+        /// <summary>
+        /// Adds the row of a product's totals: its units (opening, purchases, sales) from the column
+        /// columnInUnits and its amounts (opening, purchases, sales) from the column columnInImports;
+        /// a column not placed yet (-1) puts its block first. Called from parallel workers.
+        /// </summary>
+        void AddArrayImports(double InitialBalance_imports, double InitialBalance, double Total_Money_Purchases, double Total_Money_Sales, double PurchaseBalance, double SalesBalance, int columnInUnits, int columnInImports)
+        {
+            int units = Math.Max(columnInUnits, 0), imports = Math.Max(columnInImports, 0);
+            object[] row = new object[Math.Max(units, imports) + 3];
+            (row[imports], row[imports + 1], row[imports + 2]) = (InitialBalance_imports, Total_Money_Purchases, Total_Money_Sales);
+            (row[units], row[units + 1], row[units + 2]) = (InitialBalance, PurchaseBalance, SalesBalance);
+            lock (ListOfArraysRows) { ListOfArraysRows.Add(row); ProductRows.Add(row); }
+        }
+
+        /// <summary>
+        /// Adds the kardex row of a product with the values in the order given. Called from parallel
+        /// workers.
+        /// </summary>
+        void AddArrayKardex(params object[] values)
+        {
+            lock (ListOfArraysRows) { ListOfArraysRows.Add(values); ProductRows.Add(values); }
+        }
+
+        /// <summary>
+        /// Labels, in the copy of the PrintProducts format, the three rows below each store title:
+        /// its opening inventory, its amount totals and its characteristics.
+        /// </summary>
+        Task AddArrayPrintProducts(List<int> CoordinatesRowInitialInv, List<(int, int)> CoordinatesImportsTotEntityOrWareH, List<(int, int)> CoordinatesCharact)
+        {
+            List<object[]> format = ListOfDefaultValues[ListOfDefaultValues.Count - 1];
+            CoordinatesRowInitialInv.ForEach(row => format[row][0] = "Inventario inicial");
+            CoordinatesImportsTotEntityOrWareH.ForEach(cell => format[cell.Item1][cell.Item2] = "Total importes");
+            CoordinatesCharact.ForEach(cell => format[cell.Item1][cell.Item2] = "Caract.");
+            return Task.CompletedTask;
+        }
+
+        Task AddArrayPrintProducts01(List<int> CoordinatesRowInitialInv, List<(int, int)> CoordinatesImportsTotEntityOrWareH, List<(int, int)> CoordinatesCharact) =>
+            AddArrayPrintProducts(CoordinatesRowInitialInv, CoordinatesImportsTotEntityOrWareH, CoordinatesCharact);
+
+        /// <summary>
+        /// Adds to the copy of the WarehouseReport format (its heading rows) the characteristics row
+        /// of each store.
+        /// </summary>
+        Task AddArrayPrintWarehouse(List<(int, int)> CoordinatesCharact)
+        {
+            ListOfDefaultValues[ListOfDefaultValues.Count - 1].AddRange(CoordinatesCharact.Select(cell => (object[])ListOfArraysRows[cell.Item1].Clone()));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Adds to the copy of the WarehouseProduct format (its product label rows) the product rows.
+        /// </summary>
+        Task AddArrayWarehouseProduct()
+        {
+            ListOfDefaultValues[ListOfDefaultValues.Count - 1].AddRange(ProductRows);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Writes the rows built on the first sheet from A1, and each format copy on a sheet of its
+        /// own, named after its format, added after the last one.
+        /// </summary>
+        void Export_Excel(List<WorksheetProperties> WSpList)
+        {
+            if (ListOfArraysRows.Count > 0)
+                WriteDataRange(WSpList[0].Worksheet.Name, ListOfArraysRows, "A1");
+            for (int i = 0; i < ListOfDefaultValues.Count; i++)
+            {
+                Worksheet sheet = (Worksheet)wb.Worksheets.Add(After: wb.Worksheets[wb.Worksheets.Count]);
+                sheet.Name = ListFormat[i];
+                if (ListOfDefaultValues[i].Count > 0)
+                    WriteDataRange(sheet.Name, ListOfDefaultValues[i], "A1");
+            }
+        }
+        #endregion
+
         #region Función para Generar el Reporte de inventario
         #region Función general
         /// <summary>

@@ -14,11 +14,42 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows;
 using Application = System.Windows.Application;
+using RuntimeEnvironment = Tablero_Comercial.Domain.RuntimeEnvironment;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
     internal partial class KardexProductsViewModel : Domain.ViewModelsBase.ProductViewModelBase
     {
+        /// <summary>
+        /// Sheets of the export that need the series, customs or lot columns.
+        /// </summary>
+        int TotalSubPages;
+
+        /// <summary>
+        /// Sheets of the export, whose rows the styles count.
+        /// </summary>
+        IEnumerable<WorksheetProperties> WorkSheetsProperties => WSpList;
+
+        /// <summary>
+        /// True once the queried rows are all on their sheets: the insertion releases the rows of
+        /// every sheet it writes.
+        /// </summary>
+        bool isNoDataOnDataQueries => WSpList.All(x => x.ListOfArraysRows == null);
+
+        /// <summary>
+        /// Makes WSpParam the only sheet of the export (the workbook's first sheet when it has none)
+        /// with its values, and the row cursor, starting at RowInitialValues.
+        /// </summary>
+        Task FillWorksheetProperties(WorksheetProperties WSpParam)
+        {
+            WSpParam.Worksheet ??= (Worksheet)wb.Worksheets[1];
+            WSpParam.RowInitialValues = WSpParam.RowIteration = RowInitialValues;
+            WSpList.Clear();
+            WSpList.Add(WSpParam);
+            RowIteration = RowInitialTitles = RowInitialValues;
+            return Task.CompletedTask;
+        }
+
         /// <summary>
         /// Builds the report title block and the two rows of column headers on the given sheet. It
         /// runs through the UI dispatcher so that every worksheet call made here is made from the
@@ -434,7 +465,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             {
                 // An empty product list stops the export with an exception before any sheet work
                 // is done.
-                if (ProductList.Count == 0)
+                if (ListKardex.Count == 0)
                     throw new Exception("No hay datos consultados {DataQueries.Count = 0}");
                 List<Task> TasksRows = new List<Task>();
 

@@ -11,13 +11,45 @@ using System.Windows;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Domain.Utilities;
-using Org.BouncyCastle.Asn1.X509;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
     #region Print Kardex
     internal partial class KardexProductsViewModel : ProductViewModelBase
     {
+        /// <summary>
+        /// Notices of the steps of the report, newest last.
+        /// </summary>
+        List<Exception> ExceptionStack = new List<Exception>();
+
+        /// <summary>
+        /// Messages waiting in the snack bar of the window; a step that ends takes the newest off.
+        /// </summary>
+        Stack<string> stackRowsExcel_CallBackSnackBar = new Stack<string>();
+
+        /// <summary>
+        /// Writes the section of one warehouse of the product (GroupEntity, whose first row is at
+        /// IndexGE among the product's rows) from RowIteration on the rows and coordinates of the
+        /// product being built.
+        /// </summary>
+        private (bool, bool, bool, int, (bool, bool, bool)) DoOperationAndPrintKardexOrPrintSummary(List<Entities.Domain.Kardex> GroupEntity, int IndexGE)
+        {
+            SKGRPTRPT6 block = new SKGRPTRPT6
+            {
+                RowIteration = RowIteration,
+                RowInitialTitles = RowInitialTitles,
+                ListOfArraysRows = ListOfArraysRows,
+                CoordinatesTitleEntityOrWareH = CoordinatesTitleEntityOrWareH,
+                CoordinatesRowInitialInv = CoordinatesRowInitialInv,
+                CoordinatesCharact = CoordinatesCharact,
+                CoordinatesImportsTotEntityOrWareH = CoordinatesImportsTotEntityOrWareH,
+                CoordinatesDataWareH = CoordinatesDataWareH
+            };
+            var result = DocumentAPressExcelEntityWareHouse(GroupEntity, IndexGE, ref block);
+            RowIteration = block.RowIteration;
+            return result;
+        }
+
         /// <summary>
         /// Writes one product's summary block: four title rows, one section per warehouse run, then
         /// a "Total Producto" row. GroupEntity is expected to hold a single product, ordered so

@@ -8,6 +8,7 @@ using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Properties;
 using Tablero_Comercial.UI.AuxiliarContentDialogs.ContentSorter;
 using Tablero_Comercial.UI.Components.SearchAproximation;
+using Tablero_Comercial.UI.Components.ProgressBarWithDescriptionLabel;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Excel = Microsoft.Office.Interop.Excel;
+using RuntimeEnvironment = Tablero_Comercial.Domain.RuntimeEnvironment;
 
 namespace Tablero_Comercial.UI.Inventory.KardexProducts
 {
@@ -35,6 +37,66 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
         bool _IsChecked_PresentationOrder_ByDate_ModelDoc_Capture;
         bool _IsChecked_PresentationOrder_ByDate_Capture;
         bool _IsChecked_PresentationOrder_ByCapture;
+
+        /// <summary>
+        /// Kardex of the run as KardexProductRepository fills it: one entry per product (global,
+        /// or the warehouse range added up), per product across all warehouses, and per product
+        /// and warehouse. Each entry is the opening row of its product with its movements.
+        /// </summary>
+        List<Kardex> KardexProducts = new List<Kardex>();
+        List<Kardex> ListedMovementsToProductsGlobal = new List<Kardex>();
+        List<Kardex> ListedMovementsToProducts = new List<Kardex>();
+
+        /// <summary>
+        /// Times the loading of the data, which is then logged by LogActivitiesTimeRepository.
+        /// </summary>
+        readonly Stopwatch StopwatchAux = new Stopwatch();
+
+        /// <summary>
+        /// Template sheet that receives the warehouse kardex; ws receives the global one.
+        /// </summary>
+        Excel.Worksheet ws2;
+
+        /// <summary>
+        /// Rows of the product being written (its opening, its movements, its total and a blank
+        /// separator), sent to the sheet by WriteDataRange once the product is complete.
+        /// </summary>
+        List<object[]> ListOfArraysRowsC_Or_L = new List<object[]>();
+
+        /// <summary>
+        /// Rows already written by WriteDataRange on each sheet of the workbook, counted from the
+        /// first cell it was given, so every product goes below the previous one.
+        /// </summary>
+        readonly Dictionary<string, int> RowsWrittenBySheet = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Products of the block being written that could not be written; each product starts it
+        /// empty.
+        /// </summary>
+        ConcurrentBag<Kardex> BadProducts = new ConcurrentBag<Kardex>();
+
+        /// <summary>
+        /// Currency format of the amount columns when the installed culture uses two currency
+        /// decimals; the others take the Mexican peso format.
+        /// </summary>
+        const string Currency_format = "$#,##0.00_);[Red]($#,##0.00)";
+
+        /// <summary>
+        /// Cursor of the kardex being built for WSpList: the next row, the first row of the titles
+        /// of the current product, the first column of the units (Entradas) and of the amounts
+        /// (Entradas) of the sheet, and the coordinates (first and last row) of its titles,
+        /// opening rows, totals, characteristics and data that the styles are applied to.
+        /// RowIteration is a field so the row builders can move it by reference.
+        /// </summary>
+        int RowIteration;
+        int RowInitialTitles;
+        int columnInUnits;
+        int columnInImports;
+        List<(int, int)> CoordinatesTitleEntityOrWareH = new List<(int, int)>();
+        List<int> CoordinatesRowInitialInv = new List<int>();
+        List<(int, int)> CoordinatesImportsTotEntityOrWareH = new List<(int, int)>();
+        List<(int, int)> CoordinatesCharact = new List<(int, int)>();
+        List<(int, int)> CoordinatesDataWareH = new List<(int, int)>();
         #endregion *****
 
         #region PROPERTIES *****
@@ -68,6 +130,44 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             get { return _IsChecked_PresentationOrder_ByCapture; }
             set { _IsChecked_PresentationOrder_ByCapture = value; OnPropertyChanged(nameof(IsChecked_PresentationOrder_ByCapture)); }
         }
+
+        /// <summary>
+        /// Option "only products with movements" as the report pieces read it.
+        /// </summary>
+        bool IsCheked_PrintProduct_OnlyProductsWithMovement => _IsCheked_PrintProduct_OnlyProductsWithMovement;
+
+        /// <summary>
+        /// True when the movements come ordered by date, document model and capture, the order in
+        /// which each movement row of the sheet carries the stock it leaves.
+        /// </summary>
+        bool PresentationOrder_ByDate_ModelDoc_Capture_Value => _IsChecked_PresentationOrder_ByDate_ModelDoc_Capture;
+
+        /// <summary>
+        /// Progress of the writing of the sheets: each product adds its share and the label says
+        /// the step.
+        /// </summary>
+        public ProgressBarWithDescriptionLabelViewModel progresdialog { get; } = new ProgressBarWithDescriptionLabelViewModel();
+
+        /// <summary>
+        /// The report itself, as the pieces that add worksheets name it.
+        /// </summary>
+        KardexProductsViewModel dkr => this;
+        KardexProductsViewModel din => this;
+
+        /// <summary>
+        /// Rows of the kardex of the scope chosen, each product's opening row followed by its
+        /// movements: per product and warehouse for the warehouse kardex, per product otherwise.
+        /// </summary>
+        List<Kardex> ListKardex => (IsChecked_InventoryType_Store ? ListedMovementsToProducts : KardexProducts).SelectMany(x => new[] { x }.Concat(x.ListedMovementsToProducts)).ToList();
+
+        /// <summary>
+        /// Product and warehouse ranges as the sheet titles print them: an empty initial code reads
+        /// "(Ninguno)" and an empty final code leaves out the "Al:" part.
+        /// </summary>
+        string ProductIni => string.IsNullOrEmpty(SearchAproxProductContext.SearchSelectInitial?.Code) ? "(Ninguno)" : SearchAproxProductContext.SearchSelectInitial.Code;
+        string ProductFin => string.IsNullOrEmpty(SearchAproxProductContext.SearchSelectFinal?.Code) ? "" : "Al: " + SearchAproxProductContext.SearchSelectFinal.Code;
+        string StoreIni => string.IsNullOrEmpty(SearchAproxStoreContext.SearchSelectInitial?.Code) ? "(Ninguno)" : SearchAproxStoreContext.SearchSelectInitial.Code;
+        string StoreFin => string.IsNullOrEmpty(SearchAproxStoreContext.SearchSelectFinal?.Code) ? "" : "Al: " + SearchAproxStoreContext.SearchSelectFinal.Code;
 
         private SearchAproximationViewModel _searchAproxStoreContext = new SearchAproximationViewModel(new StoreRepository(), null, RuntimeEnvironment.LevelUser);
 
@@ -384,7 +484,12 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             // The template is opened from an Excel\Kardex folder relative to the application
             // location, not from the user's target file.
-            wb = app.Workbooks.Open(Assembly.GetExecutingAssembly().Location.Replace(@"\Exec\Tablero Comercial.exe\", @"") + @"\Excel\Kardex\Plantilla KardexProductos.xlsx");
+            wb = app.Workbooks.Open(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Excel\Kardex\Plantilla KardexProductos.xlsx");
+
+            // The global and the warehouse kardex are written on the template sheet
+            // Kardex_Articulos, whose rows start empty for this workbook.
+            ws = ws2 = (Excel.Worksheet)wb.Worksheets["Kardex_Articulos"];
+            RowsWrittenBySheet.Clear();
 
             int RowIteration = 0;
 
@@ -806,7 +911,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         await HelpersReports.UpdateProgressBarAsync(20, progresdialog, $"Guardando Reporte temporal {i}");
 
                         app.DisplayAlerts = true;
-                        wb.SaveAs(Assembly.GetExecutingAssembly().Location.Replace(@"\Exec\Tablero Comercial.exe\", @"") + @"\Excel\Kardex\Plantilla KardexProductos.xlsx");
+                        wb.SaveAs(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Excel\Kardex\Plantilla KardexProductos.xlsx");
                         app.DisplayAlerts = false;
 
                         i = 0;
@@ -828,6 +933,101 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             await HelpersReports.UpdateProgressBarAsync(0, progresdialog, "Finalizando reporte de Excel");
         }
+
+        #region SHEET WRITING *****
+
+        /// <summary>
+        /// Shows the progress of the sheet writing from zero and lets the window draw it before the
+        /// rows start.
+        /// </summary>
+        async Task WaitForProgressVisibility()
+        {
+            VisibilityProgress = progresdialog.VisibilityProgress = Visibility.Visible;
+            progresdialog.ValueProgress = 0;
+            await Application.Current.Dispatcher.InvokeAsync(() => { }, System.Windows.Threading.DispatcherPriority.Render);
+        }
+
+        /// <summary>
+        /// Leaves in the opening row of the product its stock and cost at InitialDate: a movement
+        /// dated before it is taken out of the movements and added to the opening (entries add,
+        /// exits take away), as the repository builds the opening.
+        /// </summary>
+        void GetInitialDate(Kardex item)
+        {
+            foreach (Kardex movement in item.ListedMovementsToProducts.Where(x => x.Date < InitialDate).ToList())
+            {
+                int sign = movement.AffectsStocks == 1 ? 1 : movement.AffectsStocks == 2 ? -1 : 0;
+                item.StockInitial += sign * movement.Units;
+                item.InitialCost += sign * movement.SpecificCost;
+                item.ListedMovementsToProducts.Remove(movement);
+            }
+        }
+
+        /// <summary>
+        /// Completes the rows of the product held in ListOfArraysRowsC_Or_L, which end just above
+        /// RowIteration: the opening row gets its stock in column J and, when the movements go by
+        /// date, document model and capture, every movement row gets the stock it leaves, the one
+        /// above plus its entries (G) less its exits (H); in the other orders only the opening row
+        /// gets it. The block takes the number format of the units.
+        /// </summary>
+        Task GenerateFormulasProduct(int RowIteration, Excel.Worksheet sheet, int RowInitialValues, bool PresentationOrder_ByDate_ModelDoc_Capture_Value)
+        {
+            int firstRow = RowIteration - ListOfArraysRowsC_Or_L.Count;
+            for (int i = 0; i < ListOfArraysRowsC_Or_L.Count && (i == 0 || PresentationOrder_ByDate_ModelDoc_Capture_Value); i++)
+            {
+                object[] row = ListOfArraysRowsC_Or_L[i];
+                // Rows start at column B and the opening keeps its stock just before its cost, its
+                // last cell: with 8 cells the stock is in H, with 7 in G.
+                string stock = i == 0 ? $"={GetExcelColumnName(row.Length)}{firstRow}" : $"=J{firstRow + i - 1}+G{firstRow + i}-H{firstRow + i}";
+                Array.Resize(ref row, Math.Max(row.Length, 9));
+                row[8] = stock;
+                ListOfArraysRowsC_Or_L[i] = row;
+            }
+            sheet.Range[$"G{firstRow}:J{RowIteration - 1}"].NumberFormat = "#,##0.00";
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Adds the total row of the product at RowIteration, below its rows: its entries and exits
+        /// added up over the movement rows, and the stock it ends with, the opening stock (column J
+        /// of the opening row) plus those entries less those exits. The row is set in bold.
+        /// </summary>
+        Task GenerateFormulasFinalProduct(int RowIteration, Excel.Worksheet sheet, int RowInitialValues)
+        {
+            int firstRow = RowIteration - ListOfArraysRowsC_Or_L.Count;
+            // A product without movements has nothing to add up.
+            bool hasMovements = RowIteration - 1 > firstRow;
+            ListOfArraysRowsC_Or_L.Add(new object[] { "", "", "", "", "Total Producto",
+                hasMovements ? $"=SUM(G{firstRow + 1}:G{RowIteration - 1})" : "0",
+                hasMovements ? $"=SUM(H{firstRow + 1}:H{RowIteration - 1})" : "0",
+                "", $"=J{firstRow}+G{RowIteration}-H{RowIteration}" });
+            sheet.Range[$"B{RowIteration}:J{RowIteration}"].Font.Bold = true;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Writes the rows as one block on the sheet worksheetName, from the column of firstCell and
+        /// below the rows written before on that sheet (the first block starts at firstCell). The
+        /// block is as wide as its widest row; shorter rows leave their other cells empty.
+        /// </summary>
+        Task WriteDataRange(string worksheetName, List<object[]> rows, string firstCell)
+        {
+            Excel.Worksheet sheet = (Excel.Worksheet)wb.Worksheets[worksheetName];
+            Excel.Range first = sheet.Range[firstCell];
+            RowsWrittenBySheet.TryGetValue(worksheetName, out int written);
+
+            int width = rows.Max(row => row.Length);
+            object[,] block = new object[rows.Count, width];
+            for (int i = 0; i < rows.Count; i++)
+                for (int j = 0; j < rows[i].Length; j++)
+                    block[i, j] = rows[i][j];
+
+            sheet.Range[(Excel.Range)first[written + 1, 1], (Excel.Range)first[written + rows.Count, width]].Value = block;
+            RowsWrittenBySheet[worksheetName] = written + rows.Count;
+            return Task.CompletedTask;
+        }
+
+        #endregion SHEET WRITING *****
 
         #region ROW BUILDERS *****
 

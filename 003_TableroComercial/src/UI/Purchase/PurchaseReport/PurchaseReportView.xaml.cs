@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Tablero_Comercial.Domain.Utilities;
-using Tablero_Comercial.Core.CustomControls;
+using Tablero_Comercial.Core;
 using System.Windows.Controls.Primitives;
 
 namespace Tablero_Comercial.UI.Purchase.PurchaseReport
@@ -29,6 +29,16 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
             // The view model receives this window; the Loaded handler is not attached here, so
             // ResetValuesRB is not called on this path.
             DataContext = new PurchaseReportViewModel(this);
+        }
+
+        /// <summary>
+        /// Opened from the menu: the window belongs to the main window and builds its own view
+        /// model.
+        /// </summary>
+        /// <param name="pOwner">Window that owns this one</param>
+        public PurchaseReportView(Window pOwner) : this()
+        {
+            this.TryToAssignOwner(pOwner);
         }
 
         /// <summary>

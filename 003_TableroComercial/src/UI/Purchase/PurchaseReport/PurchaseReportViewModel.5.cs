@@ -301,7 +301,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
 
                     //Damos formato a las celdas del sheet
                     if (WSpParam.CoordinatesDataEntity.Count > 0)
-                    { WSpParam.CoordinatesDataEntity.ForEach(x => ControlFormatSheet.ColorFormatSheetToData((Excel._Worksheet)WSpParam.WorksheetAsVariable, ControlFormatSheet.ColorsExcelStandar_Data_Totals, ControlFormatSheet.ColorsExcelStandar_Font_Data_Totals, x.iniRow, x.finRow, Columns)); }
+                    { WSpParam.CoordinatesDataEntity.ForEach(x => ControlFormatSheet.ColorFormatSheetToData((Excel._Worksheet)WSpParam.WorksheetAsVariable, ControlFormatSheet.ColorsExcelStandar_Data_Totals, ControlFormatSheet.ColorsExcelStandar_Font_Data_Totals, x.Item1, x.Item2, Columns)); }
                     CalculateAndSetImportsRows(WSpParam);
                     WSpParam.ControlFormatSheet.GetResultBatchProcesingSheet();
                 }, cwm.CancelTokenGlobal.Token);

@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using System.Data.SqlClient;
 using System.Windows;
 using Excel = Microsoft.Office.Interop.Excel;
-using static Tablero_Comercial.Data.Domain.DataAccess;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
 using System.Diagnostics;

@@ -80,7 +80,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
             }
         }
 
-        private SearchAproximationViewModel _searchAproxSupplierContext = new SearchAproximationViewModel(new CustumerRepository(), data: TypeCustomerProvider.Provider);
+        private SearchAproximationViewModel _searchAproxSupplierContext = new SearchAproximationViewModel(new CustumerRepository(), null, TypeCustomerProvider.Provider);
         public SearchAproximationViewModel SearchAproxSupplierContext
         {
             get => _searchAproxSupplierContext;
@@ -91,7 +91,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
             }
         }
 
-        private SearchAproximationViewModel _searchAproxProductContext = new SearchAproximationViewModel(new ProductRepository(), data: TypoProduc.AllProduc);
+        private SearchAproximationViewModel _searchAproxProductContext = new SearchAproximationViewModel(new ProductRepository(), null, TypoProduc.AllProduc);
         public SearchAproximationViewModel SearchAproxProductContext
         {
             get => _searchAproxProductContext;
@@ -324,7 +324,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                 {
                     // The options captured at the start are passed in, not the current property
                     // values.
-                    await GenerateExcel(dialogSave.FileName, IsChecked_Form_Summarized,  IsChecked_Form_Detailed, IsChecked_Grouped_Product, IsChecked_Grouped_Supplier, listOfDocumentPlus, listOfMovementPlus);
+                    await GenerateReportAsync(dialogSave.FileName, IsChecked_Grouped_Product, IsChecked_Grouped_Supplier, IsChecked_Form_Detailed, IsChecked_Form_Summarized, listOfDocumentPlus, listOfMovementPlus);
                     // Opens the saved workbook with the application associated with .xlsx files.
                     Process.Start(dialogSave.FileName);
 

@@ -5,6 +5,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Tablero_Comercial.Core;
 using Tablero_Comercial.UI.Sales.DaySales;
 
 namespace Tablero_Comercial.UI.Sales.DaySales {
@@ -12,6 +13,26 @@ namespace Tablero_Comercial.UI.Sales.DaySales {
 
         public DaySalesView() {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Opened from the menu: the window belongs to the owner and builds its own view model.
+        /// </summary>
+        public DaySalesView(Window pOwner) {
+            this.TryToAssignOwner(pOwner);
+            DataContext = new DaySalesViewModel() { WinTeam = this };
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reopened after a run: the view model keeps the user's choices and now reports to this
+        /// window.
+        /// </summary>
+        internal DaySalesView(Window pOwner, DaySalesViewModel pVM) {
+            this.TryToAssignOwner(pOwner);
+            pVM.WinTeam = this;
+            InitializeComponent();
+            DataContext = pVM;
         }
 
         private void DatePicker_PreviewKeyDown(object sender, KeyEventArgs e) {

@@ -1,3 +1,4 @@
+using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain.Utilities;
 using System.ComponentModel;
 using System.Windows;
@@ -12,6 +13,29 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
     /// </summary>
     public partial class SalesReportView : Window
     {
+        /// <summary>
+        /// Opened from the menu: the window belongs to the owner and builds its own view model,
+        /// which starts loading classifiers, concepts and warehouses.
+        /// </summary>
+        public SalesReportView(Window pOwner)
+        {
+            this.TryToAssignOwner(pOwner);
+            DataContext = new SalesReportViewModel(this);
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reopened after a run: the view model keeps the user's choices and now reports to this
+        /// window.
+        /// </summary>
+        internal SalesReportView(Window pOwner, SalesReportViewModel pVM)
+        {
+            this.TryToAssignOwner(pOwner);
+            pVM.WinTeam = this;
+            InitializeComponent();
+            DataContext = pVM;
+        }
+
         private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
             Focus();

@@ -250,8 +250,8 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
         /// The index is captured and incremented per element, so the numbering restarts each time
         /// the sequence is enumerated. Starting from 1, three columns are numbered 1, 2 and 3.
         /// </summary>
-        private static IEnumerable<u<int, ColumnInfoExportExcel>> GetColumnsWithIndex(IEnumerable<ColumnInfoExportExcel> columns, int index) =>
-            columns.Select(x => new u<int, ColumnInfoExportExcel>(index++, x));
+        private static IEnumerable<HeaderValue<int, ColumnInfoExportExcel>> GetColumnsWithIndex(IEnumerable<ColumnInfoExportExcel> columns, int index) =>
+            columns.Select(x => new HeaderValue<int, ColumnInfoExportExcel>(index++, x));
 
         private static List<object> GetValuesForFooters((int rowInitial, int rowFinal) param, List<ColumnInfoExportExcel> columns, int indexLabel, string leyendTotal)
         {
@@ -327,32 +327,5 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             using (var range = new ComWrapper<Excel.Range>(((Excel._Worksheet)wsPropItem.Worksheet).Range[specific]))
                 styleDefinition.applyAction.Invoke(range.ObjectCOM);
         }
-
-        internal record ColumnInfoExportExcel(
-            string NameColumn,
-            VisualConfigurationColumn ConfigurationColumn = null,
-            bool RequireTotal = true
-        );
-
-
-        private sealed record WorksheetPropertiesSalesDetailed
-        {
-            public int RowInitialTitles = 8, RowInitial, RowInitialValues;
-            public int RowSubitle = 7, RowInitialYield;
-            public int RowGrupo = 1, RowGrupoValues = 1;
-            public int RowIteration;
-            public int TheSetOfContinuesRows;
-            public List<HeaderValue<MovementDetail, (int, object)>> KeysIdSubMovementsNotNull = null;
-            private (int rowIni, int rowFin) _currRange;
-            /// <summary>
-            /// Every assignment to CurrRange also appends the range to SegmentsData. Setting it
-            /// twice records two segments, and these later drive the subtotal and total-bar ranges.
-            /// </summary>
-            public (int rowIni, int rowFin) CurrRange { get => _currRange; set { _currRange = value; SegmentsData.Add(value); } }
-
-            //Para el subtotal es necesario saber el total del conjunto de datos y luego una lista para etiquetar su valor total.
-            public List<(int rowIni, int rowFin)> SegmentsData = [];
-            public Excel.Worksheet Worksheet;
-        };
     }
 }

@@ -1,5 +1,6 @@
 using TelneLin;
 using Microsoft.Win32;
+using OfficeOpenXml;
 using Tablero_Comercial.Controllers;
 using Tablero_Comercial.Core;
 using Tablero_Comercial.Domain;
@@ -319,7 +320,7 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
             var ListProgresiveSegmentSalesResum = await ExecuteCommand.ExecuteFuncAsyncWithMessageWaitAsync(
                     function: () =>
                     {
-                        return new ExportSalesReportController()
+                        return new ExportSalesReportController(filterReport)
                         .ExecuteAndReturnReadyToMapper_ListReportResum(filterReport.GroupDocument.Value, cancellationToken);
                     },
                     messageWait: "Cargando el detalle del reporte no agrupado",
@@ -461,16 +462,16 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
                             // tag 4 give the ranges 4-6 and 8-8.
                             var unifiedConsecutiveColumnsOfTotal = GetUnifiedConsecutiveIndexesOfColumnsThatRequireTotals(indexsColumnsHaveTotal, (uint)ColumnsNumberOfInitialGrouping - 1, true);
 
-                            var rangeRowsStartFinalFromColumnNumberFunc = EnumerableExtensions.ParseFunc(RangesRowsStartFinalFromColumnNumber, null as Func<int, Microsoft.Office.Interop.Excel.Range, Microsoft.Office.Interop.Excel.Range>);
+                            var rangeRowsStartFinalFromColumnNumberFunc = EnumerableExtensions.ParseFunc(RangesRowsStartFinalFromColumnNumber, null as Func<int, int, int, RangeConsecutiveNumber, IEnumerable<ExcelAddress>>);
 
                             // Each consecutive run of columns gets the parent style copied over
                             // rows 10 to 12, the header, data and global total rows styled just
                             // below.
                             foreach (var unifiedConsecutive in unifiedConsecutiveColumnsOfTotal)
                             {
-                                workSheet.AggregateArea(new Dictionary<Action<Microsoft.Office.Interop.Excel.Range>, IEnumerable<Microsoft.Office.Interop.Excel.Range>>()
+                                workSheet.AggregateArea(new Dictionary<Action<ExcelRange>, IEnumerable<ExcelAddress>>()
                                     .SetItems(
-                                        (UiCopyParentStyle as Action<Microsoft.Office.Interop.Excel.Range>, unifiedConsecutive.Left, unifiedConsecutive.Right),
+                                        UiCopyParentStyle as Action<ExcelRange>,
                                         rangeRowsStartFinalFromColumnNumberFunc(10, 11, 12, unifiedConsecutive)
                                     ),
                                     positions: null);

@@ -170,7 +170,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             /// Each tuple is a row span (low, high) of a data block, later usable as bounds for
             /// entity totals.
             /// </summary>
-            public List<(int LowerValue, int HighValue)> SegmentsData { get; } = new List<(int LowerValue, int HighValue)>();
+            public List<(int rowIni, int rowFin)> SegmentsData { get; } = new List<(int rowIni, int rowFin)>();
 
             public List<(int LowerValue, int HighValue)> TitlesEntity { get; } = new List<(int LowerValue, int HighValue)>();
 
@@ -209,7 +209,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
         /// <summary>
         /// Informacion de columnas para la exportacion a excel
         /// </summary>
-        class ColumnInfoExportExcel
+        partial class ColumnInfoExportExcel
         {
             public object CellTitleData { get; set; }
             public bool RequireTotal { get; set; }
@@ -397,6 +397,17 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             /// </summary>
             public List<(Action<Range>, List<RangeConsecutiveNumber>)> CombineStyles { get; }
 
+            /// <summary>
+            /// The parts of the layout in constructor order.
+            /// </summary>
+            public void Deconstruct(out Func<MovementDetail, object> groupBySelector, out Func<HeaderValue<MovementDetail, IEnumerable<object>>, object> orderBySelector,
+                out Func<Workbook, Worksheet, FilterReport, List<object>, (int IndexInitialForData, int NumberRequireWsCreate)> insertTitles, out List<ColumnInfoExportExcel> columns,
+                out Func<IGrouping<object, MovementDetail>, HeaderValue<MovementDetail, IEnumerable<object>>> selectMapperGroupRow, out Func<(int rowInitialData, int rowFinalData), List<object>> generateTotalBar,
+                out Func<int, IEnumerable<string>> getRangesSubSplitForStyleTotalBar, out List<(Action<Range>, List<RangeConsecutiveNumber>)> combineStyles)
+            {
+                (groupBySelector, orderBySelector, insertTitles, columns) = (GroupBySelector, OrderBySelector, InsertTitles, Columns);
+                (selectMapperGroupRow, generateTotalBar, getRangesSubSplitForStyleTotalBar, combineStyles) = (SelectMapperGroupRow, GenerateTotalBar, GetRangesSubSplitForStyleTotalBar, CombineStyles);
+            }
         }
         #endregion
     }

@@ -55,8 +55,9 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                     styles: styles)
                 );
             }
+        }
 
-            //Estructura de cada caso
+        //Estructura de cada caso
             InfoCaseSalesSummarized GetInfoCaseSalesSummarized(TypeGroupDocument typeGroupDocument)
             {
                 Func<MovementDetail, object> funcGroupKeyBuilder;
@@ -100,10 +101,10 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                             var isecond = !string.IsNullOrEmpty(filter.FinalCode) ? $"Al: {filter.FinalCode}" : "";
                             
                             return UtilitiesForExcel.TitlesStandardTryVBAOrRegular(wb, ws, titles,
-                                  title: "Reporte de ventas resumido por producto",
-                                  subtitle: $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
-                                  text: $"Del producto: {ifirst} {isecond}", 
-                                  notInitializeDecoration: true
+                                  "Reporte de ventas resumido por producto",
+                                  $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
+                                  $"Del producto: {ifirst} {isecond}", 
+                                  true
                             );
                         };
                         // These product columns sit between Código and the amount columns, so
@@ -149,10 +150,10 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                             var iisecond = !string.IsNullOrEmpty(filter.FinalCodeAgent) ? $"Al: {filter.FinalCodeAgent}" : "";
 
                             return UtilitiesForExcel.TitlesStandardTryVBAOrRegular(wb, ws, titles,
-                                  title: "Reporte de ventas resumido por agente",
-                                  subtitle: $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
-                                  text: $"Del producto: {ifirst} {isecond}   Del agente: {iirst} {iisecond}",
-                                  notInitializeDecoration: true
+                                  "Reporte de ventas resumido por agente",
+                                  $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
+                                  $"Del producto: {ifirst} {isecond}   Del agente: {iirst} {iisecond}",
+                                  true
                             );
                         };
                         // Agente is column 3, the column that receives the "Total" label.
@@ -179,10 +180,10 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                             var iisecond = !string.IsNullOrEmpty(filter.FinalCodeCustumerProvider) ? $"Al: {filter.FinalCodeCustumerProvider}" : "";
 
                             return UtilitiesForExcel.TitlesStandardTryVBAOrRegular(wb, ws, titles,
-                                  title: "Reporte de ventas resumido por cliente",
-                                  subtitle: $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
-                                  text: $"Del producto: {ifirst} {isecond}   Del cliente: {iirst} {iisecond}",
-                                  notInitializeDecoration: true
+                                  "Reporte de ventas resumido por cliente",
+                                  $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
+                                  $"Del producto: {ifirst} {isecond}   Del cliente: {iirst} {iisecond}",
+                                  true
                             );
                         };
                         // Cliente is column 3, the column that receives the "Total" label.
@@ -343,7 +344,6 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                     info.Value.AcuTax/*Impuesto*/, info.Value.AcuTotal
                 ]));
             }
-        }
 
     }
 }

@@ -11,6 +11,7 @@ using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Domain.Utilities;
 using Tablero_Comercial.Domain.ViewModelsBase;
 using Tablero_Comercial.Entities.Domain;
+using FilterSalesReportEntity = Tablero_Comercial.Entities.Domain.FilterReport;
 
 namespace Tablero_Comercial.UI.Sales.SalesReport
 {

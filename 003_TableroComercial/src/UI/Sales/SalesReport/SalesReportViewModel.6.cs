@@ -11,7 +11,6 @@ using Application = Microsoft.Office.Interop.Excel.Application;
 using static Tablero_Comercial.Domain.Enums.StructureEnumerables;
 using System.ComponentModel.DataAnnotations;
 
-using Operation = System.Windows.Documents.Operation;
 using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
         /// the report is cancelled, and true otherwise, including when the report type matches
         /// neither case.
         /// </summary>
-        public override async Task<bool> PopulateDataTable()
+        public async Task<bool> PopulateDataTable()
         {
             var filename = string.Format("{0}_{1}", Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 

@@ -97,7 +97,7 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
                           .GroupBy(infoCase.GroupBySelector)
                           .Select(x => (HeaderEnumerable<MovementDetail>)x)
                           .OrderBy(infoCase.OrderBySelector)
-                          .ThenBy(x => x.First().Date)
+                          .ThenBy(x => x.Elements.First().Date)
                           .Select(x => new GroupEntity<MovementDetail, object>(x))
                           .SelectMany(x => GetGroupEntityMaterialized(x, maxSpaceByGroupEntity, maxSpaceByGroupRecord));
 

@@ -4,6 +4,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Tablero_Comercial.Domain.Utilities;
 
 namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit
@@ -22,6 +23,15 @@ namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit
         {
             // The sender must be a TextBox, or this cast throws InvalidCastException.
             new UtilitiesActionsForEvents().SelectAllWithoutAddFocus((TextBox)sender);
+        }
+
+        /// <summary>
+        /// A new document model reloads its concepts through SelectChangedCommand.
+        /// </summary>
+        private void ModelDocumentComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = (DataContext as AnnualCustomerProfitViewModel)?.SelectChangedCommand;
+            if (command?.CanExecute(null) == true) command.Execute(null);
         }
     }
 }

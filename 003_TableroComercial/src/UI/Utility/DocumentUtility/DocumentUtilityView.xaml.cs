@@ -53,4 +53,23 @@ public partial class DocumentUtilityView : UserControl
         // it.
         new UtilitiesActionsForEvents().SelectAllWithoutAddFocus((TextBox)sender);
     }
+
+    /// <summary>
+    /// Hands every text change to the customer search; the search ignores the changes that its
+    /// own selections cause.
+    /// </summary>
+    private void TxtBoxAprox_TextChanged(object sender, TextChangedEventArgs e)
+    {
+        ICommand command = (DataContext as DocumentUtilityViewModel)?.SearchAproxContext.TextChangedCommand;
+        if (command?.CanExecute(sender) == true) command.Execute(sender);
+    }
+
+    /// <summary>
+    /// A new document model reloads its concepts through SelectChangedCommand.
+    /// </summary>
+    private void ModelDocumentComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        ICommand command = (DataContext as DocumentUtilityViewModel)?.SelectChangedCommand;
+        if (command?.CanExecute(null) == true) command.Execute(null);
+    }
 }

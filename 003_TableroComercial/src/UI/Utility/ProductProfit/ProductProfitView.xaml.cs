@@ -76,6 +76,15 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit
             UtilitiesActionsForEvents utiActioEv = new UtilitiesActionsForEvents();
             utiActioEv.SelectAllWithoutAddFocus((TextBox)sender);
         }
+
+        /// <summary>
+        /// A new document model reloads its concepts through SelectChangedCommand.
+        /// </summary>
+        private void ModelDocumentComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = (DataContext as ProductProfitViewModel)?.SelectChangedCommand;
+            if (command?.CanExecute(null) == true) command.Execute(null);
+        }
     }
 
     internal class ProductProfitViewModel : UtilityViewModelBase<Product>, IBaseReportExport<Product>, IBaseReportExport

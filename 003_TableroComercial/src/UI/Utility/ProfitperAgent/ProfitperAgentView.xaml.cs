@@ -41,5 +41,14 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent
         {
             new Domain.Utilities.UtilitiesActionsForEvents().SelectAllWithoutAddFocus((TextBox)sender);
         }
+
+        /// <summary>
+        /// A new document model reloads its concepts through SelectChangedCommand.
+        /// </summary>
+        private void ModelDocumentComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            System.Windows.Input.ICommand command = (DataContext as ProfitperAgentViewModel)?.SelectChangedCommand;
+            if (command?.CanExecute(null) == true) command.Execute(null);
+        }
     }
 }

@@ -45,5 +45,14 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer
         {
             utilitiesActions.SelectAllWithoutAddFocus((TextBox)sender);
         }
+
+        /// <summary>
+        /// A new document model reloads its concepts through SelectChangedCommand.
+        /// </summary>
+        private void ModelDocumentComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = (DataContext as ProfitperCustomerViewModel)?.SelectChangedCommand;
+            if (command?.CanExecute(null) == true) command.Execute(null);
+        }
     }
 }

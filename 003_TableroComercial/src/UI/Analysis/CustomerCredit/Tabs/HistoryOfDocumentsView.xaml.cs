@@ -52,6 +52,15 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs
                 FindScrollChildOfVisualElement(grid)?.ScrollToTop();
         }
         #endregion
+
+        /// <summary>
+        /// A new page size rebuilds the pages and shows the first one.
+        /// </summary>
+        private void Pagination_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is HistoryOfDocumentsViewModel vm && vm.SelectChangePagination.CanExecute(null))
+                vm.SelectChangePagination.Execute(null);
+        }
     }
 
 

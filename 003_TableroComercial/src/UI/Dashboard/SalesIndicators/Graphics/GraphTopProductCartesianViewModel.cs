@@ -349,11 +349,11 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
             }
 
             return ExportPDF.GenerateTableFromListOfData(
-                tableColumnsWidths: new int[] { 1, 2, 1 },
-                columnsArray: new string[] { "Código", "Nombre", "Venta" },
-                funcSelectorRow: funcSelectorRow,
-                list: new List<ItemSimpleDataGraph>(ListOfItemSimpleDataGraph),
-                verticalAlignment: verticalAlignmentDefaul);
+                ColumnsSpan: new int[] { 1, 2, 1 },
+                RowTitles: new string[] { "Código", "Nombre", "Venta" },
+                MapperToRowCells: funcSelectorRow,
+                ListOfData: new List<ItemSimpleDataGraph>(ListOfItemSimpleDataGraph),
+                CountOfDataSet: verticalAlignmentDefaul);
         }
 
         #region Commands

@@ -308,6 +308,7 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
 
             VisibilityProgress = Visibility.Visible;
             IsIndeterminate = true;
+            VisibilityCancel = Visibility.Visible;
 
             try
             {
@@ -367,6 +368,7 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
             finally
             {
                 VisibilityProgress = Visibility.Collapsed;
+                VisibilityCancel = Visibility.Collapsed;
                 IsIndeterminate = false;
                 ValueProgress = 0;
 

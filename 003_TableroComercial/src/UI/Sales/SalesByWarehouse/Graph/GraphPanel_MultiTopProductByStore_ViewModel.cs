@@ -300,8 +300,7 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
             ExportPDF.PDFWritterGlobal.PageEvent = eventHeaderAndFooter;
 
             ExportPDF.SetMetadata(
-                Title: "",
-                Subject: "Gráficas top de venta de producto por almacén"
+                Title: "Gráficas top de venta de producto por almacén"
                 );
             //END
 
@@ -368,22 +367,20 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
                 DescriptionLabelProgress = "Exportando " + graph.Title_Graph;
 
                 iTextSharp.text.pdf.PdfPTable table = ExportPDF.GenerateTableFromSeriesCollection(
-                    columnSpan: columnSpan,
-                    rowTitles: rowTitles,
-                    mapperToRowCells: mapperToRowCells,
-                    seriesView: graph.SeriesCollection,
-                    countOfDataSet: countOfDataSet
+                    ColumnsSpan: columnSpan,
+                    RowTitles: rowTitles,
+                    MapperToRowCells: mapperToRowCells,
+                    SeriesCollection: graph.SeriesCollection,
+                    CountOfDataSet: countOfDataSet
                 );
 
                 // Awaited one graph at a time, so charts keep the on-screen order and the UI can
                 // refresh the progress between them.
                 await ExportPDF.AddChartAndTable(
-                    table: table,
-                    chart: graph.ViewOnDataTemplate.CartesianChart,
-                    seriesAlt: graph.SeriesCollectionAlt,
-                    ImagenTitleForSeries: graph.Title_Graph,
-                    tableFirst: false,
-                    newPage: false); // no se debe crear nueva pagina
+                    tableDataChart: table,
+                    chartOrigin: graph.ViewOnDataTemplate.CartesianChart,
+                    seriesCollectionAlt: graph.SeriesCollectionAlt,
+                    Title: graph.Title_Graph);
 
                 currentProgress++;
                 // Runs from 0 to 1; with three graphs it goes 0.333, 0.667, then 1.

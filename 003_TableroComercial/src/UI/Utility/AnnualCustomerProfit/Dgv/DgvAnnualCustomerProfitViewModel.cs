@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Tablero_Comercial.Core;
 using Tablero_Comercial.Data.Interfaces;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Utilities;

@@ -262,8 +262,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                 }
                 else return;
 
-                UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(path: FilePath.FilePath),
-                                                                                        document: UtilitiesForPdf.GetNewDocument(orientacion: _OrientationResponse));
+                UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(Path: FilePath.FilePath),
+                                                                                        IDocumentGlobal: UtilitiesForPdf.GetNewDocument(orientation: _OrientationResponse));
 
                 // The discount is reported as included only when the box is both checked and
                 // enabled.
@@ -349,12 +349,12 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
 
             // The work is synchronous; Task.FromResult only wraps the result to fit the awaited
             // call.
-            return await Task.FromResult(ExportPDF.GenerateTableFromSeriesCollection(atchFuente: atchFuente,
-                                                                                     nameColumn: nameColumn,
-                                                                                     conextLineItemTableHandler: conextLineItemTableHandler,
+            return await Task.FromResult(ExportPDF.GenerateTableFromSeriesCollection(ColumnsSpan: atchFuente,
+                                                                                     RowTitles: nameColumn,
+                                                                                     MapperToRowCells: conextLineItemTableHandler,
                                                                                      SeriesCollection: this._seriesExport,
-                                                                                     posAndWithMaxRowItem: new int[] { 0 },
-                                                                                     posSerieWithMajorItems: 0));
+                                                                                     IndexsData: new int[] { 0 },
+                                                                                     CountOfDataSet: 0));
         }
 
         #endregion Methods

@@ -179,12 +179,14 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
 
         /// <summary>
         /// Movement-list export: it builds one object[,] block per worksheet in the layout chosen
-        /// by export.ModeReport. The local title helpers capture ClaProduct, which is declared
-        /// further down; the compiler accepts this because every call to a helper comes after the
-        /// assignment.
+        /// by export.ModeReport. The local title helpers capture ClaProduct, declared first.
         /// </summary>
         protected override void CreateExcel(string filename, FilterReport filter, Export export, List<DocumentMovent> list)
         {
+            // Declared before the local title helpers that capture it. Direct cast, so this export
+            // throws InvalidCastException unless the father is a ProfitperCustomerViewModel.
+            var ClaProduct = ((ProfitperCustomerViewModel)ViewModelFather).ClassificationProduct;
+
             // Writes the report header across columns one to ten and the eight summarized column
             // headers at row 7 with an autofilter; it always targets whatever sheet ws currently
             // holds.
@@ -427,9 +429,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
             // during the export.
             BaseReportViewModel BRVM = AsignBaseReport();
 
-            // Direct casts, so this export throws InvalidCastException unless the father is a
+            // Direct cast, so this export throws InvalidCastException unless the father is a
             // ProfitperCustomerViewModel.
-            var ClaProduct = ((ProfitperCustomerViewModel)ViewModelFather).ClassificationProduct;
             var ClaCustomer = ((ProfitperCustomerViewModel)ViewModelFather).ClassificationCustomer;
 
             // Every switch branch, including the default that shares the summarized body, assigns
