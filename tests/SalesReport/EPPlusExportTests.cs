@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using OfficeOpenXml;
+using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Entities.Domain;
 using Tablero_Comercial.Entities.Structure.EntitySalesReport;
 using Xunit;

@@ -74,16 +74,17 @@ namespace Tablero_Comercial.Entities.Structure.EntitySalesReport
 
         /// <summary>
         /// Styles the cells of styleLocation, each with its own alignment; without locations, the
-        /// last row written so far, which before the data load is the header of the sheet, aligned
+        /// last row holding values so far (before the data load, the header of the sheet), aligned
         /// left when alignLeft is set. fill paints them with colorFilled (hex without '#') and
         /// border draws a thin line around each cell.
         /// </summary>
         public static void SetContentAndStyleCells(this ExcelWorksheet worksheet, bool alignLeft, ExcelHorizontalAlignment[] styleLocation, bool fill, bool border, Font font, string colorFilled = null)
         {
+            var lastRow = worksheet.Cells.Where(cell => cell.Value != null).GroupBy(cell => cell.Start.Row).OrderBy(row => row.Key).LastOrDefault();
             var locations = styleLocation?.Select(location => (worksheet.Cells[location.Address], (HorizontalAlignment?)location.Alignment, location.Indent))
-                ?? (worksheet.Dimension is null
+                ?? (lastRow is null
                     ? Enumerable.Empty<(ExcelRange, HorizontalAlignment?, int)>()
-                    : new[] { (worksheet.Cells[worksheet.Dimension.End.Row, 1, worksheet.Dimension.End.Row, worksheet.Dimension.End.Column], alignLeft ? HorizontalAlignment.Left : (HorizontalAlignment?)null, 0) });
+                    : new[] { (worksheet.Cells[lastRow.Key, 1, lastRow.Key, lastRow.Max(cell => cell.Start.Column)], alignLeft ? HorizontalAlignment.Left : (HorizontalAlignment?)null, 0) });
 
             foreach (var (cells, alignment, indent) in locations)
             {
