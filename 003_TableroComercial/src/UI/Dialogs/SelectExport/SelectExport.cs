@@ -8,8 +8,8 @@ namespace Tablero_Comercial.UI.Dialogs.SelectExport
     {
         internal enum ModeExport
         {
-            Detailed,
-            GroupedByCustomer
+            Detailed = 1,
+            GroupedByCustomer = 2
         }
     }
 }
