@@ -9,7 +9,7 @@ namespace Tablero_Comercial.Domain.UseCases
     /// Page event that writes a borderless five-column header table at the top of every page and
     /// records its height in HeaderSheetHeight.
     /// </summary>
-    class ExportPdf_PdfPageEventHelperWithHeader : PdfPageEventHelper
+    class ExportPdf_PdfPageEventHelperWithHeader : PdfPageEventHelper, IPageEvent
     {
         #region Properties
         /// <summary>

@@ -70,7 +70,7 @@ namespace Tablero_Comercial.Domain.UseCases
         /// <remarks>2023-08-04</remarks>
         /// <param name="Author"></param>
         /// <param name="Title"></param>
-        public void SetMetadata(string Author = "", string Title = "")
+        public void SetMetadata(string Author = "", string Title = "", string Subject = "")
         {
             // Empty author or title values are skipped so the metadata does not get blank entries.
             if (!(string.IsNullOrEmpty(Author)))
@@ -80,6 +80,10 @@ namespace Tablero_Comercial.Domain.UseCases
             if (!(string.IsNullOrEmpty(Title)))
             {
                 this.ItDocumentGlobal.AddTitle(Title);
+            }
+            if (!(string.IsNullOrEmpty(Subject)))
+            {
+                this.ItDocumentGlobal.AddSubject(Subject);
             }
             this.ItDocumentGlobal.AddCreationDate();
             this.ItDocumentGlobal.AddLanguage("Español");

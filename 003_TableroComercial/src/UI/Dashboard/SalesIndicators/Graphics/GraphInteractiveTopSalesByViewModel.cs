@@ -14,6 +14,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Tablero_Comercial.Core;
+using Tablero_Comercial.Core.Commands;
 using Tablero_Comercial.Domain;
 using Tablero_Comercial.Domain.Enums;
 using Tablero_Comercial.Domain.UseCases;
@@ -372,6 +373,11 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
         #endregion TopSales
 
         private bool IsLoading = false;
+
+        public GraphInteractiveTopSalesByViewModel()
+        {
+            DataClickCommand = new RelayCommandAsync<object>(ExecuteDataClickCommandAsync, CanDataClickCommand);
+        }
 
         private void LoadInitialResources()
         {

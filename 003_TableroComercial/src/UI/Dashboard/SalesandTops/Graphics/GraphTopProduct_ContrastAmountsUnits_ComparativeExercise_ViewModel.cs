@@ -337,11 +337,10 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops.Graphics
             })?.ToList();
             // Four top-ten lists are taken, by sales, profit, margin and units, and merged, so
             // that any later ranking choice can still find its top ten here without reprocessing.
-            // The first three rank on the *Hidden members of Product, while the fourth ranks on
-            // Units.
-            var FirstDefinition = ResultEnd?.OrderByDescending(x => x.SalesAmountHidden).Take(10);
-            var SecondDefinition = ResultEnd?.OrderByDescending(x => x.UtilityHidden).Take(10);
-            var ThreeDefinition = ResultEnd?.OrderByDescending(x => x.MarginHidden).Take(10);
+            // They rank on the totals set just above: SalesAmount, Utility, Margin and Units.
+            var FirstDefinition = ResultEnd?.OrderByDescending(x => x.SalesAmount).Take(10);
+            var SecondDefinition = ResultEnd?.OrderByDescending(x => x.Utility).Take(10);
+            var ThreeDefinition = ResultEnd?.OrderByDescending(x => x.Margin).Take(10);
             var FourDefinition = ResultEnd?.OrderByDescending(x => x.Units).Take(10) as IEnumerable<Product>;
 
 

@@ -300,7 +300,8 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
             ExportPDF.PDFWritterGlobal.PageEvent = eventHeaderAndFooter;
 
             ExportPDF.SetMetadata(
-                Title: "Gráficas top de venta de producto por almacén"
+                Title: "",
+                Subject: "Gráficas top de venta de producto por almacén"
                 );
             //END
 
@@ -376,7 +377,8 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
 
                 // Awaited one graph at a time, so charts keep the on-screen order and the UI can
                 // refresh the progress between them.
-                await ExportPDF.AddChartAndTable(
+                // The table stays on the chart's page: no new page between them.
+                await ExportPDF.AddChartAndTableInTheSamePage(
                     tableDataChart: table,
                     chartOrigin: graph.ViewOnDataTemplate.CartesianChart,
                     seriesCollectionAlt: graph.SeriesCollectionAlt,
