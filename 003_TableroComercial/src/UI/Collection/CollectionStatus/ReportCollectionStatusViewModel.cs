@@ -59,7 +59,7 @@ namespace Tablero_Comercial.UI.Collection.CollectionStatus
         /// </summary>
         private bool _executingExport;
         private ProgressBarWithDescriptionLabelViewModel _progressBarContext = new();
-        private SearchAproximationViewModel _searchAproxContext = new(new ProductRepository(), null, TypoProduc.AllProduc);
+        private SearchAproximationViewModel _searchAproxContext = new(new CustumerRepository(), null, TypeCustomerProvider.Custumer);
         /// <summary>
         /// The token source set here is replaced at the start of every export and again before the
         /// workbook is built, so a source canceled in one phase never cancels the next.

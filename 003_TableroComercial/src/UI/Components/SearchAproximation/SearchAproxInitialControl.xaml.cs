@@ -85,12 +85,12 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
         }
 
         /// <summary>
-        /// Hands every text change to the view model's search; the view model ignores the changes
-        /// that its own selections cause.
+        /// Hands the view model's search only the changes the user types (the box has keyboard
+        /// focus), not the one raised when the binding writes the code.
         /// </summary>
         private void TbElementInitial_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (DataContext is SearchAproximationViewModel vm && vm.TextChangedCommand.CanExecute(sender))
+            if (((TextBox)sender).IsKeyboardFocused && DataContext is SearchAproximationViewModel vm && vm.TextChangedCommand.CanExecute(sender))
                 vm.TextChangedCommand.Execute(sender);
         }
     }

@@ -55,11 +55,12 @@ public partial class DocumentUtilityView : UserControl
     }
 
     /// <summary>
-    /// Hands every text change to the customer search; the search ignores the changes that its
-    /// own selections cause.
+    /// Hands the customer search only the changes the user types (the box has keyboard focus), not
+    /// the one raised when the binding writes the code.
     /// </summary>
     private void TxtBoxAprox_TextChanged(object sender, TextChangedEventArgs e)
     {
+        if (!((TextBox)sender).IsKeyboardFocused) return;
         ICommand command = (DataContext as DocumentUtilityViewModel)?.SearchAproxContext.TextChangedCommand;
         if (command?.CanExecute(sender) == true) command.Execute(sender);
     }

@@ -229,7 +229,7 @@ namespace Tablero_Comercial.UI.Config.Preference.Tabs
                             Description = await _classificationRepository.GetNameClassification(i)
                         });
                     }
-                });
+                }).ConfigureAwait(false);
             }
 
             // The list must exist before GetListClassifier runs, because the loop adds to it
@@ -238,7 +238,8 @@ namespace Tablero_Comercial.UI.Config.Preference.Tabs
 
             var loadList = GetListClassifier();
             // Blocks the constructor until all six names are loaded; any exception from the
-            // repository surfaces here wrapped in an AggregateException.
+            // repository surfaces here wrapped in an AggregateException. The await above does not
+            // come back to this (blocked) thread, so the wait can end.
             loadList.Wait();
         }
 
