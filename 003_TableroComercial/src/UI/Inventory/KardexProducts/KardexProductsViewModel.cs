@@ -795,11 +795,24 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         RowIteration++;
                     }
 
+                    // Each movement row refers to the balance row before it: the opening row for the
+                    // first movement, then the previous movement row (its characteristics row, when
+                    // it has one, lies between them).
+                    int balanceRow = RowIteration - 1;
                     foreach (var itemKardex in item.ListedMovementsToProducts)
                     {
                         app.StatusBar = $"***  PRODUCTO: {item.CProdStrProducKey} |  MOVIMIENTO: {itemKardex.NameConcept} - {RowIteration} de {ws2.UsedRange.Rows.Count}  ***";
 
-                        await Task.Run(() => AddCharacteristicsRowLocal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        int movementRow = RowIteration;
+                        // Products that control lots, series or petitions get the traceability columns.
+                        if (ControllerOfColumnsRequires(itemKardex.ExistenceControl) != (false, false, false))
+                            await Task.Run(() => AddMovementRowWithTraceability(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        else
+                            await Task.Run(() => AddMovementRow(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        balanceRow = movementRow;
+
+                        if (!string.IsNullOrEmpty(itemKardex.Characteristic1 + itemKardex.Characteristic2 + itemKardex.Characteristic3))
+                            await Task.Run(() => AddCharacteristicsRowLocal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
                     }
 
                     if (CancelTokenGlobal.IsCancellationRequested) return;
@@ -884,11 +897,24 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         RowIteration++;
                     }
 
+                    // Each movement row refers to the balance row before it: the opening row for the
+                    // first movement, then the previous movement row (its characteristics row, when
+                    // it has one, lies between them).
+                    int balanceRow = RowIteration - 1;
                     foreach (var itemKardex in item.ListedMovementsToProducts)
                     {
                         app.StatusBar = $"***  PRODUCTO: {item.CProdStrProducKey} |  MOVIMIENTO: {itemKardex.NameConcept} - {RowIteration} de {ws.UsedRange.Rows.Count}  ***";
 
-                        await Task.Run(() => AddCharacteristicsRowGlobal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        int movementRow = RowIteration;
+                        // Products that control lots, series or petitions get the traceability columns.
+                        if (ControllerOfColumnsRequires(itemKardex.ExistenceControl) != (false, false, false))
+                            await Task.Run(() => AddMovementRowWithTraceability(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        else
+                            await Task.Run(() => AddMovementRow(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        balanceRow = movementRow;
+
+                        if (!string.IsNullOrEmpty(itemKardex.Characteristic1 + itemKardex.Characteristic2 + itemKardex.Characteristic3))
+                            await Task.Run(() => AddCharacteristicsRowGlobal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
                     }
 
                     if (CancelTokenGlobal.IsCancellationRequested) return;
@@ -965,42 +991,42 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
         /// <summary>
         /// Completes the rows of the product held in ListOfArraysRowsC_Or_L, which end just above
-        /// RowIteration: the opening row gets its stock in column J and, when the movements go by
-        /// date, document model and capture, every movement row gets the stock it leaves, the one
-        /// above plus its entries (G) less its exits (H); in the other orders only the opening row
-        /// gets it. The block takes the number format of the units.
+        /// RowIteration: the opening row keeps its stock just before its cost, its last cell (with
+        /// 8 cells from column B the stock is in H, with 7 in G); both move to the columns the
+        /// movement rows read the previous balance from, the stock to I and the amount to M. Each
+        /// movement row carries its own running stock and amount. The block takes the number
+        /// format of the units.
         /// </summary>
         Task GenerateFormulasProduct(int RowIteration, Excel.Worksheet sheet, int RowInitialValues, bool PresentationOrder_ByDate_ModelDoc_Capture_Value)
         {
             int firstRow = RowIteration - ListOfArraysRowsC_Or_L.Count;
-            for (int i = 0; i < ListOfArraysRowsC_Or_L.Count && (i == 0 || PresentationOrder_ByDate_ModelDoc_Capture_Value); i++)
-            {
-                object[] row = ListOfArraysRowsC_Or_L[i];
-                // Rows start at column B and the opening keeps its stock just before its cost, its
-                // last cell: with 8 cells the stock is in H, with 7 in G.
-                string stock = i == 0 ? $"={GetExcelColumnName(row.Length)}{firstRow}" : $"=J{firstRow + i - 1}+G{firstRow + i}-H{firstRow + i}";
-                Array.Resize(ref row, Math.Max(row.Length, 9));
-                row[8] = stock;
-                ListOfArraysRowsC_Or_L[i] = row;
-            }
-            sheet.Range[$"G{firstRow}:J{RowIteration - 1}"].NumberFormat = "#,##0.00";
+            object[] opening = ListOfArraysRowsC_Or_L[0];
+            object stock = opening[opening.Length - 2], amount = opening[opening.Length - 1];
+            opening[opening.Length - 2] = opening[opening.Length - 1] = "";
+            Array.Resize(ref opening, Math.Max(opening.Length, 12));
+            opening[7] = stock;
+            opening[11] = amount;
+            ListOfArraysRowsC_Or_L[0] = opening;
+            sheet.Range[$"G{firstRow}:M{RowIteration - 1}"].NumberFormat = "#,##0.00";
             return Task.CompletedTask;
         }
 
         /// <summary>
         /// Adds the total row of the product at RowIteration, below its rows: its entries and exits
-        /// added up over the movement rows, and the stock it ends with, the opening stock (column J
-        /// of the opening row) plus those entries less those exits. The row is set in bold.
+        /// added up over the movement rows (those with a date in column B, not their
+        /// characteristics rows), and the stock it ends with, the opening stock (column I of the
+        /// opening row) plus those entries less those exits. The row is set in bold.
         /// </summary>
         Task GenerateFormulasFinalProduct(int RowIteration, Excel.Worksheet sheet, int RowInitialValues)
         {
             int firstRow = RowIteration - ListOfArraysRowsC_Or_L.Count;
             // A product without movements has nothing to add up.
             bool hasMovements = RowIteration - 1 > firstRow;
+            string dates = $"B{firstRow + 1}:B{RowIteration - 1}";
             ListOfArraysRowsC_Or_L.Add(new object[] { "", "", "", "", "Total Producto",
-                hasMovements ? $"=SUM(G{firstRow + 1}:G{RowIteration - 1})" : "0",
-                hasMovements ? $"=SUM(H{firstRow + 1}:H{RowIteration - 1})" : "0",
-                "", $"=J{firstRow}+G{RowIteration}-H{RowIteration}" });
+                hasMovements ? $"=SUMIF({dates},\"<>\",G{firstRow + 1}:G{RowIteration - 1})" : "0",
+                hasMovements ? $"=SUMIF({dates},\"<>\",H{firstRow + 1}:H{RowIteration - 1})" : "0",
+                $"=I{firstRow}+G{RowIteration}-H{RowIteration}" });
             sheet.Range[$"B{RowIteration}:J{RowIteration}"].Font.Bold = true;
             return Task.CompletedTask;
         }
@@ -1122,9 +1148,11 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             // whatever the locale.
             List<object> row = new List<object> { string.Format("=DATE({0:yyyy,MM,dd})", item.Date), item.Serie, UtilitiesForExcel.NormaliceTextCodesForExcel(item.Invoice.ToString()), item.NameConcept, item.WareHouseName };
 
+            // The row is written from column B, so inbound units are in G, outbound in H, the
+            // stock in I, the unit cost in J, the amounts in K and L and the running amount in M.
             // Running stock is the previous balance plus inbound minus outbound: with reference
-            // row 10 and row 11 it is =H10+F11-G11.
-            string stockFormula = $"=H{RowReferenceFormula}+F{RowIteration}-G{RowIteration}";
+            // row 10 and row 11 it is =I10+G11-H11.
+            string stockFormula = $"=I{RowReferenceFormula}+G{RowIteration}-H{RowIteration}";
             // A movement with a serial number counts as one unit, otherwise zero.
             string serieUnits = $"{(!string.IsNullOrEmpty(item.NumberSerie) ? 1 : 0)}";
 
@@ -1134,7 +1162,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                     {
                         // The unit cost is amount over units; a zero cost writes "0" so no
                         // division runs.
-                        string costFormula = item.SpecificCost == 0 ? "0" : $"=J{RowIteration}/F{RowIteration}";
+                        string costFormula = item.SpecificCost == 0 ? "0" : $"=K{RowIteration}/G{RowIteration}";
 
                         // The Units check keeps the unit cost computation from dividing by zero.
                         if (controlsSeries)
@@ -1147,7 +1175,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                     }
                 case 2:
                     {
-                        string costFormula = item.SpecificCost == 0 ? "0" : $"=K{RowIteration}/G{RowIteration}";
+                        string costFormula = item.SpecificCost == 0 ? "0" : $"=L{RowIteration}/H{RowIteration}";
 
                         if (controlsSeries)
                             row.AddRange(new object[] { "", serieUnits, stockFormula, costFormula, "", item.Units != 0 ? $"{item.SpecificCost / item.Units}" : "0" });
@@ -1161,7 +1189,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             // The running amount follows the stock pattern: previous amount plus inbound amount
             // minus outbound amount.
-            row.Add($"=L{RowReferenceFormula}+J{RowIteration}-K{RowIteration}");
+            row.Add($"=M{RowReferenceFormula}+K{RowIteration}-L{RowIteration}");
 
             // A lot number of "0" or empty is treated as no lot and leaves both lot cells blank.
             if (controlsLots && !(item.LotNumber.Equals("0") || item.LotNumber.Equals("")))
@@ -1217,22 +1245,22 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                 case 1:
                     row.Add(item.Units);
                     row.Add("");
-                    row.Add($"=H{RowReferenceFormula}+F{RowIteration}-G{RowIteration}");
-                    row.Add(item.SpecificCost == 0 ? "0" : $"=J{RowIteration}/F{RowIteration}");
+                    row.Add($"=I{RowReferenceFormula}+G{RowIteration}-H{RowIteration}");
+                    row.Add(item.SpecificCost == 0 ? "0" : $"=K{RowIteration}/G{RowIteration}");
                     row.Add(item.SpecificCost);
                     row.Add("");
                     break;
                 case 2:
                     row.Add("");
                     row.Add(item.Units);
-                    row.Add($"=H{RowReferenceFormula}+F{RowIteration}-G{RowIteration}");
-                    row.Add(item.SpecificCost == 0 ? "0" : $"=K{RowIteration}/G{RowIteration}");
+                    row.Add($"=I{RowReferenceFormula}+G{RowIteration}-H{RowIteration}");
+                    row.Add(item.SpecificCost == 0 ? "0" : $"=L{RowIteration}/H{RowIteration}");
                     row.Add("");
                     row.Add(item.SpecificCost);
                     break;
             }
 
-            row.Add($"=L{RowReferenceFormula}+J{RowIteration}-K{RowIteration}");
+            row.Add($"=M{RowReferenceFormula}+K{RowIteration}-L{RowIteration}");
 
             ListOfArraysRowsC.Add(row.ToArray());
             RowIteration++;

@@ -161,7 +161,7 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
                     ClassificationCustumer = Classification.ConvertToListArrayFromArrayClassfier(ClassificationCustomer.ArrayOfClassifier, addEmptyString: true),
                     ClassificationAgent = Classification.ConvertToListArrayFromArrayClassfier(ClassificationAgent.ArrayOfClassifier, addEmptyString: true),
                     TypeReportValue = TypeReport.DocumentSell,
-                    IdConceptDocument = string.Join(",", ConceptArrayContentViewModel.SelectMany(x => x.SelectList))
+                    IdConceptDocument = string.Join(",", ConceptArrayContentViewModel.SelectMany(x => x.SelectList).Select(item => item.Id))
                 };
 
                 // The table grouping is tested last, so any checked product, customer or agent

@@ -49,7 +49,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             set 
             {
                 _conceptArrayContentViewModel = value;
-                OnPropertyChanged(nameof(ConceptContentViewModel));  
+                OnPropertyChanged(nameof(ConceptArrayContentViewModel));  
             }
         }
         public ContentConceptViewModel WarehousesContentViewModel

@@ -114,10 +114,10 @@ namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit
 
         public AnnualCustomerProfitViewModel(BaseReportViewModel BaseReportmodel) : this()
         {
-            // Export permission here comes from A_ProfitperAgent, while the grid gets
-            // A_AnnualCustomerProfit.Excel in the parameterless constructor.
-            ExportPermission8020 = A_ProfitperAgent.Excel;
-            BaseReportmodel.BtnExportVisible = A_ProfitperAgent.Excel ? Visibility.Visible : Visibility.Collapsed;
+            // Export permission here comes from A_AnnualCustomerProfit, as the grid's in the
+            // parameterless constructor.
+            ExportPermission8020 = A_AnnualCustomerProfit.Excel;
+            BaseReportmodel.BtnExportVisible = A_AnnualCustomerProfit.Excel ? Visibility.Visible : Visibility.Collapsed;
             BaseReportmodel.SelectedViewModel = this;
             ViewModelFather = BaseReportmodel;
         }

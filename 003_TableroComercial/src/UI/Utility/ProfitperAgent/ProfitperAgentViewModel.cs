@@ -221,7 +221,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent
                 FinalDate = FinalDate,
                 TypeReportValue = TypeReportForFilter,
                 ClassificationCustumer = Classification.ConvertToListArrayFromArrayClassfier(ClassificationCustomer.ArrayOfClassifier, true),
-                ClassificationProduct = Classification.ConvertToListArrayFromArrayClassfier(ClassificationProduct.ArrayOfClassifier, true)
+                ClassificationProduct = Classification.ConvertToListArrayFromArrayClassfier(ClassificationProduct.ArrayOfClassifier, true),
+                ClassificationAgent = Classification.ConvertToListArrayFromArrayClassfier(ClassificationAgent.ArrayOfClassifier, true)
             };
         }
         #endregion

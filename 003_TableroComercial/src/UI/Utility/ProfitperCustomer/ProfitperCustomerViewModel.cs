@@ -60,15 +60,15 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer
 
         /// <summary>
         /// Hooks this report into a parent base report: button visibility on the parent follows the
-        /// A_ProfitperAgent flags, and parent and child keep references to each other through
+        /// A_ProfitperCustomer flags, and parent and child keep references to each other through
         /// SelectedViewModel and ViewModelFather.
         /// </summary>
         public ProfitperCustomerViewModel(BaseReport.BaseReportViewModel BaseReportmodel) : this()
         {
-            ExportPermission8020 = A_ProfitperAgent.Excel;
-            BaseReportmodel.BtnExportVisible = A_ProfitperAgent.Excel ? Visibility.Visible : Visibility.Collapsed;
-            BaseReportmodel.BtnGraficarVisible = A_ProfitperAgent.Graph ? Visibility.Visible : Visibility.Collapsed;
-            BaseReportmodel.BtnReport8020Visible = A_ProfitperAgent.Report8020 ? Visibility.Visible : Visibility.Collapsed;
+            ExportPermission8020 = A_ProfitperCustomer.Excel;
+            BaseReportmodel.BtnExportVisible = A_ProfitperCustomer.Excel ? Visibility.Visible : Visibility.Collapsed;
+            BaseReportmodel.BtnGraficarVisible = A_ProfitperCustomer.Graph ? Visibility.Visible : Visibility.Collapsed;
+            BaseReportmodel.BtnReport8020Visible = A_ProfitperCustomer.Report8020 ? Visibility.Visible : Visibility.Collapsed;
             BaseReportmodel.SelectedViewModel = this;
             ViewModelFather = BaseReportmodel;
         }

@@ -203,13 +203,14 @@ namespace Tablero_Comercial.UI.Details.DetailsOperations.Tabs
 
         /// <summary>
         /// One sheet: report header, column headers on row 7, the rows from row 8 and, one row below
-        /// them, SUBTOTAL(9) of the four money columns (it follows the autofilter) and the margin of
-        /// those totals.
+        /// them, SUBTOTAL(9) of the money columns (it follows the autofilter) and the margin of
+        /// those totals. Cost, utility and margin are written only with sales-utility access.
         /// </summary>
         private void CreateExcel(string filename)
         {
             List<T> rows = Rows;
-            int lead = ColumnHeaders.Length, columns = lead + 5, initRow = 8, lastRow = initRow + rows.Count - 1, rowTotal = lastRow + 2;
+            bool utility = RuntimeEnvironment.SalesUtilityAccess;
+            int lead = ColumnHeaders.Length, columns = lead + (utility ? 5 : 2), lastMoney = utility ? lead + 4 : columns, initRow = 8, lastRow = initRow + rows.Count - 1, rowTotal = lastRow + 2;
             string L(int column) => UtilitiesForExcel.GetExcelColumnName(column);
 
             object[,] data = new object[rows.Count, columns];
@@ -219,6 +220,7 @@ namespace Tablero_Comercial.UI.Details.DetailsOperations.Tabs
                 for (int c = 0; c < lead; c++) data[i, c] = cells[c];
                 data[i, lead] = rows[i].SalesAmount;
                 data[i, lead + 1] = rows[i].Discount;
+                if (!utility) continue;
                 data[i, lead + 2] = rows[i].AmountCost;
                 data[i, lead + 3] = rows[i].Utility;
                 data[i, lead + 4] = rows[i].Margin;
@@ -246,7 +248,7 @@ namespace Tablero_Comercial.UI.Details.DetailsOperations.Tabs
             {
                 Workbook = wb,
                 Worksheet = ws,
-                ColumnHeaders = ColumnHeaders.Concat(new[] { "Importe Ventas", "Descuento", "Importe de costo", "Utilidad", "Margen" }).ToArray<object>(),
+                ColumnHeaders = ColumnHeaders.Concat(new[] { "Importe Ventas", "Descuento", "Importe de costo", "Utilidad", "Margen" }.Take(columns - lead)).ToArray<object>(),
                 Row = (uint)(initRow - 1),
                 LeftColumn = 1,
                 IsWithAutoFilter = true,
@@ -257,13 +259,16 @@ namespace Tablero_Comercial.UI.Details.DetailsOperations.Tabs
             Excel.Range range = ws.Range[$"A{initRow}:{L(columns)}{lastRow}"];
             range.Value = data;
             UtilitiesForExcel.RangeLineBorder(range);
-            UtilitiesForExcel.RangeNumberFormatCurrency(ws.Range[$"{L(lead + 1)}{initRow}:{L(lead + 4)}{rowTotal}"]);
-            ws.Range[$"{L(columns)}{initRow}:{L(columns)}{rowTotal}"].NumberFormat = "0.00%_);[Red](0.00%)";
+            UtilitiesForExcel.RangeNumberFormatCurrency(ws.Range[$"{L(lead + 1)}{initRow}:{L(lastMoney)}{rowTotal}"]);
 
             ws.Range[$"{L(lead)}{rowTotal}"].Value = "Total";
-            for (int c = lead + 1; c <= lead + 4; c++)
+            for (int c = lead + 1; c <= lastMoney; c++)
                 ws.Range[$"{L(c)}{rowTotal}"].Value = $"=SUBTOTAL(9,{L(c)}{initRow}:{L(c)}{lastRow})";
-            ws.Range[$"{L(columns)}{rowTotal}"].Value = $"=IFERROR({L(lead + 4)}{rowTotal}/({L(lead + 1)}{rowTotal}-{L(lead + 2)}{rowTotal}),0)";
+            if (utility)
+            {
+                ws.Range[$"{L(columns)}{initRow}:{L(columns)}{rowTotal}"].NumberFormat = "0.00%_);[Red](0.00%)";
+                ws.Range[$"{L(columns)}{rowTotal}"].Value = $"=IFERROR({L(lead + 4)}{rowTotal}/({L(lead + 1)}{rowTotal}-{L(lead + 2)}{rowTotal}),0)";
+            }
             UtilitiesForExcel.RangeFontBold(ws.Range[$"{L(lead)}{rowTotal}:{L(columns)}{rowTotal}"]);
 
             ws.Columns.AutoFit();
