@@ -795,24 +795,13 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         RowIteration++;
                     }
 
-                    // Each movement row refers to the balance row before it: the opening row for the
-                    // first movement, then the previous movement row (its characteristics row, when
-                    // it has one, lies between them).
+                    // The opening row is the balance the first movement refers to.
                     int balanceRow = RowIteration - 1;
                     foreach (var itemKardex in item.ListedMovementsToProducts)
                     {
                         app.StatusBar = $"***  PRODUCTO: {item.CProdStrProducKey} |  MOVIMIENTO: {itemKardex.NameConcept} - {RowIteration} de {ws2.UsedRange.Rows.Count}  ***";
 
-                        int movementRow = RowIteration;
-                        // Products that control lots, series or petitions get the traceability columns.
-                        if (ControllerOfColumnsRequires(itemKardex.ExistenceControl) != (false, false, false))
-                            await Task.Run(() => AddMovementRowWithTraceability(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
-                        else
-                            await Task.Run(() => AddMovementRow(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
-                        balanceRow = movementRow;
-
-                        if (!string.IsNullOrEmpty(itemKardex.Characteristic1 + itemKardex.Characteristic2 + itemKardex.Characteristic3))
-                            await Task.Run(() => AddCharacteristicsRowLocal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        await Task.Run(() => AddMovementRows(itemKardex, false, ref balanceRow, ref RowIteration));
                     }
 
                     if (CancelTokenGlobal.IsCancellationRequested) return;
@@ -897,24 +886,13 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         RowIteration++;
                     }
 
-                    // Each movement row refers to the balance row before it: the opening row for the
-                    // first movement, then the previous movement row (its characteristics row, when
-                    // it has one, lies between them).
+                    // The opening row is the balance the first movement refers to.
                     int balanceRow = RowIteration - 1;
                     foreach (var itemKardex in item.ListedMovementsToProducts)
                     {
                         app.StatusBar = $"***  PRODUCTO: {item.CProdStrProducKey} |  MOVIMIENTO: {itemKardex.NameConcept} - {RowIteration} de {ws.UsedRange.Rows.Count}  ***";
 
-                        int movementRow = RowIteration;
-                        // Products that control lots, series or petitions get the traceability columns.
-                        if (ControllerOfColumnsRequires(itemKardex.ExistenceControl) != (false, false, false))
-                            await Task.Run(() => AddMovementRowWithTraceability(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
-                        else
-                            await Task.Run(() => AddMovementRow(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration));
-                        balanceRow = movementRow;
-
-                        if (!string.IsNullOrEmpty(itemKardex.Characteristic1 + itemKardex.Characteristic2 + itemKardex.Characteristic3))
-                            await Task.Run(() => AddCharacteristicsRowGlobal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration));
+                        await Task.Run(() => AddMovementRows(itemKardex, true, ref balanceRow, ref RowIteration));
                     }
 
                     if (CancelTokenGlobal.IsCancellationRequested) return;
@@ -1056,6 +1034,27 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
         #endregion SHEET WRITING *****
 
         #region ROW BUILDERS *****
+
+        /// <summary>
+        /// Adds the row of one movement, with the traceability columns where the product controls
+        /// lots, series or petitions, referring to balanceRow, the row of the previous balance,
+        /// which it then becomes; a movement with characteristics gets their row below it.
+        /// </summary>
+        void AddMovementRows(Kardex itemKardex, bool global, ref int balanceRow, ref int RowIteration)
+        {
+            int movementRow = RowIteration;
+            if (ControllerOfColumnsRequires(itemKardex.ExistenceControl) != (false, false, false))
+                AddMovementRowWithTraceability(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration);
+            else
+                AddMovementRow(itemKardex, balanceRow, ref ListOfArraysRowsC_Or_L, ref RowIteration);
+            balanceRow = movementRow;
+
+            if (string.IsNullOrEmpty(itemKardex.Characteristic1 + itemKardex.Characteristic2 + itemKardex.Characteristic3)) return;
+            if (global)
+                AddCharacteristicsRowGlobal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration);
+            else
+                AddCharacteristicsRowLocal(itemKardex, ref ListOfArraysRowsC_Or_L, ref RowIteration);
+        }
 
         /// <summary>
         /// Adds one row with the characteristics of a movement, putting UnitsHiden in the inbound
