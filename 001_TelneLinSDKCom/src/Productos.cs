@@ -47,7 +47,7 @@ namespace TelneLin.SDKCom
         /// Takes the same codes and date parts plus three characteristic values, all as strings.
         /// </summary>
         [DllImport("MGWSERVICIOS.DLL", EntryPoint = "fRegresaExistenciaCaracteristicas")]
-        public static extern int FRegresaExistenciaCaracteristicas(string aCodigoProducto, string aCodigoAlmacen, string aAnio, string aMes, string aDia, string aValorCaracteristica1, string aValorCaracteristica2, string aValorCaracteristica3, double aExistencia);
+        public static extern int FRegresaExistenciaCaracteristicas(string aCodigoProducto, string aCodigoAlmacen, string aAnio, string aMes, string aDia, string aValorCaracteristica1, string aValorCaracteristica2, string aValorCaracteristica3, ref double aExistencia);
       
     }
 }

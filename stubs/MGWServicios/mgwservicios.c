@@ -800,12 +800,12 @@ int fRegresaExistencia(const char *aProducto, const char *aAlmacen, const char *
     return existencia(aProducto, aAlmacen, aAnio, aMes, aDia, aExistencia);
 }
 
-/* 001 passes aExistencia by value, so no figure goes back; these products have no characteristics. */
+/* These products have no characteristics: with none given, the stock goes back as fRegresaExistencia's. */
 int fRegresaExistenciaCaracteristicas(const char *aProducto, const char *aAlmacen, const char *aAnio, const char *aMes, const char *aDia,
-                                      const char *aValor1, const char *aValor2, const char *aValor3, double aExistencia)
+                                      const char *aValor1, const char *aValor2, const char *aValor3, double *aExistencia)
 {
     if ((aValor1 && *aValor1) || (aValor2 && *aValor2) || (aValor3 && *aValor3)) return ERR_CARACT;
-    return existencia(aProducto, aAlmacen, aAnio, aMes, aDia, &aExistencia);
+    return existencia(aProducto, aAlmacen, aAnio, aMes, aDia, aExistencia);
 }
 
 /* Units */
