@@ -11,7 +11,7 @@ namespace TelneLin.SDKCom
     public static class ValorDeClasificaciones
     {
         //Busca valor de clasificación por clasificación y por identificador
-        [DllImport("MGWSERVICIOS.DLL", EntryPoint = "fBuscaClasificacion")]
+        [DllImport("MGWSERVICIOS.DLL", EntryPoint = "fBuscaValorClasif")]
         public static extern int FBuscaClasificacion(int aClasificacionDe, int aNumClasificacion, string aCodValorClasif);
 
         //Busca por Id de Clasificación

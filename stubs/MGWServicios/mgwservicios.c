@@ -817,7 +817,7 @@ int fPosEOFUnidad(void) { return fin(UNI); }
 int fLeeDatoUnidad(const char *aCampo, char *aValor, int aLen) { return lee(UNI, aCampo, aValor, aLen); }
 
 /* Classification values */
-int fBuscaClasificacion(int aClasificacionDe, int aNumClasificacion, const char *aCodigo)
+int fBuscaValorClasif(int aClasificacionDe, int aNumClasificacion, const char *aCodigo)
 {
     return posiciona(VAL, buscavalor((aClasificacionDe - 1) * 6 + aNumClasificacion, aCodigo));
 }
