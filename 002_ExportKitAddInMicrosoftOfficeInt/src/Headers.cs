@@ -55,15 +55,14 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
             }
 
             // The macro runs inside Excel in a single Run call. The module is removed afterwards,
-            // but only when Run returns, because an exception thrown inside the using block skips
-            // the Remove call.
+            // whether Run returns or throws.
             void MainProcessAboveVBA()
             {
                 using(var vbaModule = new ComWrapper<VBComponent>(
                     parameters.Workbook.VBProject.VBComponents.Add(vbext_ComponentType.vbext_ct_StdModule)))
                 {
                     vbaModule.ObjectCOM.CodeModule.AddFromString(String.Join(ReferenceConstants.LineBreakRegular,
-                    [$"Sub InsertHeaderExportWorksheet{parameters.Worksheet.Name}()",
+                    [$"Sub InsertHeaderExportWorksheet{ToVBAIdentifier(parameters.Worksheet.Name)}()",
                     $" Set currentWS = ThisWorkbook.Worksheets(\"{parameters.Worksheet.Name}\")",
 
                     $" Set rangeSystemDescription = currentWS.Range(\"{sFirstColumn}1:{sMiddleLeft}1\")",
@@ -111,8 +110,14 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                     ]));
                     // Run looks the macro up by name, so this string must match the Sub declared
                     // in the generated code exactly.
-                    parameters.Worksheet.Application.Run($"InsertHeaderExportWorksheet{parameters.Worksheet.Name}");
-                    parameters.Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    try
+                    {
+                        parameters.Worksheet.Application.Run($"InsertHeaderExportWorksheet{ToVBAIdentifier(parameters.Worksheet.Name)}");
+                    }
+                    finally
+                    {
+                        parameters.Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    }
                 }
             }
 
@@ -184,7 +189,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                     // run 0..Length-1 in header order.
                     var indexArrayVBA = 0;
                     vbaModule.ObjectCOM.CodeModule.AddFromString(String.Join(ReferenceConstants.LineBreakRegular,
-                    [$"Sub InsertHeaderColumnWorksheet{parameters.Worksheet.Name}()",
+                    [$"Sub InsertHeaderColumnWorksheet{ToVBAIdentifier(parameters.Worksheet.Name)}()",
                     $" Set currentWS = ThisWorkbook.Worksheets(\"{parameters.Worksheet.Name}\")",
 
                     $" Dim{string.Format(" HeadersArray({0}) As Variant", parameters.ColumnHeaders.Length - 1)}",
@@ -206,8 +211,14 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                     "End Sub"
                     ]));
 
-                    parameters.Worksheet.Application.Run($"InsertHeaderColumnWorksheet{parameters.Worksheet.Name}");
-                    parameters.Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    try
+                    {
+                        parameters.Worksheet.Application.Run($"InsertHeaderColumnWorksheet{ToVBAIdentifier(parameters.Worksheet.Name)}");
+                    }
+                    finally
+                    {
+                        parameters.Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    }
                 }
             }
 
@@ -268,7 +279,7 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                     // the final Nothing line, so all lines for one header share the same suffix.
                     var indexArrayVBA = 0;
                     vbaModule.ObjectCOM.CodeModule.AddFromString(String.Join(ReferenceConstants.LineBreakRegular,
-                    [$"Sub InsertSpecialHeadersColumnWorksheet{Worksheet.Name}()",
+                    [$"Sub InsertSpecialHeadersColumnWorksheet{ToVBAIdentifier(Worksheet.Name)}()",
                     $" Set currentWS = ThisWorkbook.Worksheets(\"{Worksheet.Name}\")",
                     .. firstProcess.Select(param =>
                     {
@@ -289,8 +300,14 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
                     "End Sub"
                     ]));
 
-                    Worksheet.Application.Run($"InsertSpecialHeadersColumnWorksheet{Worksheet.Name}");
-                    Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    try
+                    {
+                        Worksheet.Application.Run($"InsertSpecialHeadersColumnWorksheet{ToVBAIdentifier(Worksheet.Name)}");
+                    }
+                    finally
+                    {
+                        Workbook.VBProject.VBComponents.Remove(vbaModule.ObjectCOM);
+                    }
                 }
             }
 
@@ -320,7 +337,15 @@ namespace ExportKitAddInMicrosoftOfficeInteropExcel
         {
             // Null passes through as null, and the interpolation then writes an empty string
             // literal.
-            return text?.Replace("\"", "\"\"");
+            return text?.Replace("\"", "\"\"")
+                .Replace(ReferenceConstants.LineBreakRegular, ReferenceConstants.LineBreakReplacementCharacter)
+                .Replace("\r", ReferenceConstants.LineBreakReplacementCharacter)
+                .Replace("\n", ReferenceConstants.LineBreakReplacementCharacter);
+        }
+
+        private static string ToVBAIdentifier(string name)
+        {
+            return new string(name.Select(c => c < 128 && char.IsLetterOrDigit(c) ? c : '_').ToArray());
         }
     }
 }
