@@ -14,7 +14,7 @@ public static class InstanceHelper
 		workbook.Application.EnableEvents = true;
 		workbook.Application.Calculation = Office.XlCalculation.xlCalculationAutomatic;
 
-		application.DisplayAlerts = true;
+		application.DisplayAlerts = false;
 
 		workbook.SaveAs(
 				filepath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing
@@ -23,6 +23,9 @@ public static class InstanceHelper
 			);
 		// Close after SaveAs saves again to the same path before Quit ends the application.
 		workbook.Close(true, filepath, Type.Missing);
+		// Alerts were off for SaveAs and Close, so no overwrite prompt blocked the hidden
+		// instance; they are restored with the other settings before Quit.
+		application.DisplayAlerts = true;
 		application.Quit();
 	}
 }
