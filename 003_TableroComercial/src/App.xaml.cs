@@ -2,7 +2,7 @@
  * Starts the dashboard in a fixed order. A per-user named mutex stops a second copy, rendering is
  * forced to software, and power events are watched. Settings are then loaded, company settings
  * cleared and the licence call made, and only then is the login window shown. On suspend the app
- * exits if the login window is visible; on resume the cursor is reset and every visible window is
+ * exits if the login window is visible; on resume the cursor is reset and every visible modal dialog is
  * closed through its DialogResult, owned windows first.
  */
 using System;
@@ -96,7 +96,16 @@ namespace Tablero_Comercial
                 // that owns them.
                 FreeAndRestartDialogs(wind.OwnedWindows);
                 if (wind.IsVisible)
-                    wind.DialogResult = true;
+                {
+                    try
+                    {
+                        wind.DialogResult = true;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // Ventana no modal: se deja abierta.
+                    }
+                }
             }
         }
 
