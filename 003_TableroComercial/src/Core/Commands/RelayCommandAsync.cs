@@ -38,7 +38,8 @@ namespace Tablero_Comercial.Core.Commands
 
         /// <summary>
         /// An asynchronous check is waited on synchronously here, which blocks the calling thread,
-        /// normally the UI thread, until that task finishes.
+        /// normally the UI thread, until that task finishes; the check runs on a pool thread, so
+        /// its continuations never wait for the blocked UI thread.
         /// </summary>
         [DebuggerStepThrough]
         public bool CanExecute(object parameter)
@@ -46,7 +47,7 @@ namespace Tablero_Comercial.Core.Commands
             var canExecute = false;
 
 
-            var task = _canExecuteAsync?.Invoke((T)parameter);
+            var task = _canExecuteAsync == null ? null : Task.Run(() => _canExecuteAsync((T)parameter));
             if (task != null)
             {
                 canExecute = task.GetAwaiter().GetResult();
