@@ -45,14 +45,14 @@ namespace Tablero_Comercial.Core.Commands
         }
         /// <summary>
         /// An asynchronous check is waited on synchronously, blocking the calling thread until it
-        /// finishes.
+        /// finishes; it runs on a pool thread, so its continuations never wait for that thread.
         /// </summary>
         public bool CanExecute(object parameter)
         {
             var canExecute = false;
 
 
-            var task = _canExecuteAsync?.Invoke(parameter);
+            var task = _canExecuteAsync == null ? null : Task.Run(() => _canExecuteAsync(parameter));
             if (task != null)
             {
                 canExecute = task.GetAwaiter().GetResult();
@@ -73,18 +73,23 @@ namespace Tablero_Comercial.Core.Commands
             return canExecute && !executingCommand;
         }
         /// <summary>
-        /// If the awaited task faults, executingCommand is never reset, so the command stays
-        /// disabled; the exception surfaces on the captured context because this is async void.
+        /// If the awaited task faults, executingCommand is still reset so the command is enabled
+        /// again; the exception surfaces on the captured context because this is async void.
         /// </summary>
         public async void Execute(object parameter)
         {
             executingCommand = true;
-            if (_executeAsync != null)
+            try
             {
-                await _executeAsync(parameter);
+                if (_executeAsync != null)
+                {
+                    await _executeAsync(parameter);
+                }
             }
-
-            executingCommand = false;
+            finally
+            {
+                executingCommand = false;
+            }
         }
     }
 
