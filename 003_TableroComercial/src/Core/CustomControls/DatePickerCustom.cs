@@ -96,7 +96,7 @@ namespace Tablero_Comercial.Core.CustomControls
                 return;
             }
             else if (e.Key != Key.Return)
-                base.OnPreviewKeyUp(e);
+                base.OnPreviewKeyDown(e);
         }
         
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
@@ -136,9 +136,9 @@ namespace Tablero_Comercial.Core.CustomControls
             else
                 text = Text + e.Text;
 
-            // Only text that still forms d/m/yyyy through dd/mm/yyyy gets written back, so
-            // appending to a shorter text is rejected until the whole date is typed another way;
-            // any other input is dropped.
+            // Only text that still forms d/m/yyyy through dd/mm/yyyy gets written back; a shorter
+            // text that is still the start of such a date is left to the text box, and any other
+            // input is dropped.
             if (Regex.IsMatch(text, @"^(\d{1,2})\/(\d{1,2})\/(\d{4})$"))
             {
                 e.Handled = true;
@@ -148,7 +148,7 @@ namespace Tablero_Comercial.Core.CustomControls
                 // 4, after the overwritten digit.
                 tb.CaretIndex = start + 1;
             }
-            else
+            else if (Text.Length >= 10 || !Regex.IsMatch(text, @"^\d{1,2}(\/(\d{1,2}(\/\d{0,4})?)?)?$"))
                 e.Handled = true;
 
             base.OnPreviewTextInput(e);
