@@ -40,7 +40,7 @@ namespace Tablero_Comercial.Data.Querys
                 ROUND(ISNULL((SELECT SUM(CASE WHEN cAfectaExistencia = 1 THEN cUnidades ELSE 0 END ) - SUM(CASE WHEN cAfectaExistencia = 2 THEN  cUnidades ELSE 0 END )
 	                FROM admMovimientos AS m 
 	                LEFT JOIN admProductos p ON m.cIdProducto = p.cIdProducto
-	                WHERE m.cIdProducto = pr.cIdProducto AND m.CFECHA < @lFechaIni AND cAfectadoInventario <> 0), 0),5,0) AS eInicial,
+	                WHERE m.cIdProducto = pr.cIdProducto AND m.CFECHA < @lFechaIni AND cAfectadoInventario <> 0), 0),@unidades) AS eInicial,
                 ROUND(ISNULL((SELECT SUM(CASE WHEN cAfectaExistencia = 1 THEN cUnidades ELSE 0 END ) 
 	                FROM admMovimientos AS m
 	                LEFT JOIN admProductos p ON m.cIdProducto = p.cIdProducto
@@ -329,6 +329,7 @@ namespace Tablero_Comercial.Data.Querys
 				left join admCaracteristicasValores c3 on pd.CIDVALORCARACTERISTICA3 = c3.CIDVALORCARACTERISTICA
 
 				where 
+				pr.CTIPOPRODUCTO = 1 and pr.CSTATUSPRODUCTO <> {8} and
 				(pd.CIDVALORCARACTERISTICA1 > 0 or pd.CIDVALORCARACTERISTICA2 > 0 or pd.CIDVALORCARACTERISTICA3 > 0)
 					and pr.CCODIGOPRODUCTO >= @codeIncial and pr.CCODIGOPRODUCTO <= @codeFinal and alm.CCODIGOALMACEN >= @AlmIncial 
 					and alm.CCODIGOALMACEN <= @AlmFinal
