@@ -16,6 +16,10 @@ namespace Tablero_Comercial.Data.Repositories
         public Task<List<Address>> GetAddress(List<int> IdAddress)
         {
             List<Address> address = new List<Address>();
+            if (IdAddress.Count == 0)
+            {
+                return Task.FromResult(address);
+            }
             var w = string.Join(",", IdAddress);
             sql = $@"select do.CIDDIRECCION, do.CIDCATALOGO, do.CTIPOCATALOGO, do.CTIPODIRECCION, 
                 CMUNICIPIO, CESTADO, d.CFECHAENTREGARECEPCION
@@ -47,11 +51,11 @@ namespace Tablero_Comercial.Data.Repositories
         public Task<List<Address>> GetAddressDoc(int id)
         {
             List<Address> address = new List<Address>();
-            sql = $@"select CIDDIRECCION, CIDCATALOGO, CTIPODIRECCION, CTIPODIRECCION, CNOMBRECALLE, CNUMEROEXTERIOR, 
+            sql = $@"select CIDDIRECCION, CIDCATALOGO, CTIPOCATALOGO, CTIPODIRECCION, CNOMBRECALLE, CNUMEROEXTERIOR, 
                     CNUMEROINTERIOR, CCOLONIA, CCODIGOPOSTAL, CTELEFONO1, CTELEFONO2, CTELEFONO3,CTELEFONO4, CEMAIL, 
                     CDIRECCIONWEB, CPAIS, CESTADO, CCIUDAD, CTEXTOEXTRA, CMUNICIPIO, CSUCURSAL
                     from admDomicilios 
-                    where CIDCATALOGO = ({id})";
+                    where CTIPOCATALOGO = 3 and CIDCATALOGO = ({id})";
             
             var connection = GetConnection();
             try
