@@ -20,7 +20,7 @@ namespace Tablero_Comercial.Data.Repositories
             Search element = null;
             sql = $@"select top 1 CIDAGENTE, CCODIGOAGENTE, CNOMBREAGENTE
                     from admAgentes
-                    where CIDAGENTE = {identifier} and CTIPOAGENTE in (1,2,3)
+                    where CIDAGENTE = {identifier} and CTIPOAGENTE in (0,1,2,3)
                     order by CCODIGOAGENTE";
             var connection = GetConnection();
             try
@@ -148,7 +148,7 @@ namespace Tablero_Comercial.Data.Repositories
             List<Search> agent = new List<Search>();
             sql = $@"select CIDAGENTE, CCODIGOAGENTE, CNOMBREAGENTE
                     from admAgentes
-                    where CIDAGENTE = {search} and CTIPOAGENTE in (1,2,3)
+                    where CIDAGENTE = {search} and CTIPOAGENTE in (0,1,2,3)
                     order by CCODIGOAGENTE";
             var connection = GetConnection();
             try
