@@ -702,8 +702,7 @@ namespace Tablero_Comercial.Data.Repositories
         private Task<List<ProductWarehouse>> ProcesaData()
         {
             List<ProductWarehouse> results = new List<ProductWarehouse>();
-            SqlConnection sqlConnection = GetConnection();
-
+            using (SqlConnection sqlConnection = GetConnection())
             using (SqlCommand sqlCommand = new SqlCommand(sql, sqlConnection))
             {
                 sqlConnection.Open();
