@@ -22,9 +22,17 @@ namespace Tablero_Comercial.Data.Repositories
 
             RegistryKey key = Registry.LocalMachine.OpenSubKey(Route);
 
-            // If the key or the DirectorioBase value is absent, key or Commercial_Route is null
-            // and the next dereference throws.
-            object Commercial_Route = key.GetValue("DirectorioBase");
+            // If the key or the DirectorioBase value is absent, authentication fails with a message.
+            object Commercial_Route = key?.GetValue("DirectorioBase");
+
+            key?.Dispose();
+
+            if (Commercial_Route == null)
+            {
+                ErrorMessage = "No se encontró la ruta de CONTPAQ I COMERCIAL en el registro.";
+
+                return false;
+            }
 
             Settings.Default.CommercialRoute = Commercial_Route.ToString();
 
