@@ -369,14 +369,14 @@ namespace Tablero_Comercial.Domain
             level = await PermissionRepository.GetNivelDB();
 
             // Level 0 means empty tables. The full current catalogue is written at once, and the
-            // level is set to 5 without a recursive call, so the level 5 step runs on the next
+            // level is set to 6 without a recursive call, so no level step runs on the next
             // call to this method.
             if (level == 0)
             {
                 await SetInBDInitialData();
                 // Every level write below uses the same do-while pattern: at least 1 and at most 6
                 // attempts, stopping at the first success.
-                level = 5;
+                level = 6;
                 int contador = 0;
                 bool estado = false;
 
@@ -385,9 +385,9 @@ namespace Tablero_Comercial.Domain
                     estado = await PermissionRepository.UpdateNivelDB(level);
                     contador++;
                 } while (contador <= 5 && estado == false);
-                // The {5} and other literal interpolations always print the fixed number, whatever
+                // The {6} and other literal interpolations always print the fixed number, whatever
                 // the outcome of UpdateNivelDB.
-                System.Windows.MessageBox.Show($"Se actualizo la base de datos directamente al nivel {5}", $"Gestión de permisos - Nivel Actualización: {5}", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                System.Windows.MessageBox.Show($"Se actualizo la base de datos directamente al nivel {6}", $"Gestión de permisos - Nivel Actualización: {6}", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
             else if (level == 1)
             {
@@ -470,6 +470,20 @@ namespace Tablero_Comercial.Domain
                     });
                     contador++;
                 } while (contador <= 5 && estado == false);
+                foreach (var acc in ListAllReportPermissions().Where(x => x.Id >= 13 && x.Id <= 16))
+                {
+                    contador = 0;
+                    estado = false;
+                    do
+                    {
+                        estado = await PermissionRepository.InsertReport(new BIReport
+                        {
+                            IdReport = acc.Id,
+                            Description = acc.Description
+                        });
+                        contador++;
+                    } while (contador <= 5 && estado == false);
+                }
                 level = 3;
                 contador = 0;
                 estado = false;
@@ -480,8 +494,7 @@ namespace Tablero_Comercial.Domain
                     contador++;
                 } while (contador <= 5 && estado == false);
 
-                // This notice also lists reports 13 to 16. This branch does not insert them, so
-                // they come from whatever built the tables earlier.
+                // This notice also lists reports 13 to 16, which this branch inserts above.
                 System.Windows.MessageBox.Show("Se realizo la declaración de un nuevo tipo de acceso:\n\n<----- 'Acceso Configuraciones Moneda Extranjera' ----->\n\nSe activo automáticamente el acceso para el perfil supervisor, \n\n Se realizo la declaración de nuevos reportes:\n <----- 'Inventario Actual del Almacén' ----->\n <----- 'Ventas Por Almacén' ----->\n <----- 'Ventas Del Día' ----->\n <----- 'Lista de Precios' ----->\n\nse recomienda ir a actualizar permisos para el resto de perfiles ", $"Gestión de permisos - Nivel Actualización: {3}", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 await EvaluateStructLevelBD();
             }
