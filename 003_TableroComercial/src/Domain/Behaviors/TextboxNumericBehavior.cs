@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -71,9 +72,9 @@ namespace Tablero_Comercial.Domain.Behaviors
             if (sender is TextBox textBox)
             {
                 bool allowDecimal = GetAllowDecimal(textBox);
-                // Checks only the characters being typed against whether the text already holds a
-                // '.'; the caret position and any selected text are not taken into account.
-                e.Handled = !IsTextNumeric(e.Text, allowDecimal, textBox.Text);
+                // Checks only the characters being typed against whether the text outside the
+                // selection already holds a '.'; the caret position is not taken into account.
+                e.Handled = !IsTextNumeric(e.Text, allowDecimal, textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength));
             }
         }
 
@@ -86,7 +87,7 @@ namespace Tablero_Comercial.Domain.Behaviors
                 if (e.DataObject.GetDataPresent(DataFormats.Text))
                 {
                     var text = e.DataObject.GetData(DataFormats.Text) as string;
-                    if (!IsTextNumeric(text, allowDecimal, textBox.Text))
+                    if (!IsTextNumeric(text, allowDecimal, textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength)))
                     {
                         e.CancelCommand();
                     }
@@ -108,14 +109,13 @@ namespace Tablero_Comercial.Domain.Behaviors
 
         private static bool IsTextNumeric(string text, bool allowDecimal, string existingText)
         {
-            // If the text already holds a '.', any further '.' is rejected, even one that would
-            // replace the selected one.
+            // If the existing text (outside the selection) already holds a '.', any further '.'
+            // is rejected.
             bool hasDecimal = existingText.Contains(".");
             foreach (char c in text)
             {
-                // char.IsDigit also accepts non-ASCII Unicode digits, which double.TryParse may
-                // later fail to read.
-                if (!char.IsDigit(c))
+                // Only the ASCII digits '0' to '9' are accepted, so double.TryParse can read them.
+                if (c < '0' || c > '9')
                 {
                     if (allowDecimal && c == '.' && !hasDecimal)
                     {
@@ -132,9 +132,8 @@ namespace Tablero_Comercial.Domain.Behaviors
 
         private static void ValidateMinMax(TextBox textBox)
         {
-            // Parsing uses the current culture, while input only allows '.', so in a culture that
-            // uses a comma for decimals "2.5" may parse wrongly or not at all.
-            if (double.TryParse(textBox.Text, out double value))
+            // Parsing uses the invariant culture, matching input that only allows '.' for decimals.
+            if (double.TryParse(textBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
             {
                 double? min = GetMinValue(textBox);
                 double? max = GetMaxValue(textBox);
@@ -143,19 +142,19 @@ namespace Tablero_Comercial.Domain.Behaviors
                 // as well.
                 if (min.HasValue && value < min.Value)
                 {
-                    textBox.Text = min.Value.ToString();
+                    textBox.Text = min.Value.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (max.HasValue && value > max.Value)
                 {
-                    // With CorrectionValueToMin, a value over max is reset to min, and min has to
-                    // be set or min.Value throws.
+                    // With CorrectionValueToMin, a value over max is reset to min, or to max when
+                    // min is not set.
                     if (GetCorrectionValueToMin(textBox))
                     {
-                        textBox.Text = min.Value.ToString();
+                        textBox.Text = (min ?? max.Value).ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        textBox.Text = max.Value.ToString();
+                        textBox.Text = max.Value.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -165,7 +164,7 @@ namespace Tablero_Comercial.Domain.Behaviors
                 // is.
                 if (GetMinValue(textBox).HasValue)
                 {
-                    textBox.Text = GetMinValue(textBox).Value.ToString();
+                    textBox.Text = GetMinValue(textBox).Value.ToString(CultureInfo.InvariantCulture);
                 }
             }
         }
