@@ -85,8 +85,8 @@ namespace Tablero_Comercial.Domain.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Parses with the current thread culture; unparseable text is returned as is.
-            if (double.TryParse(value.ToString(), out double valueDouble))
+            // Parses with the binding culture, accepting currency symbols; unparseable text is returned as is.
+            if (double.TryParse(value.ToString(), NumberStyles.Any, culture, out double valueDouble))
             {
                 return valueDouble;
             }
