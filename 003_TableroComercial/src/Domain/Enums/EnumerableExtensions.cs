@@ -83,7 +83,7 @@ namespace Tablero_Comercial.Domain.Enums
                 throw new System.ArgumentNullException(nameof(source));
             }
 
-            using IEnumerator<TElement> iterator = source.GetEnumerator();
+            IEnumerator<TElement> iterator = source.GetEnumerator();
 
             return iterator.MoveNext() ? new StructureEnumerables.HeaderEnumerable<TElement>(iterator.Current, ContinueIterador(iterator)) : null;
         }
@@ -199,7 +199,7 @@ namespace Tablero_Comercial.Domain.Enums
 
                 elementArray = element is null ? default : element.ToArray();
 
-                if (elementArray.Length > maxLength) { maxLength = elementArray.Length; }
+                if (elementArray?.Length > maxLength) { maxLength = elementArray.Length; }
 
                 // The index is taken in sequence order, and each row is written to its own index
                 // whatever the pop order.
@@ -214,7 +214,7 @@ namespace Tablero_Comercial.Domain.Enums
                 {
                     if (elements.TryPop(out var element))
                     {
-                        for (var M = 0; M < element.Item2.Length && M < maxLength; M++)
+                        for (var M = 0; M < element.Item2?.Length && M < maxLength; M++)
                         {
                             matrix[element.Item1, M] = element.Item2 is null ? default : element.Item2[M];
                         }
