@@ -211,7 +211,8 @@ namespace Tablero_Comercial.Domain.Enums
                         // With a limit of 10, pieces of 3 and 4 sub-records take 4 + 5 = 9 units
                         // and share a page; a next piece of 2 would reach 12 and starts a new
                         // page.
-                        if (countInstances + 1 + groupRecordMaterialized.CollectionRecord.Count <=
+                        if (enumeratorAux.Count == 0 ||
+                            countInstances + 1 + groupRecordMaterialized.CollectionRecord.Count <=
                             maxAvailableSpaceForGroupEntity)
                         {
                             enumeratorAux.Add(groupRecordMaterialized);
