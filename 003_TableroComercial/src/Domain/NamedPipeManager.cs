@@ -30,8 +30,10 @@ namespace Tablero_Comercial.Domain
 
                     // Leer el mensaje de forma asíncrona
                     string data = await reader.ReadLineAsync(); // Leer mensaje de forma asíncrona
-                    // If the client disconnects, ReadLineAsync returns null, and deserializing
-                    // null throws rather than giving a failed result.
+                    // If the client disconnects, ReadLineAsync returns null, and a failed
+                    // result is given instead of deserializing it.
+                    if (data == null)
+                        return new ResultSdk { Result = false };
                     return new JavaScriptSerializer().Deserialize<ResultSdk>(data);
                 }
             }
