@@ -568,7 +568,8 @@ namespace Tablero_Comercial.Domain.UseCases
             // The table is given the full text width only long enough to measure its height. The
             // chart then gets whatever vertical space the table leaves. The width is unlocked and
             // reset afterwards so the table lays out normally when it is added.
-            deductPDF += tableDataChart.TotalHeight;
+            float tableHeight = tableDataChart.TotalHeight;
+            deductPDF += tableHeight;
             tableDataChart.LockedWidth = false;
             tableDataChart.TotalWidth = 0;
             float PageWidth = this.ItDocumentGlobal.PageSize.Width - this.ItDocumentGlobal.LeftMargin - this.ItDocumentGlobal.RightMargin;
@@ -577,6 +578,12 @@ namespace Tablero_Comercial.Domain.UseCases
             // chart gets 510 points.
             float PageHeight = (this.ItDocumentGlobal.PageSize.Height - this.ItDocumentGlobal.TopMargin - this.ItDocumentGlobal.BottomMargin) - deductPDF;
             int heightFit = (int)PageHeight;
+            if (heightFit <= 0)
+            {
+                // When the table leaves no room, the chart takes the whole usable height and the
+                // table flows onto the following pages.
+                heightFit = (int)(PageHeight + tableHeight);
+            }
 
             iTextSharp.text.Image chartImage = null;
             if (!(seriesCollectionAlt is null))
@@ -603,8 +610,26 @@ namespace Tablero_Comercial.Domain.UseCases
         private async Task<iTextSharp.text.Image> GetImagebyChart<TypeChart>(TypeChart chartRender, float widthMask, float heightMask, bool forceprintAxisXLabels = false, bool forceHiddenAxisXLabels = false) where TypeChart : Chart, new()
         {
             RenderOptions.ProcessRenderMode = RenderMode.Default;
+            ScrollMode oldScrollMode = default;
+            bool oldSnaps = false, oldDisableAnimations = false, oldHoverable = false, oldLayoutRounding = false;
+            Thickness oldPadding = default, oldMargin = default;
+            double oldWidth = double.NaN, oldHeight = double.NaN;
+            List<bool> oldShowLabels = new();
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
+                foreach (Axis axis in chartRender.AxisX)
+                {
+                    oldShowLabels.Add(axis.ShowLabels);
+                }
+                oldScrollMode = chartRender.ScrollMode;
+                oldSnaps = chartRender.SnapsToDevicePixels;
+                oldPadding = chartRender.Padding;
+                oldMargin = chartRender.Margin;
+                oldDisableAnimations = chartRender.DisableAnimations;
+                oldHoverable = chartRender.Hoverable;
+                oldLayoutRounding = chartRender.UseLayoutRounding;
+                oldWidth = chartRender.Width;
+                oldHeight = chartRender.Height;
                 // forceprintAxisXLabels is checked first, so it wins when both flags are true.
                 // When neither flag is set, each axis keeps its current ShowLabels.
                 if (forceprintAxisXLabels)
@@ -675,6 +700,27 @@ namespace Tablero_Comercial.Domain.UseCases
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 image = iTextSharp.text.Image.GetInstance(ms);
+            }, System.Windows.Threading.DispatcherPriority.Background);
+            await Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                int axisIndex = 0;
+                foreach (Axis axis in chartRender.AxisX)
+                {
+                    if (axisIndex < oldShowLabels.Count)
+                    {
+                        axis.ShowLabels = oldShowLabels[axisIndex];
+                    }
+                    axisIndex++;
+                }
+                chartRender.ScrollMode = oldScrollMode;
+                chartRender.SnapsToDevicePixels = oldSnaps;
+                chartRender.Padding = oldPadding;
+                chartRender.Margin = oldMargin;
+                chartRender.DisableAnimations = oldDisableAnimations;
+                chartRender.Hoverable = oldHoverable;
+                chartRender.UseLayoutRounding = oldLayoutRounding;
+                chartRender.Width = oldWidth;
+                chartRender.Height = oldHeight;
             }, System.Windows.Threading.DispatcherPriority.Background);
             RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             return await Task.FromResult(image);
