@@ -34,7 +34,7 @@ namespace Tablero_Comercial.Domain.UseCases
         {
             // Only the source is checked here; the query runs lazily, so a later cancellation
             // surfaces when it is enumerated.
-            if(cancellationTokenSource.IsCancellationRequested)
+            if(cancellationTokenSource?.IsCancellationRequested == true)
             {
                 throw new OperationCanceledException();
             }
