@@ -368,7 +368,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                                         MessageBoxButton.YesNo,
                                         MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        Process.Start(dialogSave.FileName);
+                        Process.Start(new ProcessStartInfo(dialogSave.FileName) { UseShellExecute = true });
                     }
                 }
             }
@@ -478,11 +478,10 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                     int i = 1;
                     foreach (DocumentMovent item in list)
                     {
-                        // Cancellation is checked on every record and stops the loop without
-                        // throwing. Whatever has been aggregated so far is still converted and
-                        // ranked.
+                        // Cancellation is checked on every record and throws, so partial
+                        // aggregation is never converted or ranked.
                         if (CalculateCancelContext?.CancelGlobalTokenSource?.Token.IsCancellationRequested == true)
-                            break;
+                            CalculateCancelContext.CancelGlobalTokenSource.Token.ThrowIfCancellationRequested();
 
                         item.AjustInCurrencyIfRequire();
                         useMovementRecordsProcessor.AggregationByWay(useMovementRecordsProcessor.TransformItemByWay(_lastFilterAnalisisABC,
