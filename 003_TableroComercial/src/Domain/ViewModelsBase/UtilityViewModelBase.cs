@@ -302,10 +302,11 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                     //Valida que el archivo no esté abierto sy lo remueve
                     if (File.Exists(SelectExport.FileName))
                     {
-                        // An open file cannot be replaced, so the export stops here. This return
-                        // skips hiding the cancel button.
+                        // An open file cannot be replaced, so the export stops here. The cancel
+                        // button is hidden before returning.
                         if (ArchivoAbierto(new FileInfo(SelectExport.FileName)))
                         {
+                            IsCancelVisibility = Visibility.Collapsed;
                             MessageBox.Show("No se puede generar Documento Excel de exportación, el Archivo se encuentra Abierto y no puede ser remplazado", "Excel", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                             return;
                         }
