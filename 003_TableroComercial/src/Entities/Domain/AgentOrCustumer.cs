@@ -42,7 +42,8 @@ namespace Tablero_Comercial.Entities.Domain
                 AmountCostHidden = AmountCostHidden,
                 Utility = Utility,
                 UtilityHidden = UtilityHidden,
-                Margin = Margin
+                Margin = Margin,
+                MarginHidden = MarginHidden
             };
         }
         /// <summary>
