@@ -147,12 +147,12 @@ namespace Tablero_Comercial.Entities.Domain
                     break;
             }
             // Code and Name are normalized and newlines become spaces so every entity fits on one
-            // line; a null code or name throws here, which always happens for an unmapped ByWay.
+            // line; a null code or name stays null, as it does for an unmapped ByWay.
             return new ABCEntity
             {
                 Id = numberEntity,
-                Code = codeEntity.Normalize().Replace("\n", " "),
-                Name = nameEntity.Normalize().Replace("\n", " "),
+                Code = codeEntity?.Normalize().Replace("\n", " "),
+                Name = nameEntity?.Normalize().Replace("\n", " "),
                 Units = UnitsHidden,
                 Net = SalesAmountHidden,
                 Discount = DiscountHidden,
