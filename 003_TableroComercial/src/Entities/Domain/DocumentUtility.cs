@@ -112,9 +112,12 @@ namespace Tablero_Comercial.Entities.Domain
                 Date = this.Date,
                 CodeCustumer = this.CodeCustumer,
                 NameCustumer = this.NameCustumer,
+                CodeConcept = this.CodeConcept,
+                NameConcept = this.NameConcept,
                 Returned = this.Returned,
                 ModelDocument = this.ModelDocument,
                 PendingUnits = this.PendingUnits,
+                UnitsMovement = this.UnitsMovement,
                 CodeAgent = this.CodeAgent,
                 NameAgent = this.NameAgent,
                 IdConceptDocument = this.IdConceptDocument,
@@ -132,6 +135,7 @@ namespace Tablero_Comercial.Entities.Domain
                 Utility = this.Utility,
                 UtilityHidden = this.UtilityHidden,
                 Margin = this.Margin,
+                MarginHidden = this.MarginHidden,
             };
         }
 
