@@ -285,7 +285,10 @@ namespace Tablero_Comercial.Entities.Domain
                     .Select(x => x == null ? null : new List<ClassificationValue>(x)).ToArray(),
                 IdTypesProductsIncludes = new List<int>(this.IdTypesProductsIncludes),
                 IsItIncludeDiscounts = IsItIncludeDiscounts,
-                IsItIncludeDisabledProducts = IsItIncludeDisabledProducts
+                IsItIncludeDisabledProducts = IsItIncludeDisabledProducts,
+                IsFilterRangeByAgent = this.IsFilterRangeByAgent,
+                IsFilterRangeByCustomer = this.IsFilterRangeByCustomer,
+                IsFilterRangeByProduct = this.IsFilterRangeByProduct
             };
         }
     }
