@@ -829,8 +829,7 @@ namespace Tablero_Comercial.Entities.Domain
 
         #endregion
         /// <summary>
-        /// Field by field copy; strings are shared, as they are immutable. WarehouseMov is not
-        /// assigned, so clones have it null.
+        /// Field by field copy; strings are shared, as they are immutable.
         /// </summary>
         public object Clone()
         {
@@ -888,6 +887,7 @@ namespace Tablero_Comercial.Entities.Domain
                 ExtraTextDoc1 = ExtraTextDoc1,
                 ExtraTextDoc2 = ExtraTextDoc2,
                 ExtraTextDoc3 = ExtraTextDoc3,
+                WarehouseMov = WarehouseMov,
                 ReferenceMov = ReferenceMov,
                 ObservationsMov = ObservationsMov,
                 ExtraTextMov1 = ExtraTextMov1,
