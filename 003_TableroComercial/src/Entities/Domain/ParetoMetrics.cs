@@ -52,7 +52,8 @@ namespace Tablero_Comercial.Entities.Domain
                 Number = this.Number,
                 RelativePartInv = this.RelativePartInv,
                 CumulativePartInv = this.CumulativePartInv,
-                CumulativePartItem = this.CumulativePartItem
+                CumulativePartItem = this.CumulativePartItem,
+                Classification = this.Classification
 
             };
 
