@@ -143,7 +143,7 @@ namespace Tablero_Comercial.Entities.Domain
         /// </summary>
         public (string Code_Product, List<PdfPCell> ColumnCells) RowForReportPriceList_PDF(int[] ColumnsSpan, bool[] ArrayOf_Applicable, iTextSharp.text.Font Font)
         {
-            if (ArrayOf_Applicable.Length != _ArrayOf_Prices.Length && ColumnsSpan.Length - 2 != ArrayOf_Applicable.Length)
+            if (ArrayOf_Applicable.Length != _ArrayOf_Prices.Length)
                 return (null, null);
 
             // IncrementArray moves through ColumnsSpan only when a cell is added. ColumnsSpan
