@@ -74,6 +74,7 @@ namespace Tablero_Comercial.Entities.Domain
                 Name = this.Name,
                 IsChecked = this.IsChecked,
                 OnChangeCheckCommand = this.OnChangeCheckCommand,
+                IdModelDocument = this.IdModelDocument,
             };
         }
     }
