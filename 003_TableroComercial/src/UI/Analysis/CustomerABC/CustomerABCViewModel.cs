@@ -11,6 +11,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -271,7 +272,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC
                             // Column J, the relative share, holds a formula with the total baked
                             // in as a number. For example, E8 = 500 with a total of 2000 gives
                             // =E8/2000, which is 0.25.
-                            matrix[matrixRow, 9] = $"={ventasColumnString}{startRowCell}/{ventasTotal}";
+                            matrix[matrixRow, 9] = $"={ventasColumnString}{startRowCell}/{ventasTotal.ToString(CultureInfo.InvariantCulture)}";
                             // Column K, the running sum of J. The first data row just copies J8,
                             // and each later row adds its J to the K above, so K9 = K8 + J9.
                             matrix[matrixRow, 10] = matrixRow > 0 ? $"=K{startRowCell - 1} + J{startRowCell}" : $"=J{startRow}";
@@ -290,10 +291,10 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC
                             // gives 0.
                             matrix[matrixRow, 13] =
                                                     // Asignar a lo que represente a la clase A()
-                                                    $"=IF(L{startRowCell}=\"A\", {maxCumulativePartInvA}," +
+                                                    $"=IF(L{startRowCell}=\"A\", {maxCumulativePartInvA.ToString(CultureInfo.InvariantCulture)}," +
                                                     // Asignar a lo que represente a la clase B()
-                                                    $"IF(L{startRowCell}=\"B\", {maxCumulativePartInvB} - {maxCumulativePartInvA}," +
-                                                    $"IF(L{startRowCell}=\"C\", 1 - ({maxCumulativePartInvB} - {maxCumulativePartInvA}) - {maxCumulativePartInvA}," +
+                                                    $"IF(L{startRowCell}=\"B\", {maxCumulativePartInvB.ToString(CultureInfo.InvariantCulture)} - {maxCumulativePartInvA.ToString(CultureInfo.InvariantCulture)}," +
+                                                    $"IF(L{startRowCell}=\"C\", 1 - ({maxCumulativePartInvB.ToString(CultureInfo.InvariantCulture)} - {maxCumulativePartInvA.ToString(CultureInfo.InvariantCulture)}) - {maxCumulativePartInvA.ToString(CultureInfo.InvariantCulture)}," +
                                                     // Asignar a lo que represente a la clase o (C)
                                                     "0)))";
                             // Column O applies the same rule as column N, using the cumulative
@@ -301,10 +302,10 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC
                             // class holds.
                             matrix[matrixRow, 14] =
                                                     // Asignar a lo que represente a la clase A()
-                                                    $"=IF(L{startRowCell}=\"A\", {maxCumulativePartItemA}," +
+                                                    $"=IF(L{startRowCell}=\"A\", {maxCumulativePartItemA.ToString(CultureInfo.InvariantCulture)}," +
                                                     // Asignar a lo que represente a la clase B()
-                                                    $"IF(L{startRowCell}=\"B\", {maxCumulativePartItemB} - {maxCumulativePartItemA}," +
-                                                    $"IF(L{startRowCell}=\"C\", 1 - ({maxCumulativePartItemB} - {maxCumulativePartItemA}) - {maxCumulativePartItemA}," +
+                                                    $"IF(L{startRowCell}=\"B\", {maxCumulativePartItemB.ToString(CultureInfo.InvariantCulture)} - {maxCumulativePartItemA.ToString(CultureInfo.InvariantCulture)}," +
+                                                    $"IF(L{startRowCell}=\"C\", 1 - ({maxCumulativePartItemB.ToString(CultureInfo.InvariantCulture)} - {maxCumulativePartItemA.ToString(CultureInfo.InvariantCulture)}) - {maxCumulativePartItemA.ToString(CultureInfo.InvariantCulture)}," +
                                                     // Asignar a lo que represente a la clase o (C)
                                                     "0)))";
                             // Column P, whose header names it the search value for the A limit, is
@@ -466,7 +467,15 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC
                 catch (Exception ex)
                 {
                     // Any failure, including COM errors outside the layout block, faults the
-                    // returned task instead of throwing on the worker thread.
+                    // returned task instead of throwing on the worker thread. The workbook is
+                    // closed without saving and Excel is quit so its process does not stay open.
+                    try
+                    {
+                        if (workbook != null)
+                            ((Microsoft.Office.Interop.Excel._Workbook)workbook).Close(false, Type.Missing, Type.Missing);
+                        excel?.Quit();
+                    }
+                    catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
@@ -484,6 +493,15 @@ namespace Tablero_Comercial.UI.Analysis.CustomerABC
                     // Libera el objeto de excel
                     if (excel != null)
                         Marshal.ReleaseComObject(excel);
+                    workbook = null;
+                    excel = null;
+
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
         }
