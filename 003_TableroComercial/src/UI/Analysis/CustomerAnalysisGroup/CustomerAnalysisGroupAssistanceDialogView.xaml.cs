@@ -420,8 +420,11 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         {
             CountProgress = 0;
             TotalCustomerForAnalysis = customerList.Count();
+            // The checked concept Ids are joined once, so a sale type changed during the run does
+            // not change the filter. For example, if Ids 3 and 7 are checked, "3,7" is passed.
+            var conceptIds = string.Join(",", ConceptList.Where(x => x.IsChecked).Select(x => x.Id));
 
-            var customerTaskList = customerList.Select((customer) => Task.Run(() => ProcessCPIndividual(customer, cancellationTokenSource, initialDate, dateCompareDue, modeOperationCalc), cancellationTokenSource.Token));
+            var customerTaskList = customerList.Select((customer) => Task.Run(() => ProcessCPIndividual(customer, cancellationTokenSource, initialDate, dateCompareDue, modeOperationCalc, conceptIds), cancellationTokenSource.Token));
 
             return Task.WhenAll(customerTaskList);
         }
@@ -436,7 +439,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
         /// Returns the analysis for one customer. The figure is the average of the per-document
         /// values weighted by each document group's Total.
         /// </summary>
-        private async Task<Entities.Domain.CustomerAnalysis> ProcessCPIndividual(Entities.Domain.CustomerAnalysis customer, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc)
+        private async Task<Entities.Domain.CustomerAnalysis> ProcessCPIndividual(Entities.Domain.CustomerAnalysis customer, CancellationTokenSource cancellationTokenSource, DateTime initialDate, DateTime dateCompareDue, int modeOperationCalc, string conceptIds)
         {
             try
             {
@@ -459,9 +462,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
                     default: dateForRepo = firstDocForCustomer; break;
                 }
 
-                // The checked concept Ids are joined with commas. For example, if Ids 3 and 7 are
-                // checked, "3,7" is passed.
-                var docList = await _analisClienteRepository.GetDocumentAnalyzeCustomer(customer.Id, dateForRepo, string.Join(",", ConceptList.Where(x => x.IsChecked).Select(x => x.Id)));
+                var docList = await _analisClienteRepository.GetDocumentAnalyzeCustomer(customer.Id, dateForRepo, conceptIds);
 
                 var groupPayment = processCPAnalysis.GroupPaymentsByDocumentAndValidateExclusions(docList, cancellationTokenSource, dateCompareDue);
 
@@ -479,9 +480,9 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysisGroup
                 var AnaliCustomerResult = processCPAnalysis.GetCustomerAnalysisByIntegrateInfo(docList, cp, dateCompareDue, customer, dateForRepo);
 
                 //Incremento controlado para avoid errores por multithread
-                var lockCountCustomer = Interlocked.Increment(ref CountProgress);
                 lock (LockProgressObject)
                 {
+                    var lockCountCustomer = Interlocked.Increment(ref CountProgress);
                     // Example: the 2nd of 3 customers gives 0.67. The comparison and assignment
                     // happen under the lock.
                     var progressBarValue = Math.Round(((double)lockCountCustomer / (double)TotalCustomerForAnalysis), 2, MidpointRounding.AwayFromZero);
