@@ -188,9 +188,10 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit
 
             #region Tabs from Call from constructor
 
+            // PendingDocuments may be null here; both tab constructors read it, so they get an empty list instead.
+            PendingDocuments ??= new List<DocumentComercial>();
             // The summary gets this view model as well, so it can reach the parent's properties.
             TabSummaryViewModel = new Tabs.SummaryViewModel(customerAnalisys, PendingDocuments, cutDate, this);
-            // PendingDocuments may be null here, and this constructor reads Count on it.
             TabDocumentsWithBalance = new Tabs.DocumentsWithBalanceViewModel(PendingDocuments);
             #endregion
 
