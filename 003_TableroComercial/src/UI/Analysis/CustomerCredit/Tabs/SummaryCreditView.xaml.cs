@@ -6,6 +6,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
 namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs {
@@ -60,9 +61,8 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs {
             gauge.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
             gauge.InvalidateArrange();
-            // Arranges at the current size plus 24, then after UpdateLayout at the new actual size
-            // plus 26, so the two passes use different rectangles.
-            gauge.Arrange(new Rect(new Size(gauge.ActualWidth + 24, gauge.ActualHeight + 24)));
+            // Both passes arrange in the gauge's current layout slot, keeping its size and position.
+            gauge.Arrange(LayoutInformation.GetLayoutSlot(gauge));
 
             gauge.UpdateLayout();
 
@@ -70,7 +70,7 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs {
             gauge.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
             gauge.InvalidateArrange();
-            gauge.Arrange(new Rect(new Size(gauge.ActualWidth + 26, gauge.ActualHeight + 26)));
+            gauge.Arrange(LayoutInformation.GetLayoutSlot(gauge));
 
             gauge.UpdateLayout();
 
