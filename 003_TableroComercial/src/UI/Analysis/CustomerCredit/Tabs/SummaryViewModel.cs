@@ -186,20 +186,22 @@ namespace Tablero_Comercial.UI.Analysis.CustomerCredit.Tabs {
         #region MetodosPrivados
         private void LoadInitialResources(Tablero_Comercial.Entities.Domain.CustomerAnalysis customerAnalisys, List<DocumentComercial> PendingDocuments, DateTime cutDate) {
            
-            // customerAnalisys and PendingDocuments are dereferenced directly and must not be
-            // null.
-            this.CountTotalSales = customerAnalisys.TotalSales;
-            this.AmountPayOnTime = customerAnalisys.PaymentTimeAmount;
-            this.AmountPaidInArrears = customerAnalisys.DelayPaymentAmount;
-            this.DaysOnTime = customerAnalisys.PaymentTimeDay;
-            this.DaysInArrears = customerAnalisys.DelayPaymentDay;
-            this.CPGraphCustomer = customerAnalisys.CPCustomer;
-            // An update date at or before the cutoff in this condition means no analysis has run;
-            // any later date is shown as day/month/year.
-            if (customerAnalisys.LastUpdate <= new DateTime(1900, 1, 1)) {
-                this.LastDateUpdate = "Sin Análisis";
-            } else {
-                this.LastDateUpdate = customerAnalisys.LastUpdate.ToString("dd/MM/yyyy");
+            // PendingDocuments is dereferenced directly and must not be null; a null
+            // customerAnalisys leaves the analysis figures at their defaults.
+            if (customerAnalisys != null) {
+                this.CountTotalSales = customerAnalisys.TotalSales;
+                this.AmountPayOnTime = customerAnalisys.PaymentTimeAmount;
+                this.AmountPaidInArrears = customerAnalisys.DelayPaymentAmount;
+                this.DaysOnTime = customerAnalisys.PaymentTimeDay;
+                this.DaysInArrears = customerAnalisys.DelayPaymentDay;
+                this.CPGraphCustomer = customerAnalisys.CPCustomer;
+                // An update date at or before the cutoff in this condition means no analysis has run;
+                // any later date is shown as day/month/year.
+                if (customerAnalisys.LastUpdate <= new DateTime(1900, 1, 1)) {
+                    this.LastDateUpdate = "Sin Análisis";
+                } else {
+                    this.LastDateUpdate = customerAnalisys.LastUpdate.ToString("dd/MM/yyyy");
+                }
             }
 
             double amountbalance = 0;
