@@ -414,9 +414,9 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                             {
                                 if (TimeRepresentation != null)
                                 {
-                                    // Only NaN is rejected; zero or negative times and service
-                                    // levels of 0 or 100 pass this check.
-                                    if (!double.IsNaN(TimeDelivery) && !double.IsNaN(TimeSecurity) && !double.IsNaN(LevelOfService))
+                                    // NaN is rejected and the service level must lie strictly
+                                    // between 0 and 100; zero or negative times pass this check.
+                                    if (!double.IsNaN(TimeDelivery) && !double.IsNaN(TimeSecurity) && !double.IsNaN(LevelOfService) && LevelOfService > 0 && LevelOfService < 100)
                                     {
                                         // Calculate stays disabled while any of the three
                                         // operations runs, because they share DgvList and the
@@ -912,12 +912,14 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                     wb.SaveAs(filename);
                     wb.Close(true);
                     // Quit runs before the finally block releases the COM references. On failure
-                    // Quit is never called and only the references are released.
+                    // the catch block closes the workbook and quits before the references are released.
                     excel_app.Quit();
                     return Task.FromResult<bool>(true);
                 }
                 catch (Exception ex)
                 {
+                    try { wb?.Close(false); } catch (System.Runtime.InteropServices.COMException) { }
+                    try { excel_app?.Quit(); } catch (System.Runtime.InteropServices.COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
@@ -929,6 +931,12 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                         if (wb != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(excel_app);
                     }
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
         }
@@ -937,9 +945,9 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
         {
             if (Authorization.A_MaxMinInventoryAnalysis?.Access == true)
             {
-                // Applying needs at least one checked row; unlike calculate and export, it does
-                // not look at the busy flags.
-                return DgvList?.Where(x => x.IsChecked == true)?.Any() == true;
+                // Applying needs at least one checked row and, like calculate and export, no
+                // operation in progress.
+                return DgvList?.Where(x => x.IsChecked == true)?.Any() == true && !_isExecutingCalculate && !_isExecutingAplicate && !_isExecutingExport;
             }
             return false;
         }
@@ -953,7 +961,9 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
 
                 // Establece el cursor en modo de espera
                 Mouse.OverrideCursor = Cursors.Wait;
+                AplicationValuesCancelContext.CancelGlobalTokenSource = new CancellationTokenSource();
                 AplicationValuesCancelContext.VisibilityCancel = Visibility.Visible;
+                int failedRows = 0;
                 await Task.Run(async () =>
                 {
                     ProgressBarContext.ValueProgress = 0;
@@ -976,18 +986,24 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                             break;
                         }
                         // Each row is tried up to 101 times while the repository returns false.
-                        // After that the loop moves on to the next row without reporting the
-                        // failure, and progress still advances.
+                        // After that the loop counts the failure and moves on to the next row,
+                        // and progress still advances.
                         int countTry = 0;
-                        while (!await productRepo.InsertOrUpdateMaxMin(item))
+                        bool inserted;
+                        while (!(inserted = await productRepo.InsertOrUpdateMaxMin(item)))
                         {
                             if (AplicationValuesCancelContext?.CancelGlobalTokenSource?.IsCancellationRequested == true) break;
                             if (countTry++ >= 100) break;
                         }
+                        if (!inserted) failedRows++;
                         // Progress counts rows processed, whether or not their insert succeeded.
                         ProgressBarContext.SetValueProgressNonConcurrent(++countProgress, maxProgress);
                     }
                 });
+                if (failedRows > 0)
+                {
+                    MessageBox.Show($"No se pudieron aplicar los valores de {failedRows} registro(s)", "Aplicar Valores", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 return;
             }
             catch (Exception ex)
