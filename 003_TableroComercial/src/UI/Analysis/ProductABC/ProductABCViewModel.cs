@@ -13,6 +13,7 @@ using ExportKitAddInMicrosoftOfficeInteropExcel.Models;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -318,7 +319,7 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
 
             // Se verifica que los clasificadores no vengan nulos para poder permitir correr el proceso de cálculo
             if (!(
-                    UseClassifiersContext?.ClassificationAgent
+                    UseClassifiersContext?.ClassificationProduct
                     ?.ArrayOfClassifier?.Aggregate
                     (true, (acc, x) => acc && x != null) == true))
                 result += "\nProblemas con los clasificadores";
@@ -741,7 +742,7 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
                                 counterBodyInt,
                                 10
                                 ] = $"={excelLetterColumnForRepresentation}" +
-                                $"{rowBodyBegin}/{sumRepresentation}";
+                                $"{rowBodyBegin}/{sumRepresentation.ToString(CultureInfo.InvariantCulture)}";
 
                             // se ingresa  la participación acumulada
                             // validacion de caso en el que sea el primer elemento de la lista para que solo haga referencia a si mismo
@@ -777,9 +778,9 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
                                 counterBodyInt,
                                 14
                                 ] =
-                                $"=IF(M{rowBodyBegin}=\"A\", {cumulativeValueA}," +
-                                $"IF(M{rowBodyBegin}=\"B\", {cumulativeValueB} - {cumulativeValueA}," +
-                                $"IF(M{rowBodyBegin}=\"C\", 1 - ({cumulativeValueB} - {cumulativeValueA}) - {cumulativeValueA}," +
+                                $"=IF(M{rowBodyBegin}=\"A\", {cumulativeValueA.ToString(CultureInfo.InvariantCulture)}," +
+                                $"IF(M{rowBodyBegin}=\"B\", {cumulativeValueB.ToString(CultureInfo.InvariantCulture)} - {cumulativeValueA.ToString(CultureInfo.InvariantCulture)}," +
+                                $"IF(M{rowBodyBegin}=\"C\", 1 - ({cumulativeValueB.ToString(CultureInfo.InvariantCulture)} - {cumulativeValueA.ToString(CultureInfo.InvariantCulture)}) - {cumulativeValueA.ToString(CultureInfo.InvariantCulture)}," +
                                 "0)))";
 
                             // se ingresa  el porcentaje de la representación de clasificación del producto
@@ -787,9 +788,9 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
                                 counterBodyInt,
                                 15
                                 ] =
-                                $"=IF(M{rowBodyBegin}=\"A\", {cumulativeValueItemA}," +
-                                $"IF(M{rowBodyBegin}=\"B\", {cumulativeValueItemB} - {cumulativeValueItemA}," +
-                                $"IF(M{rowBodyBegin}=\"C\", 1 - ({cumulativeValueItemB} - {cumulativeValueItemA}) - {cumulativeValueItemA}," +
+                                $"=IF(M{rowBodyBegin}=\"A\", {cumulativeValueItemA.ToString(CultureInfo.InvariantCulture)}," +
+                                $"IF(M{rowBodyBegin}=\"B\", {cumulativeValueItemB.ToString(CultureInfo.InvariantCulture)} - {cumulativeValueItemA.ToString(CultureInfo.InvariantCulture)}," +
+                                $"IF(M{rowBodyBegin}=\"C\", 1 - ({cumulativeValueItemB.ToString(CultureInfo.InvariantCulture)} - {cumulativeValueItemA.ToString(CultureInfo.InvariantCulture)}) - {cumulativeValueItemA.ToString(CultureInfo.InvariantCulture)}," +
                                 "0)))";
 
                             // se ingresa  el porcentaje de búsuqueda de valor limitante A
@@ -1076,7 +1077,10 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
                 {
                     // Task.Run unwraps a returned task, so the task the caller awaits faults with
                     // this same exception rather than completing with false. The success path
-                    // likewise unwraps Task.FromResult(true) into a plain true.
+                    // likewise unwraps Task.FromResult(true) into a plain true. The workbook is
+                    // closed unsaved and Excel quit first, so no Excel process stays open.
+                    try { xlWorkBook?.Close(false, Type.Missing, Type.Missing); } catch (COMException) { }
+                    try { xlApp?.Quit(); } catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
@@ -1092,6 +1096,12 @@ namespace Tablero_Comercial.UI.Analysis.ProductABC
                     // Excel or the workbook was created.
                     if (xlWorkBook != null) Marshal.ReleaseComObject(xlWorkBook);
                     if (xlApp != null) Marshal.ReleaseComObject(xlApp);
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
 
