@@ -420,7 +420,7 @@ namespace Tablero_Comercial.UI.AuxiliarGraph.Base_Cartesian_Graph
             {
                 if (LastConfigurePagination != NumberOfPagination)
                 {
-                    if (ListAllData.Count > 50)
+                    if ((ListAllData?.Count ?? 0) > 50)
                     {
                         // With more than 50 items, "all" (0) or any size above 50 is capped at 50.
                         // A single page of everything is therefore never produced for large data.
@@ -505,7 +505,7 @@ namespace Tablero_Comercial.UI.AuxiliarGraph.Base_Cartesian_Graph
                 // The mode must change before pagination is rebuilt, since the rebuild redraws the
                 // first page with the new mode.
                 ChangeRepresentationMode(ItemOf_Representation);
-                NumberOfPagination = ListAllData.Count > 10 ? 10 : ListAllData.Count;
+                NumberOfPagination = (ListAllData?.Count ?? 0) > 10 ? 10 : (ListAllData?.Count ?? 0);
                 App.Current.Dispatcher.Invoke(() => EnterCreatePaginationCommand.Execute(null));
             }
             catch (Exception ex)
