@@ -20,7 +20,7 @@ namespace Tablero_Comercial.UI.Collection.CollectionOfThePeriod
         /// <summary>
         /// Built once and reused on every update.
         /// </summary>
-        readonly List<string> listColumnsWidthRelative = new List<string>() { "NameCustomer, NameAgent" };
+        readonly List<string> listColumnsWidthRelative = new List<string>() { "NameCustomer", "NameAgent" };
 
         public ReportCollectionOfThePeriodView()
         {
