@@ -275,7 +275,7 @@ namespace Tablero_Comercial.UI.Collection.CollectionOfThePeriod
             }
             return false;
         }
-        bool CanCalculateCommand(object obj) => ((Authorization.A_ReportCollectionOfThePeriod?.Access) ?? false) && !_executingCalculate && !_executingExport;
+        bool CanCalculateCommand(object obj) => ((Authorization.A_ReportCollectionOfThePeriod?.Access) ?? false) && (ClassificationCustomer != null) && (ListOfConcepts != null) && !_executingCalculate && !_executingExport;
         bool CanExportCommand(object obj)
         {
             bool valueResult = (Authorization.A_ReportCollectionOfThePeriod?.Access) ?? false;
@@ -676,6 +676,20 @@ namespace Tablero_Comercial.UI.Collection.CollectionOfThePeriod
                 }
                 catch (Exception e)
                 {
+                    try
+                    {
+                        workbook?.Close(false, Type.Missing, Type.Missing);
+                    }
+                    catch (COMException)
+                    {
+                    }
+                    try
+                    {
+                        excel?.Quit();
+                    }
+                    catch (COMException)
+                    {
+                    }
                     return Task.FromException<bool>(e);
                 }
                 finally
@@ -694,6 +708,12 @@ namespace Tablero_Comercial.UI.Collection.CollectionOfThePeriod
                     {
                         Marshal.ReleaseComObject(excel);
                     }
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? (new CancellationTokenSource().Token));
 
@@ -734,7 +754,7 @@ namespace Tablero_Comercial.UI.Collection.CollectionOfThePeriod
                     Company = Settings.Default.CompanyName,
                     ExportTitle = "Cobranza Del Periodo",
                     DescriptionLabel1 = "Cliente Inicial: " + LastCalculateFilter.InitialCode + " a Cliente Final: " + LastCalculateFilter.FinalCode,
-                    DescriptionLabel2 = string.Format("Fecha Inicial: {0:dd/MM/yyyy} a  Fecha Final: {1:dd/MM/yyyy}", InitialDate, FinalDate)
+                    DescriptionLabel2 = string.Format("Fecha Inicial: {0:dd/MM/yyyy} a  Fecha Final: {1:dd/MM/yyyy}", LastCalculateFilter.InitialDate, LastCalculateFilter.FinalDate)
                 };
                 ExportKitAddInMicrosoftOfficeInteropExcel.Headers.HeaderExportWorksheetBy(paramsHeaderExportWorksheet);
 
