@@ -154,7 +154,7 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
             this.AnyActionOnSelect = AnyActionOnSelect;
             SearchRepository = searchRepository;
             ParametersData = parametersData;
-            SearchSelect = ObjectRepresentNone;
+            SearchSelect = (Search)ObjectRepresentNone?.Clone();
             objectRepresentNone = ObjectRepresentNone;
         }
 
@@ -194,8 +194,11 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                 SearchItem = null;
                 // Edits the current SearchSelect object in place; because selections are stored as
                 // clones, the repository items are not changed.
-                SearchSelect.Id = -1;
-                SearchSelect.Name = "";
+                if (SearchSelect != null)
+                {
+                    SearchSelect.Id = -1;
+                    SearchSelect.Name = "";
+                }
 
                 IsOpenPopUp = true;
 
@@ -211,6 +214,7 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
         {
             string name, text;
             CancellationToken cancellationToken;
+            CancellationTokenSource cts = null;
 
             try
             {
@@ -223,7 +227,7 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                 name = textBox.Name;
 
                 // Obtener texto aproximado de la búsqueda por cada cambio de letra o caracter del texto búsqueda (search asíncrono)
-                var cts = new CancellationTokenSource();
+                cts = new CancellationTokenSource();
 
                 cancellationToken = cts.Token;
 
@@ -265,10 +269,14 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                 // Desbloquear el hilo bloqueado
                 lock (_instanceLock)
                 {
-                    IsExecutingSearch = false;
-                    // Always runs, even after cancellation or an error, so a waiting Enter thread
-                    // is released.
-                    signal.Set();
+                    // Runs even after cancellation or an error, so a waiting Enter thread is
+                    // released, unless a newer keystroke has already scheduled or started another
+                    // search.
+                    if (!_debounceTimer.IsEnabled && ReferenceEquals(_cancelTokenPreviewSearch, cts))
+                    {
+                        IsExecutingSearch = false;
+                        signal.Set();
+                    }
                 }
             }
         }
@@ -340,11 +348,11 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                     signal.WaitOne();
                 }
 
-                lock (_instanceLock)
                 {
                     // Cambiar tipo para que permita acceder a la interfaz gráfica - proceso síncrono
                     Application.Current.Dispatcher.Invoke(() =>
                     {
+                        lock (_instanceLock)
                         try
                         {
                             System.Console.WriteLine("Acceso a enter");
