@@ -303,15 +303,21 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                         // Id -1 marks the bound as not chosen while the user is typing.
                         // ValidateOrReplaceWithValidElement looks up this Id and falls back to the
                         // first record when the lookup returns null.
-                        SearchSelectInitial.Id = -1;
-                        SearchSelectInitial.Name = "";
+                        if (SearchSelectInitial != null)
+                        {
+                            SearchSelectInitial.Id = -1;
+                            SearchSelectInitial.Name = "";
+                        }
                         IsOpenPopUpInitial = true;
                         break;
                     case "TbElementFinal":
                         // Id -1 marks the bound as not chosen while the user is typing. Validation
                         // falls back to the last record when the lookup returns null.
-                        SearchSelectFinal.Id = -1;
-                        SearchSelectFinal.Name = "";
+                        if (SearchSelectFinal != null)
+                        {
+                            SearchSelectFinal.Id = -1;
+                            SearchSelectFinal.Name = "";
+                        }
                         IsOpenPopUpFinal = true;
                         break;
                 }
@@ -329,12 +335,14 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
         /// </summary>
         private async void OnDebounceTimerTick(object? sender, EventArgs e)
         {
+            CancellationTokenSource? tickTokenSource = null;
             try
             {
                 _debounceTimer?.Stop();
                 // Each tick gets its own token source. Storing it below lets the next keystroke, a
                 // grid selection or F3 cancel exactly this search.
                 var cancellationTokenSource = new CancellationTokenSource();
+                tickTokenSource = cancellationTokenSource;
 
                 var textBox = ((TextBox)((DispatcherTimer)sender!).Tag);
                 var keySearch = textBox.Text;
@@ -375,10 +383,13 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
             {
                 lock (_instanceLock)
                 {
-                    // This runs on success, cancellation and failure alike, so a waiting Enter
-                    // thread is always released once this tick ends.
-                    IsExecutingSearch = false;
-                    signal.Set();
+                    // This runs on success, cancellation and failure alike. A waiting Enter thread
+                    // is released once the latest tick ends, with no newer keystroke pending.
+                    if (!_debounceTimer.IsEnabled && ReferenceEquals(_cancelTokenPreviewSearch, tickTokenSource))
+                    {
+                        IsExecutingSearch = false;
+                        signal.Set();
+                    }
                 }
             }
         }
@@ -443,9 +454,9 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                 // acts at once on the current SearchItem.
                 if (executingSearch) signal.WaitOne();
 
-                lock (_instanceLock)
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                    Application.Current.Dispatcher.Invoke(() =>
+                    lock (_instanceLock)
                     {
                         try
                         {
@@ -501,8 +512,8 @@ namespace Tablero_Comercial.UI.Components.SearchAproximation
                         {
                             IsExecutingEnterCommand = false;
                         }
-                    });
-                }
+                    }
+                });
             });
 
             thread.Start();
