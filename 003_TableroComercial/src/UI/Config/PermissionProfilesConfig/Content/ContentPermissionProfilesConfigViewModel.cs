@@ -4,9 +4,10 @@
  * profile evaluation first, then feeds one permission list to the report and access tabs and lets
  * the warehouse tab query its own data. Saving walks the three tabs in order, retries each record
  * and counts those that never stored, then shows the outcome in one message. The view edits the
- * tab view models in place, and the save reads them directly.
+ * tab view models in place, and the save copies their lists on the UI thread before writing.
  */
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -143,6 +144,11 @@ namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Content
             // saves and raises the count to at least 1; for example, two failures followed by an
             // exception leave 2.
             int Error = 0;
+            // The lists are copied on the UI thread so a profile change during the save cannot
+            // alter what is being written.
+            var reportItems = TabReportPermission.ReportList.Select(r => new { Report = r, Permissions = r.PermissionsIndOfReportByPerfil.ToList() }).ToList();
+            var accessItems = TabAccessPermission.AccessList.ToList();
+            var warehouseItems = TabWarehousePermission.WarehousesAccessList.ToList();
             // The saves run on a thread-pool thread so the window stays responsive. After the
             // await, the code continues on the UI thread, where MessageBox and the button can be
             // used.
@@ -155,9 +161,10 @@ namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Content
                     bool result2;
                     // Writes one record per report and permission pair, storing the Check value
                     // whether it is ticked or not.
-                    foreach (var itemRWP in TabReportPermission.ReportList)
+                    foreach (var reportEntry in reportItems)
                     {
-                        foreach (var itemDP in itemRWP.PermissionsIndOfReportByPerfil)
+                        var itemRWP = reportEntry.Report;
+                        foreach (var itemDP in reportEntry.Permissions)
                         {
                             intent = 0;
                             result2 = false;
@@ -184,7 +191,7 @@ namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Content
                     }
 
                     //Proceder a guardar los espacios de permisos generales, como Página "Tablero de Comando", "Tablero de Ruta", etc.
-                    foreach (var itemGP in TabAccessPermission.AccessList)
+                    foreach (var itemGP in accessItems)
                     {
                         // General accesses are stored with IdReport 0, the value the report tab's
                         // LoaderTab skips, so they never appear as reports.
@@ -207,7 +214,7 @@ namespace Tablero_Comercial.UI.Config.PermissionProfilesConfig.Content
                     }
 
                     //Proceder a guardar los permisos de los almacenes
-                    foreach (var item in TabWarehousePermission.WarehousesAccessList)
+                    foreach (var item in warehouseItems)
                     {
                         intent = 0;
                         result2 = false;

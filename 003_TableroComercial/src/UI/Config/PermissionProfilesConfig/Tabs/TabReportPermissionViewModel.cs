@@ -3,7 +3,7 @@
  * permissions, and keeps one "select all" flag in step with every checkbox. LoaderTab builds the
  * list and selects the first report. The per-item check command and the select-all command change
  * Check values, and ReviewChecksAllOfReport then recomputes the flag from all reports, not only
- * the one on display. The lists are edited in place, and the save routine reads them directly.
+ * the one on display. The lists are edited in place, and the save routine copies them before writing.
  */
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@
  * chosen profile may use it, plus a "select all" flag. LoaderTab merges the full warehouse list
  * with the profile's stored access records. Each item carries ComprobateCheckCommand so that a
  * single change recomputes the flag, while SelectAllCommand sets every item at once. The save
- * routine reads WarehousesAccessList directly.
+ * routine copies WarehousesAccessList before writing.
  */
 using System;
 using System.Collections.Generic;
