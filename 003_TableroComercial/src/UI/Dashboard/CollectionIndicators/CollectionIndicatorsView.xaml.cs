@@ -37,9 +37,9 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators
                     if (wrapPanel != null)
                     {
                         // The panel is taken as wrapped onto two rows when it is taller than its
-                        // tallest child plus that child's vertical margins.
+                        // tallest child's desired size, which already includes its margins.
                         double maxHeight = wrapPanel.Children.Cast<FrameworkElement>().Max(child =>
-                        child.DesiredSize.Height + child.Margin.Top + child.Margin.Bottom);
+                        child.DesiredSize.Height);
 
                         // When wrapped, the caption is made as wide as the value panel, so a
                         // 120-wide value panel gives a MinWidth of 120; on one row it goes back to
