@@ -439,7 +439,7 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators
                     }
 
                     // From this point the document is open, so any failure below closes it in the
-                    // catch block. Errors are swallowed without telling the user.
+                    // catch block. Errors are shown to the user in a message.
                     useExportPdfCharts = new UseExportPdfChartsWithTable(
                        UtilitiesForPdf.GetFileStreamCreateBy(response),
                        UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
@@ -500,9 +500,10 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators
 
                     useExportPdfCharts.OpenThisPdfInDefReader();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     useExportPdfCharts?.SetCloseDocument();
+                    MessageBox.Show(ex.Message, "Exportar PDF", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             finally
@@ -521,6 +522,8 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators
             _executingCalculate = true;
              Mouse.OverrideCursor = Cursors.AppStarting;
             CommandManager.InvalidateRequerySuggested();
+            try
+            {
 
             // Reads the filter controls on the UI thread. GetInterpretFilters reads bound
             // properties and ListOfConcepts, and throws if ListOfConcepts is null.
@@ -544,8 +547,6 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators
             GraphCollectionOfThePeriodViewModel = new GraphCollectionOfThePeriodViewModel(FilterCollectionIndicator);
             GraphDebtorCustomersViewModel = new GraphDebtorCustomersViewModel();
             GraphCollectionStatusViewModel = new GraphCollectionStatusViewModel();
-            try
-            {
                 // The three loads run at the same time. Each one reads the shared
                 // FilterCollectionIndicator and CancelTokenGlobal, so neither may be reassigned
                 // while they run.
