@@ -252,6 +252,8 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.CustomerAnalysisAs
             var nameCustomer = SearchCustomerSelect?.Name ?? "";
             var initialDate = InitialDate;
 
+            try
+            {
             // Obtiene la  fecha del primer documento
             DateTime dateFirstDoc = default(DateTime);
             await Task.Run(async () => { dateFirstDoc = await _analisClienteRepository.GetCustomerFirsDocument(id); });
@@ -278,8 +280,6 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.CustomerAnalysisAs
                     break;
             }
 
-            try
-            {
                 IsIndeterminate = true;
                 ValueProgress = 0;
                 DescriptionLabelProgress = "Consultado datos del repositorio";
@@ -409,7 +409,7 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.CustomerAnalysisAs
                             // Progress is the share of groups handled so far, and the property is
                             // only set when the rounded value changes, to limit change
                             // notifications.
-                            double progressReport = Math.Round((double)++countProgress / pQueryOfGroupInDoc.Count(), 2, MidpointRounding.AwayFromZero);
+                            double progressReport = Math.Round((double)Interlocked.Increment(ref countProgress) / pQueryOfGroupInDoc.Count(), 2, MidpointRounding.AwayFromZero);
                             if (ValueProgress != progressReport)
                                 ValueProgress = progressReport;
                             // The document total comes from the first payment in the group, and
