@@ -253,7 +253,7 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.Graphics
             {
                 if (Domain.Authorization.A_Dash_CollectionIndicators?.Graph ?? false)
                 {
-                    return obj != null;
+                    return obj != null && !Isloading;
                 }
             }
 
