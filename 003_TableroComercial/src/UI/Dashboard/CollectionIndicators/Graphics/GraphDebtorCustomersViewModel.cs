@@ -231,13 +231,13 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.Graphics
         private bool CanDataClickCommand(ChartPoint obj)
         {
             return Authorization.A_Dash_CollectionIndicators?.Access == true &&
-                   Authorization.A_Dash_CollectionIndicators?.Graph == true && obj != null;
+                   Authorization.A_Dash_CollectionIndicators?.Graph == true && obj != null && !Isloading;
         }
 
         private void ExecuteDataClickCommand(ChartPoint point)
         {
             // Any exception raised while resolving the owner window or showing the dialog is
-            // caught and discarded, so a failed click leaves the dashboard as it was.
+            // caught and shown to the user, so a failed click leaves the dashboard as it was.
             try
             {
                  
@@ -258,8 +258,9 @@ namespace Tablero_Comercial.UI.Dashboard.CollectionIndicators.Graphics
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, TitleGraph, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
