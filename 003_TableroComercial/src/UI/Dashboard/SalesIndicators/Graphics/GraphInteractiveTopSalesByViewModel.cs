@@ -179,6 +179,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
             set
             {
                 _axisTitleY = value;
+                OnPropertyChanged(nameof(AxisTitleY));
             }
         }
 
@@ -405,6 +406,8 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
             CommandManager.InvalidateRequerySuggested();
             // The busy flag is raised and the command requery forced before awaiting, so a second
             // click cannot start while the first is still running.
+            try
+            {
             if (obj is ChartPoint chartPoint &&
                 chartPoint.Instance is ItemSimpleDataGraph instanceSerie)
             {
@@ -417,11 +420,14 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
             {
                 await ActionsLaterDataClick(instanceSerieDirect, DataAbstractionEntity, RepresentationAmounts);
             }
-
-            // The flag is only cleared on normal completion; if ActionsLaterDataClick throws,
-            // IsProcessingClick stays true and CanDataClickCommand keeps returning false.
+            }
+            finally
+            {
+            // The flag is cleared whether ActionsLaterDataClick completes or throws, so
+            // CanDataClickCommand can return true again.
             IsProcessingClick = false;
             CommandManager.InvalidateRequerySuggested();
+            }
         }
 
         /// <summary>
