@@ -166,9 +166,10 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
             get { return _axisTitleY; }
             set
             {
-                // Unlike the other properties, this setter raises no change notification, so a
-                // bound view does not see a new Y axis title by itself.
+                // Like the other properties, this setter raises a change notification, so a
+                // bound view sees a new Y axis title by itself.
                 _axisTitleY = value;
+                OnPropertyChanged(nameof(AxisTitleY));
             }
         }
 
@@ -566,7 +567,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators.Graphics
                 }
                 else
                 {
-                    ListOfItemSimpleDataGraph = new List<ItemSimpleDataGraph>();
+                    ListOfItemSimpleDataGraph = ListOfItemSimpleDataGraph ?? new List<ItemSimpleDataGraph>();
                 }
 
                 this.DataAbstractionEntity = dataAbstractionEntity;
