@@ -513,7 +513,7 @@ internal class SalesIndicatorsViewModel : ViewModelBase
             {
                 return;
             }
-            FileStream FileStreamDestiny = UtilitiesForPdf.GetFileStreamCreateBy(nameForPdf);
+            using FileStream FileStreamDestiny = UtilitiesForPdf.GetFileStreamCreateBy(nameForPdf);
             UseExportPdfChartsWithTable ExportPDF = new(FileStreamDestiny, UtilitiesForPdf.GetNewDocument(null,orientation: OrientationReport));
 
             ExportPdf_PdfPageEventHelperWithHeader PageEventHelper = new()
@@ -565,8 +565,9 @@ internal class SalesIndicatorsViewModel : ViewModelBase
             ExportPDF.SetCloseDocument();
             ExportPDF.OpenThisPdfInDefReader();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            MessageBox.Show(ex.Message, "Error al exportar PDF", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         finally
         {
@@ -692,21 +693,21 @@ internal class SalesIndicatorsViewModel : ViewModelBase
         OnPropertyChanged(nameof(TakeClickRingGraph));
 
 
-        // Movements are reloaded with the new classifier before the product charts are rebuilt.
-        await DataLoadUtilityTop(filterIndicators);
-
-        if (filterIndicators.Classification == 0)
-        {
-            GraphTopProductCartesianViewModel = new GraphTopProductCartesianViewModel();
-        }
-        else
-        {
-            GraphRingClasificationProductViewModel = new GraphRingClasificationProductViewModel();
-        }
-        GraphRingTopByViewModel = new GraphRingTopByViewModel();
-
         try
         {
+            // Movements are reloaded with the new classifier before the product charts are rebuilt.
+            await DataLoadUtilityTop(filterIndicators);
+
+            if (filterIndicators.Classification == 0)
+            {
+                GraphTopProductCartesianViewModel = new GraphTopProductCartesianViewModel();
+            }
+            else
+            {
+                GraphRingClasificationProductViewModel = new GraphRingClasificationProductViewModel();
+            }
+            GraphRingTopByViewModel = new GraphRingTopByViewModel();
+
             // GenerateReport runs on a copy of the bag, so the dependent charts can keep reading
             // the original.
             await Task.Run(async () => await GenerateReport(new ConcurrentBag<DocumentMovent>(BagOfDocumentMovement), CancelTokenGlobal.Token));
@@ -719,10 +720,11 @@ internal class SalesIndicatorsViewModel : ViewModelBase
         catch (TaskCanceledException)
         {
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            MessageBox.Show(ex.Message, "Error al cambiar la presentación", MessageBoxButton.OK, MessageBoxImage.Error);
         }
-        // Unlike the export path, this is not in a finally block. The catches above swallow every
+        // Unlike the export path, this is not in a finally block. The catches above handle every
         // exception, so this reset is still reached.
         _isExecutingSelectChange = false;
         CommandManager.InvalidateRequerySuggested();
@@ -779,17 +781,22 @@ internal class SalesIndicatorsViewModel : ViewModelBase
         }
         GraphRingTopByViewModel = new GraphRingTopByViewModel();
         
-        FilterIndicators = await Application.Current.Dispatcher.InvokeAsync(GetInterpretFilters);
-        // When the date range is invalid, the flag is cleared but the calculation still goes on
-        // below.
-        if (!IsValidRangeDate(FilterIndicators.InitialDate, FilterIndicators.FinalDate))
-        {
-            _executingCalculate = false;
-            CommandManager.InvalidateRequerySuggested();
-        }
-
         try
         {
+        // GetInterpretFilters throws while the model document or the concepts are not loaded yet;
+        // inside the try, that failure is shown and the busy flag below is still reset.
+        FilterIndicators = await Application.Current.Dispatcher.InvokeAsync(GetInterpretFilters);
+        // When the date range is invalid, the flag is cleared and the calculation stops here.
+        if (!IsValidRangeDate(FilterIndicators.InitialDate, FilterIndicators.FinalDate))
+        {
+            await Application.Current.Dispatcher.InvokeAsync(() => { VisibiltyCancelButton = Visibility.Collapsed; });
+            Mouse.OverrideCursor = null;
+            _executingCalculate = false;
+            CommandManager.InvalidateRequerySuggested();
+            Application.Current.Dispatcher.Invoke(() => { OnPropertyChanged(nameof(IsEnabledComboPresentation)); });
+            return;
+        }
+
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             // Sales/returns and utility are loaded at the same time. They write different fields:
             // the bag fields BagOfSalesReturns and BagOfDocumentMovement, and the amount fields.
@@ -807,11 +814,11 @@ internal class SalesIndicatorsViewModel : ViewModelBase
         {
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Non-cancel exceptions are rethrown, so the cursor and busy flag below are not reset
-            // when a load fails.
-            throw;
+            // Non-cancel exceptions are shown to the user, and the cursor and busy flag below are
+            // still reset when a load fails.
+            MessageBox.Show(ex.Message, "Error al calcular indicadores", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         await Application.Current.Dispatcher.InvokeAsync(() => { VisibiltyCancelButton = Visibility.Collapsed; });
         System.Windows.Input.Mouse.OverrideCursor = null;
