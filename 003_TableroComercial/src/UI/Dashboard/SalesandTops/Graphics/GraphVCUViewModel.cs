@@ -90,8 +90,8 @@ internal class GraphVCUViewModel : ViewModelBase, IGraphLoadAndExportExternal<Ca
 	private FilterReport? CompareFilter;
 
 	/// <summary>
-	/// Y-axis label formatter. It is set to two-decimal currency in both presentation modes,
-	/// including units.
+	/// Y-axis label formatter. It is set to two-decimal currency for amounts and to a plain
+	/// number for units.
 	/// </summary>
 	private Func<double, string>? _Formatter;
 
@@ -509,6 +509,7 @@ internal class GraphVCUViewModel : ViewModelBase, IGraphLoadAndExportExternal<Ca
 		movementRecordsProcessor.ShowDifferentCaseAnalyzer(Bag.ToList());
 		movementRecordsProcessor.ShowErrorCases();
 		movementRecordsProcessor.ShowNoControlCases();
+		count = CurrentCount;
 		ListOfProcessed = new List<DocumentsInDate>();
 		// Day mode emits one entry for every day from 1 through FinalDate.Day. With data only on
 		// days 3 and 10 of a 30-day period, the list holds 30 entries, 28 of them date-only
@@ -588,6 +589,8 @@ internal class GraphVCUViewModel : ViewModelBase, IGraphLoadAndExportExternal<Ca
 			}
 			catch (Exception)
 			{
+				ListOfProcessedDataPrimary = new List<DocumentsInDate>();
+				ListOfProcessedDataCompare = new List<DocumentsInDate>();
 			}
 		});
 		// The progress display is always hidden and zeroed once the worker finishes, whatever its
@@ -871,8 +874,8 @@ internal class GraphVCUViewModel : ViewModelBase, IGraphLoadAndExportExternal<Ca
 			}
 			case ModePresentation.Units:
 			{
-				// The Y-axis formatter stays currency even though this mode plots units.
-				Formatter = (double value) => value.ToString("C2");
+				// The Y-axis formatter shows unit counts with UnitsDecimals places.
+				Formatter = (double value) => value.ToString($"N{RuntimeEnvironment.UnitsDecimals}");
 				CartesianMapper<DocumentsInDate> mapperUnits;
 				CartesianMapper<DocumentsInDate> mapperUnitsClone;
 				Func<ChartPoint, string> PointToString;
