@@ -248,7 +248,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
         public bool IsCheckedCompare
         {
             get { return _IsCheckedCompare; }
-            set { _IsCheckedCompare = value; OnPropertyChanged("_IsCheckedCompare"); }
+            set { _IsCheckedCompare = value; OnPropertyChanged(nameof(IsCheckedCompare)); }
         }
 
         private List<ReportIn> _ListReportIn = new List<ReportIn>() { new ReportIn() { Id = 1, Description = "Importes", Mode = ModePresentation.Imports }, new ReportIn() { Id = 2, Description = "Unidades", Mode = ModePresentation.Units } };
@@ -479,9 +479,9 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
 
         protected virtual bool CanSelChange(object obj)
         {
-            // This reads ModelDocumentList.Count with no null check, so it depends on the list
-            // having been loaded.
-            return ModelDocumentList.Count > 0 && ModelDocumentItem != null;
+            // A list that the asynchronous load has not filled yet counts as empty, so the
+            // command stays disabled instead of throwing.
+            return (ModelDocumentList?.Count ?? 0) > 0 && ModelDocumentItem != null;
         }
 
         private async void ExecuteSelectChangedCalculateFormCommand(ComboBox comboBox)
@@ -592,6 +592,8 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
         private async Task ExecuteExportCommand(object arg)
         {
             _isExporting = true;
+            UseExportPdfChartsWithTable ExportPDF = null;
+            bool isDocumentClosed = false;
             RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.Default;
             CommandManager.InvalidateRequerySuggested();
             try
@@ -611,7 +613,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
                     Mouse.OverrideCursor = Cursors.Wait;
                     // The dialog's orientation is mapped to the document orientation, with
                     // Vertical used for any other value. The margins are 10 on each side.
-                    var ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(dialog_SelectedExport.FileName), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, dialog_SelectedExport.SelectModeExport.OrientationGraph switch
+                    ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(dialog_SelectedExport.FileName), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, dialog_SelectedExport.SelectModeExport.OrientationGraph switch
                     {
                         Entities.Domain.OrientationGraph.Horizontal => Domain.Enums.Orientation.Horizontal,
                         Entities.Domain.OrientationGraph.Vertical => Domain.Enums.Orientation.Vertical,
@@ -660,12 +662,20 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
 
                     // The document is closed before it is opened in the default reader, so the
                     // file is complete when it is shown.
+                    isDocumentClosed = true;
                     ExportPDF.SetCloseDocument();
                     ExportPDF.OpenThisPdfInDefReader();
 
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                if (ExportPDF != null && !isDocumentClosed)
+                {
+                    try { ExportPDF.SetCloseDocument(); } catch (Exception) { }
+                }
+                MessageBox.Show(ex.Message);
+            }
             finally
             {
                 RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
@@ -824,6 +834,7 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
             // Assumes that a year and a start period are selected. CanCalculateCommand checks the
             // period but not the year.
             DateTime initDate = new DateTime(SelectExercise.Year, SelectPeriodIni.Id, 1);
+            var previousFilter = PrimaryFilter;
             PrimaryFilter = new FilterReport
             {
                 ModelDocument = ModelDocumentItem.Value,
@@ -844,7 +855,10 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops
                 // CompareFilter are assigned, so both keep the values from the previous
                 // calculation.
                 if (!IsValidRangeDate(initDate, endDate))
+                {
+                    PrimaryFilter = previousFilter;
                     return;
+                }
             }
             else
             {
