@@ -116,7 +116,7 @@ namespace Tablero_Comercial.UI.Dialogs.SelectConcept
         private void Validate()
         {
             IsSelectedAll =
-                ConceptList.Count == ConceptList.Where(x => x.IsChecked.Equals(true)).Count();
+                ConceptList.Count > 0 && ConceptList.Count == ConceptList.Where(x => x.IsChecked.Equals(true)).Count();
         }
     }
 }
