@@ -115,6 +115,10 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
                     tracks = await documentRepository.GetDocumentsCollectionPeriod(FilterCollectionIndicator, CancelTokenGlobal.Token);
                 }
                 catch (TaskCanceledException) { }
+                catch (Exception ex)
+                {
+                    Configuracion.GuardarError("TrowIn: PeriodDocumentsViewModel.LoadData\tErrorMessage:" + ex.Message);
+                }
             });
             var count = 1; 
             // Rows are numbered 1..n in repository order. Number is written onto the returned
@@ -317,7 +321,8 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
                 }
                 catch (Exception ex)
                 {
-
+                    try { workbook?.Close(false); } catch (COMException) { }
+                    try { excel?.Quit(); } catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
