@@ -465,6 +465,8 @@ namespace Tablero_Comercial.UI.Documents.CollectionStatus
                 }
                 catch (Exception ex)
                 {
+                    try { wb?.Close(false); } catch (COMException) { }
+                    try { excelApp?.Quit(); } catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
@@ -684,6 +686,8 @@ namespace Tablero_Comercial.UI.Documents.CollectionStatus
                 }
                 catch (Exception ex)
                 {
+                    try { wb?.Close(false); } catch (COMException) { }
+                    try { excelApp?.Quit(); } catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
