@@ -272,9 +272,15 @@ internal class DocumentDetailViewModel : ViewModelBase
 
         // All nine loads run concurrently, and each one writes a different property of Document,
         // so none waits on another. If any load throws, WhenAll rethrows. Because the method is
-        // async void, that exception is not returned to the constructor, and the fields below are
-        // never filled.
-        await Task.WhenAll(tasksToLoad.Select(x => x()));
+        // async void, that exception is caught here, and the fields below are filled from
+        // whatever data did load.
+        try
+        {
+            await Task.WhenAll(tasksToLoad.Select(x => x()));
+        }
+        catch (Exception)
+        {
+        }
 
         Serie = Document?.DocumentData?.Serie;
         // Invoice is formatted here as text. When DocumentData is null, the result is null.
