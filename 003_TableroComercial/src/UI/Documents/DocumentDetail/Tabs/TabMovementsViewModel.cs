@@ -542,6 +542,10 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
                     IsIndeterminate = false;
                     foreach (var item in list)
                     {
+                        if (cancellationTokenSource?.IsCancellationRequested == true)
+                        {
+                            throw new TaskCanceledException();
+                        }
                         AddItem.Invoke(item, index);
                         index++;
                         // Progress is a 0..1 fraction rounded to two decimals. For example, 37 of
@@ -636,6 +640,10 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
                     catch (COMException)
                     {
                     }
+                    if (cancellationTokenSource?.IsCancellationRequested == true)
+                    {
+                        throw new TaskCanceledException();
+                    }
                     //Guardar Documento
 #pragma warning disable CSE0003 // Usar expresión de cuerpo para los métodos
                     workbook.SaveAs(filename, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
@@ -653,6 +661,20 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
                 }
                 catch (Exception ex)
                 {
+                    try
+                    {
+                        workbook?.Close(false, Type.Missing, Type.Missing);
+                    }
+                    catch (COMException)
+                    {
+                    }
+                    try
+                    {
+                        application?.Quit();
+                    }
+                    catch (COMException)
+                    {
+                    }
                     // Any failure comes back as a faulted inner task, and the await in the caller
                     // rethrows it there. The COM objects are still released in finally.
                     return Task.FromException<bool>(ex);
