@@ -300,13 +300,13 @@ namespace Tablero_Comercial.UI.Documents.DocumentDetail.Tabs
             ShippingGuideNumber = ViewModelFather?.Document?.DocumentData?.GuideNumber;
             ParcelCompany = ViewModelFather?.Document?.DocumentData?.Messaging;
             MessagingAccount = ViewModelFather?.Document?.DocumentData?.MessagingAccount;
-            // The null-conditional chain yields int?, and the cast throws
-            // InvalidOperationException when the parent, Document, DocumentData or BoxNumber is
+            // The null-conditional chain yields int?, and the box count defaults to zero
+            // when the parent, Document, DocumentData or BoxNumber is
             // null, unlike the string fields above which just become null.
-            NumberOfBoxes = (int)(ViewModelFather?.Document?.DocumentData?.BoxNumber);
+            NumberOfBoxes = (int)(ViewModelFather?.Document?.DocumentData?.BoxNumber ?? 0);
             // Same rule as the box count: a missing parent, Document, DocumentData or Weight
-            // throws here instead of defaulting to zero.
-            WeightShipment = (double)(ViewModelFather?.Document?.DocumentData?.Weight);
+            // defaults to zero here.
+            WeightShipment = (double)(ViewModelFather?.Document?.DocumentData?.Weight ?? 0);
             // Takes the first address whose TypeAddress is 1; any other address types are ignored.
             // With no match, or no address list, add stays null.
             var add = ViewModelFather?.Document?.AddressDocument?.Where(x => x.TypeAddress == 1)
