@@ -167,8 +167,11 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     catch (Exception ex)
                     {
                         // Any failure in a phase ends the whole method, so later phases are not
-                        // applied and the stopwatch is left running.
-                        return;
+                        // applied; the stopwatch is stopped and the exception reaches the caller.
+                        // A cancel ends it quietly, as the checks between phases do.
+                        stopwatch.Stop();
+                        if (ex is OperationCanceledException) return;
+                        throw;
                     }
 
                 }
@@ -205,7 +208,9 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     }
                     catch (Exception ex)
                     {
-                        return;
+                        stopwatch.Stop();
+                        if (ex is OperationCanceledException) return;
+                        throw;
                     }
 
                 }
@@ -240,7 +245,9 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     }
                     catch (Exception ex)
                     {
-                        return;
+                        stopwatch.Stop();
+                        if (ex is OperationCanceledException) return;
+                        throw;
                     }
 
                 }
@@ -276,7 +283,9 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     }
                     catch (Exception ex)
                     {
-                        return;
+                        stopwatch.Stop();
+                        if (ex is OperationCanceledException) return;
+                        throw;
                     }
 
                 }
