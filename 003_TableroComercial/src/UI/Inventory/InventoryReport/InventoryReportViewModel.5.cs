@@ -205,10 +205,14 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                 }
                                 else
                                 {
-                                    // The product row just written moves to the new sheet, so it
-                                    // is removed here and RowInit is stepped back by one.
-                                    WSpList[WSpList.Count - 1].ListOfArraysRows.RemoveAt(WSpList[WSpList.Count - 1].ListOfArraysRows.Count - 1);
-                                    RowInit--;
+                                    // When the product row was just written it moves to the new
+                                    // sheet, so it is removed here and RowInit is stepped back by one.
+                                    var productRowLast = i > 0 && ProductsEntity[i - 1].TypeMovement == (int)TypeMovementForReport.INVENTORY;
+                                    if (productRowLast)
+                                    {
+                                        WSpList[WSpList.Count - 1].ListOfArraysRows.RemoveAt(WSpList[WSpList.Count - 1].ListOfArraysRows.Count - 1);
+                                        RowInit--;
+                                    }
                                     WSpList[WSpList.Count - 1].RowIteration = RowInit;
                                     WSpList[WSpList.Count - 1].RequireSeries |= RequireSeries;
                                     WSpList[WSpList.Count - 1].RequirePedimentos |= RequirePedimentos;
@@ -218,10 +222,11 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                     RequireLotes = false;
                                     WSpList.Add(await AddWorksheetAsync(new WorksheetProperties(), wb.Worksheets.Add(After: wb.Sheets[wb.Sheets.Count])));
                                     RowInit = WSpList[WSpList.Count - 1].RowInitialValues;
-                                    // No lot block is open, so this is the first sub-row and its
-                                    // product row is at i - 1. After the increment, i - 2
-                                    // reprocesses that product row on the new sheet.
-                                    i += (-2);
+                                    // No lot block is open, so this is the first lot row. When its
+                                    // product row is at i - 1, i - 2 reprocesses that product row
+                                    // on the new sheet after the increment; otherwise (it follows
+                                    // characteristic rows) only this row is handled again.
+                                    i += productRowLast ? -2 : -1;
                                     CoordinatesLote.Item1 = -1;
                                     CoordinatesLote.Item2 = -1;
                                     ListOfAllRows = new List<object[]>();
@@ -339,10 +344,12 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                 }
                                 else
                                 {
-                                    WSpList[WSpList.Count - 1].ListOfArraysRows.RemoveAt(WSpList[WSpList.Count - 1].ListOfArraysRows.Count - 1);
+                                    var productRowLast = i > 0 && ProductsEntity[i - 1].TypeMovement == (int)TypeMovementForReport.INVENTORY;
+                                    if (productRowLast)
+                                        WSpList[WSpList.Count - 1].ListOfArraysRows.RemoveAt(WSpList[WSpList.Count - 1].ListOfArraysRows.Count - 1);
                                     // RowInit itself is reset right after to the new sheet's
                                     // start.
-                                    WSpList[WSpList.Count - 1].RowIteration = RowInit - 1;
+                                    WSpList[WSpList.Count - 1].RowIteration = productRowLast ? RowInit - 1 : RowInit;
                                     WSpList[WSpList.Count - 1].RequireSeries |= RequireSeries;
                                     WSpList[WSpList.Count - 1].RequirePedimentos |= RequirePedimentos;
                                     WSpList[WSpList.Count - 1].RequireLotes |= RequireLotes;
@@ -351,7 +358,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                     RequireLotes = false;
                                     WSpList.Add(await AddWorksheetAsync(new WorksheetProperties(), wb.Worksheets.Add(After: wb.Sheets[wb.Sheets.Count])));
                                     RowInit = WSpList[WSpList.Count - 1].RowInitialValues;
-                                    i += (-2);
+                                    i += productRowLast ? -2 : -1;
                                     CoordinatesCharact.Item1 = -1;
                                     CoordinatesCharact.Item2 = -1;
                                     ListOfAllRows = new List<object[]>();
