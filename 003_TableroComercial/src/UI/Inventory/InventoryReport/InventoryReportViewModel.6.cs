@@ -39,6 +39,8 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
 
             //Se crea un libro en excel
             app = new Microsoft.Office.Interop.Excel.Application();
+            try
+            {
             // The workbook is created before any data is loaded because the report methods below
             // write straight into the shared wb field.
             wb = app.Workbooks.Add(Type.Missing);
@@ -122,9 +124,8 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     }
                 }, CancelTokenGlobal.Token);
 
-                // An exception while building the sheet only hides the progress bar. Execution
-                // then falls through to the save, so a partly written workbook is still written to
-                // the path.
+                // An exception while building the sheet hides the progress bar and is passed on,
+                // so a partly written workbook is not saved to the path.
                 try
                 {
                     await GenerateReportGlobalAsync(ListProductInventory, rowStart, IsChecked_ProductState_All, IsChecked_ProductState_ActiveProduct, IsChecked_ProductState_InactiveProduct, ProductPrintItem);
@@ -133,6 +134,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                 {
                     IsIndeterminate = false;
                     VisibilityProgress = Visibility.Collapsed;
+                    throw;
                 }
             }
 
@@ -183,6 +185,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                 {
                     IsIndeterminate = false;
                     VisibilityProgress = Visibility.Collapsed;
+                    throw;
                 }
             }
 
@@ -193,9 +196,14 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             //Se genera el reporte de Excel
             ((_Workbook)wb).SaveAs(path, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             ((_Workbook)wb).Close(true, Type.Missing, Type.Missing);
-            // Quits the Excel instance started above. Without this the Excel process would stay
-            // running after the save.
+            }
+            finally
+            {
+            // Quits the Excel instance started above, also when a step fails. Without this the
+            // Excel process would stay running.
+            app.DisplayAlerts = false;
             app.Quit();
+            }
 
             // Adds no extra work. The method has already finished its awaited steps.
             await Task.FromResult(Task.CompletedTask);
@@ -222,7 +230,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
             WSpList.Add(await GetWorkSheetParams(new WorksheetProperties(), wb.Worksheets[1]));
 
             //Se declaran las pruebas de tiempo
-            var stopwatch = new Stopwatch();
+            var stopwatch = Stopwatch.StartNew();
 
             //Se indican los parametros de la Barra de Progreso
             ValueProgress = 0;
@@ -358,15 +366,12 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                     }
                     catch (Exception ex)
                     {
+                        MessageBox.Show("Se genero un error al cargar los datos de la consulta.", "Advertencia", MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
                     }
                     finally
                     {
                         countCatch++;
-                        if (countCatch == 1)
-                        {
-                            MessageBox.Show("Se genero un error al cargar los datos de la consulta. Se volverá a cargar los datos ", "Advertencia", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        }
                     }
                 }
             }, CancelTokenGlobal.Token);
