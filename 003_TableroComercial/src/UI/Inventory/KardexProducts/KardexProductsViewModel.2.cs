@@ -232,7 +232,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             {
                 // The serial number goes through the same normalization as the document number so
                 // the spreadsheet keeps it as text.
-                row.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(item.NumberSerie.ToString()));
+                row.Add(string.IsNullOrEmpty(item.NumberSerie) ? "" : UtilitiesForExcel.NormaliceTextCodesForExcel(item.NumberSerie.ToString()));
             }
             else
             {

@@ -1203,7 +1203,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             }
 
             if (controlsSeries)
-                row.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(item.NumberSerie.ToString()));
+                row.Add(string.IsNullOrEmpty(item.NumberSerie) ? "" : UtilitiesForExcel.NormaliceTextCodesForExcel(item.NumberSerie.ToString()));
             else
                 row.Add("");
 
