@@ -97,6 +97,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                     {
                                         if (WSpList.LastOrDefault().RowInitialValues == Skgrptrpt6.RowInitialTitles)
                                         {
+                                            cBreaker = true;
                                             if (IsCheked_PrintProduct_OnlyProductsWithMovement && !IsCheked_PrintProduct_OnlyProductsWithMovement_Insert)
                                             {
                                                 UniqueSalidaComplex = (IsCheked_PrintProduct_OnlyProductsWithMovement_Insert, false, true, forIndex, (req_ExchangeRate, req_Pedimentos, req_Series));
@@ -117,9 +118,14 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                 {
                                     if (Skgrptrpt6.RowIteration >= 1000000)
                                     {
+                                        CordinatesCharact.Add((IdMoventPast, Skgrptrpt6.RowIteration - 1));
+                                        IdMoventPast = -1;
+                                        Skgrptrpt6.ListOfArraysRows.AddRange(ListOfArraysWareHouse);
+                                        ListOfArraysWareHouse = new List<object[]>();
                                         //Return
                                         if (WSpList.LastOrDefault().RowInitialValues == Skgrptrpt6.RowInitialTitles)
                                         {
+                                            cBreaker = true;
                                             if (IsCheked_PrintProduct_OnlyProductsWithMovement && !IsCheked_PrintProduct_OnlyProductsWithMovement_Insert)
                                             {
                                                 UniqueSalidaComplex = (IsCheked_PrintProduct_OnlyProductsWithMovement_Insert, false, true, forIndex, (req_ExchangeRate, req_Pedimentos, req_Series));
@@ -156,6 +162,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                 //Return
                                 if (WSpList.LastOrDefault().RowInitialValues == Skgrptrpt6.RowInitialTitles)
                                 {
+                                    cBreaker = true;
                                     if(IsCheked_PrintProduct_OnlyProductsWithMovement && !IsCheked_PrintProduct_OnlyProductsWithMovement_Insert)
                                     {
                                         UniqueSalidaComplex = (IsCheked_PrintProduct_OnlyProductsWithMovement_Insert, false, true, forIndex, (req_ExchangeRate, req_Pedimentos, req_Series));
@@ -167,15 +174,15 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                 //No se pueden hacer más instrucciones si una WareHouse tiene más de 1mill de registros.
                                 return (IsCheked_PrintProduct_OnlyProductsWithMovement_Insert, true, true, -1, (req_ExchangeRate, req_Pedimentos, req_Series));
                             }
-                            // A non-grouped movement closes any open block. Its complete row is
-                            // added before the buffered block rows are appended.
+                            // A non-grouped movement closes any open block. The buffered block
+                            // rows are appended before its complete row is added.
                             if (IdMoventPast != -1)
                             {
                                 CordinatesCharact.Add((IdMoventPast, Skgrptrpt6.RowIteration - 1));
-                                ArmComplete(item, IdMoventPast-1, ref Skgrptrpt6.ListOfArraysRows, ref Skgrptrpt6.RowIteration);
-                                IdMoventPast = -1;
                                 Skgrptrpt6.ListOfArraysRows.AddRange(ListOfArraysWareHouse);
                                 ListOfArraysWareHouse = new List<object[]>();
+                                ArmComplete(item, IdMoventPast-1, ref Skgrptrpt6.ListOfArraysRows, ref Skgrptrpt6.RowIteration);
+                                IdMoventPast = -1;
                             }
                             else
                             {
