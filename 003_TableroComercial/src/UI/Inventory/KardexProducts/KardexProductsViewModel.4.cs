@@ -168,6 +168,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                     // (5, 8) merges A5:A8.
                                     Range excelRange = (Range)excelSheet.Range["A" + (Item1Rows), "A" + (Item2Rows)];
                                     excelRange.Merge();
+                                    Marshal.FinalReleaseComObject(excelRange);
 
                                     // The full width A:AB of the block first gets the title style.
                                     // The next range then overrides every row after the first, so
@@ -252,8 +253,10 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
                                     Range result = (Range)excelSheet.Range["A" + item];
                                     result.Merge();
+                                    Marshal.FinalReleaseComObject(result);
                                     result = (Range)excelSheet.Range["B" + item];
                                     result.Merge();
+                                    Marshal.FinalReleaseComObject(result);
 
                                     // The whole row A:AB gets bold and the initial-inventory fill.
                                     result = (Range)excelSheet.Range["A" + item, "AB" + item];
@@ -402,6 +405,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                     Rango.Font.Color = 2240304;
                                     Rango.Borders.LineStyle = 8;
                                     Rango.Interior.Color = 16777215;
+                                    Marshal.FinalReleaseComObject(Rango);
 
 
                                     // The same Rango variable is reused. The amounts block gets
