@@ -363,8 +363,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
         var countStyle = 0;
         var progress = new ConcurrentBag<int>();
 
-        // The total is the number of title ranges, but the progress adds each range's row span.
-        // The two only match when every range is one row tall.
+        // The total is the number of title ranges, and each styled range adds 1 to the progress.
         var totalStyles = WSpList.Sum(selector => selector.CoordinatesTitleEntity.Count);
             
         var lockErrorSaveTitleEntity = new object();
@@ -418,7 +417,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     lock (progress)
                         countStyle += orderItem.Item2 - orderItem.Item1 + 1;
 
-                    progress.Add(countStyle);
+                    progress.Add(1);
 
                     // InvokeAsync does not wait for the UI, so a worker never blocks on the
                     // dispatcher.
@@ -524,7 +523,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     lock (progress)
                         countStyle += 1;
 
-                    progress.Add(countStyle);
+                    progress.Add(1);
 
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -567,7 +566,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
         var countStyle = 0;
         var progress = new ConcurrentBag<int>();
 
-        // The divisor counts ranges, while each item adds its full row span.
+        // The divisor counts ranges, and each styled range adds 1.
         var totalStyles = WSpList.Sum(selector => selector.CoordinatesDataEntity.Count);
 
         var lockErrorSaveDataEntity = new object();
@@ -657,7 +656,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     lock (progress)
                         countStyle += orderItem.Item2 - orderItem.Item1 + 1;
 
-                    progress.Add(countStyle);
+                    progress.Add(1);
 
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -771,7 +770,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                     lock (progress)
                         countStyle += 1;
 
-                    progress.Add(countStyle);
+                    progress.Add(1);
 
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -905,7 +904,7 @@ internal partial class KardexProductsViewModel : ProductViewModelBase
                 lock (progress)
                     countStyle += orderItem.Item2 - orderItem.Item1 + 1;
 
-                progress.Add(countStyle);
+                progress.Add(1);
 
                 Application.Current.Dispatcher.InvokeAsync(() =>
                 {
