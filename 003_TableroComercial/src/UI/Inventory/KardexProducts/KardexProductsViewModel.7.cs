@@ -100,17 +100,22 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
                 this.RowIteration += 4;
 
-                // This is the first row after the four header rows. The opening-stock row, if
-                // present, sits here, and the total formulas use it as the starting balance.
+                // This is the first row after the four header rows. The opening-stock row sits
+                // here, and the total formulas use it as the starting balance.
                 var RowIterationBeforeIni = this.RowIteration;
                 bool AddDataRows = false;
 
                 int ID_WarehouseAnterior = -1;
-                // Only a first record with Type 0 produces the opening-stock row, which takes up
-                // one extra row.
+                // A first record with Type 0 supplies the opening stock; otherwise the
+                // opening-stock row holds zeros. Either way it takes up one extra row.
                 if (GroupEntity[0].Type == 0)
                 {
                     this.ListOfArraysRows.Add((new object[] { "", "", "", "", "", "Inventario Inicial", "", $"{GroupEntity[0].Units}", "", "Inventario Inicial", "", $"{GroupEntity[0].SpecificCost}" }));
+                    this.RowIteration += 1;
+                }
+                else
+                {
+                    this.ListOfArraysRows.Add((new object[] { "", "", "", "", "", "Inventario Inicial", "", "0", "", "Inventario Inicial", "", "0" }));
                     this.RowIteration += 1;
                 }
 
