@@ -61,6 +61,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             // so the Global and Store builders can add sheets to the same workbook.
             app = new Microsoft.Office.Interop.Excel.Application();
             wb = app.Workbooks.Add();
+            try
+            {
 
             // This is passed as the initial row count to the Global and Store builders. The Global
             // builder places its headers using each sheet's own RowInitialValues.
@@ -193,8 +195,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                         IsChecked_ProductState_All.ToString(),
                         IsChecked_ProductState_ActiveProduct.ToString(), IsChecked_ProductState_InactiveProduct.ToString());
 
-                    // These rows are appended after the previous batch. Rows already in the list
-                    // are not replaced.
+                    // These rows replace the previous batch, so each row appears once.
+                    ListProductInventory.Clear();
                     ListProductInventory.AddRange(list.SelectMany(x => x));
                 }, CancelTokenGlobal.Token);
 
@@ -215,10 +217,14 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                 Type.Missing, Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange,
                 Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
-            // The workbook is closed with SaveChanges true and then the Excel process is asked to
-            // quit. Both steps run only if the report build above did not throw.
-            wb.Close(true, Type.Missing, Type.Missing);
-            app.Quit();
+            }
+            finally
+            {
+                // The workbook is closed and then the Excel process is asked to quit. Both steps
+                // run whether or not the report build above threw.
+                wb.Close(false, Type.Missing, Type.Missing);
+                app.Quit();
+            }
 
             await Task.FromResult(Task.CompletedTask);
         }
