@@ -398,14 +398,14 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                             }
                         }
                         // A plain record that follows a buffered document closes that block first.
-                        // Its own document row is appended before the buffer is flushed.
+                        // Its own document row is appended after the buffer is flushed.
                         if (RowInitialDcto != -1)
                         {
                             LineColumnsAC.Add((RowInitialDcto, RowIteration - 1));
-                            OneRowDocumentKardex(record, RowInitialDcto - 1, ref ListOfArraysRows, ref RowIteration);
-                            RowInitialDcto = -1;
                             ListOfArraysRows.AddRange(ListOfArraysTempRows);
                             ListOfArraysTempRows = new List<object[]>();
+                            OneRowDocumentKardex(record, RowInitialDcto - 1, ref ListOfArraysRows, ref RowIteration);
+                            RowInitialDcto = -1;
                         }
                         else
                         {
@@ -453,7 +453,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
             {
                 CoordinatesCharact.AddRange(LineColumnsAC);
             }
-            return (theWorksheetHasData, false, false,-1, RecordRequiresColumns);
+            return (theWorksheetHasData, false, false, IndexGE, RecordRequiresColumns);
         }
         /// <summary>
         /// Runs the whole export on a pool thread. It repeats while there is queried data: headers,
@@ -507,11 +507,6 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                                 array[k, j] = ItemWSProp.ListOfArraysRows[k][j];
                             }
                         }
-                        // The row lists are released once copied, which frees memory before the
-                        // next sheet is built.
-                        ItemWSProp.ListOfArraysRows.Clear();
-                        ItemWSProp.ListOfArraysRows = null;
-
                         var typeColumn = GetExcelColumnName(ItemWSProp.Columns);
                         try
                         {
@@ -541,6 +536,12 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                     ConcurrentBag<int> progress = new ConcurrentBag<int>();
                     TasksRows.Clear();
                     StylesCharacters(CoordinatesCharact, WSpParam, progress).Wait();
+                    // The row lists are released once the styles have used their counts.
+                    foreach (WorksheetProperties ItemWSProp in WSpList)
+                    {
+                        ItemWSProp.ListOfArraysRows.Clear();
+                        ItemWSProp.ListOfArraysRows = null;
+                    }
                     #endregion
                 }
             });
@@ -788,7 +789,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                           new ParallelOptions { MaxDegreeOfParallelism = RuntimeEnvironment.TaskLimit },
                           (WSpItem, state, index) =>
                           {
-                              int RowPage = 0;
+                              int RowPage = WSpItem.ListOfArraysRows.Count + 2 + WSpItem.RowInitialValues;
                               string ColIzq = GetExcelColumnName(RuntimeEnvironment.Dictionary[8]);
                               string ColRight = GetExcelColumnName(RuntimeEnvironment.Dictionary[8] + 2);
                               Range cellRange;
