@@ -364,6 +364,7 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
                 {
                     din.stackRowsExcel_CallBackSnackBar.Pop();
                 }
+                din.IsIndeterminate = previewIndeterminate;
             }));
             return WSpParam;
         }
