@@ -652,7 +652,12 @@ namespace Tablero_Comercial.UI.Inventory.LowRotationProduct
             } catch (TaskCanceledException e) {
                 System.Console.Error.WriteLine(e);
             }
-            // SaveAs follows the Task.Run block and is reached on cancellation too; the target
+            if (this.CancelTokenGlobal.Token.IsCancellationRequested) {
+                this.wb.Close(false, Type.Missing, Type.Missing);
+                this.app.Quit();
+                this.CancelTokenGlobal.Token.ThrowIfCancellationRequested();
+            }
+            // SaveAs follows the Task.Run block and is skipped on cancellation; the target
             // file was already removed by Dialog.
             this.wb.SaveAs(path, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, System.Type.Missing);
             this.wb.Close(true, Type.Missing, Type.Missing);
