@@ -944,7 +944,7 @@ namespace Tablero_Comercial.UI.Inventory.MaximusMinimous
                     DTGeneration = DateTime.Now,
                     Company = Settings.Default.CompanyName,
                     ExportTitle = Title,
-                    DescriptionLabel1 = $"Fecha Inventario {InitialDate:dd/MM/yyyy} Fecha Reorden {FinalDate:dd/MM/yyyy}",
+                    DescriptionLabel1 = $"Fecha Inventario {StockDate:dd/MM/yyyy} Fecha Reorden {ReorderDate:dd/MM/yyyy}",
                     DescriptionLabel2 = $"Del Producto: {ProductIni} {ProductFin}   Del Almacén: {StoreIni} {StoreFin}"
                 };
                 Headers.HeaderExportWorksheetBy(paramsHeaderExportWorksheet);
