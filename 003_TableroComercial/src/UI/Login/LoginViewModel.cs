@@ -213,6 +213,7 @@ namespace Tablero_Comercial.UI.Login
                     {
 
                         Console.Error.WriteLine(e.ToString());
+                        _mensaje = e.Message;
                     }
                 });
                    
@@ -221,6 +222,7 @@ namespace Tablero_Comercial.UI.Login
             {
 
                 Console.Error.WriteLine(e.ToString());
+                _mensaje = e.Message;
             }
 
             _login.IsEnabled = true;
