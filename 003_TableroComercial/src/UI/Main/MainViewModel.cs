@@ -679,6 +679,7 @@ namespace Tablero_Comercial.UI.Main
                 }));
             }
             else if ((UpdateViewCommand as UpdateViewCommand).ReportCollectionStatusView != null) {
+                (UpdateViewCommand as UpdateViewCommand).ReportCollectionStatusView.Owner = MV;
                 Application.Current.Dispatcher.Invoke(new Action(() => {
                     UpdateViewCommand.Execute("ReportCollectionStatus");
                 }));
@@ -768,7 +769,7 @@ namespace Tablero_Comercial.UI.Main
                 { 16, () => Domain.Authorization.A_PriceList.Access ? new PriceListViewModel() : null },
                 { 17, () => Domain.Authorization.A_Dash_SalesIndicators.Access ? new SalesIndicatorsViewModel() : null },
                 { 18, () => Domain.Authorization.A_Dash_CollectionIndicators.Access ? new CollectionIndicatorsViewModel() : null },
-                { 19, () => Domain.Authorization.A_CustomerAnalysis.Access ? new CustomerAnalysisViewModel() : null },
+                { 19, () => Domain.Authorization.A_CustomerAnalysis?.Access == true ? new CustomerAnalysisViewModel() : null },
                 { 20, () => Domain.Authorization.A_ReportCollectionOfThePeriod.Access ? new ReportCollectionOfThePeriodViewModel() : null },
                  { 21, () => {
                      if (Domain.Authorization.A_ReportCollectionStatus.Access) {
@@ -780,7 +781,7 @@ namespace Tablero_Comercial.UI.Main
                  }
                 },
                  { 22, () => {
-                     if (Domain.Authorization.A_MaxMinInventoryAnalysis.Access) {
+                     if (Domain.Authorization.A_MaxMinInventoryAnalysis?.Access == true) {
                          Application.Current.Dispatcher.InvokeAsync(new Action(() => {
                              UpdateViewCommand.Execute("MaxMinInventoryAnalysis");
                          }));
@@ -788,7 +789,7 @@ namespace Tablero_Comercial.UI.Main
                      return null;
                  }
                 },
-                { 23, () => Domain.Authorization.A_ProductABCReport.Access? new ProductABCViewModel() : null },
+                { 23, () => Domain.Authorization.A_ProductABCReport?.Access == true? new ProductABCViewModel() : null },
                 { 24, () => Domain.Authorization.A_CustomerABCReport?.Access == true? new CustomerABCViewModel() : null },
                 { 25, () => Domain.Authorization.A_AgentABCReport?.Access == true? new AgentABCViewModel() : null }
             };
@@ -892,7 +893,7 @@ namespace Tablero_Comercial.UI.Main
             await Task.Run(async () => {
                 isCorrect = await sqlConfigRepository.IsCorrectConnection(config);
             });
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             return isCorrect;
         }
         /// <summary>
