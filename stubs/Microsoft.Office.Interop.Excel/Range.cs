@@ -117,6 +117,7 @@ namespace Microsoft.Office.Interop.Excel
             : checked((Row2 - Row1 + 1) * (Column2 - Column1 + 1));
 
         public int Row => Row1;
+        public int Column => Column1;
         public Range Rows => Sheet.Area(Row1, Column1, Row2, Column2, RangeKind.Rows);
         public Range Columns => Sheet.Area(Row1, Column1, Row2, Column2, RangeKind.Columns);
         public Range EntireColumn => Sheet.Area(1, Column1, _Worksheet.MaxRows, Column2, RangeKind.Columns);

@@ -308,15 +308,15 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     wsPlus.Range["AH10"].Value = "Tipo de Movimiento";
  
                     // AE..AH are written only in row 11; they read the codes in L11 and K11 as the
-                    // text before the first "#", so a value without "#" makes ENCONTRAR fail and
-                    // VALOR returns an error there.
-                    wsPlus.Range["AE11"].Formula = string.Format("=VALOR(IZQUIERDA($L11, ENCONTRAR(\"#\",$L11)-1))");
+                    // text before the first "#", so a value without "#" makes FIND fail and
+                    // VALUE returns an error there.
+                    wsPlus.Range["AE11"].Formula = string.Format("=VALUE(LEFT($L11, FIND(\"#\",$L11)-1))");
                     // Code not found in columns B:C of rows 1 to 1000 of the lookup sheet shows
-                    // "Indeterminado" instead of an error; the formulas use Spanish function
-                    // names, so they depend on the sheet's language.
-                    wsPlus.Range["AF11"].Formula = string.Format("=IFERROR(BUSCARV($AE11, 'APL_Documentos_Tipo'!$B$1:$C$1000, 2, FALSO), \"Indeterminado\")");
-                    wsPlus.Range["AG11"].Formula = string.Format("=VALOR(IZQUIERDA($K11, ENCONTRAR(\"#\",$K11)-1))");
-                    wsPlus.Range["AH11"].Formula = string.Format("=IFERROR(BUSCARV($AG11, 'APL_Documentos_Detalles_Movimiento'!$B$1:$C$1000, 2, FALSO), \"Indeterminado\")");
+                    // "Indeterminado" instead of an error; the formulas use English function
+                    // names, which Excel translates to the sheet's language.
+                    wsPlus.Range["AF11"].Formula = string.Format("=IFERROR(VLOOKUP($AE11, 'APL_Documentos_Tipo'!$B$1:$C$1000, 2, FALSE), \"Indeterminado\")");
+                    wsPlus.Range["AG11"].Formula = string.Format("=VALUE(LEFT($K11, FIND(\"#\",$K11)-1))");
+                    wsPlus.Range["AH11"].Formula = string.Format("=IFERROR(VLOOKUP($AG11, 'APL_Documentos_Detalles_Movimiento'!$B$1:$C$1000, 2, FALSE), \"Indeterminado\")");
                 });
                     
                     #endregion
@@ -336,14 +336,17 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     await arn(ref wsPlus, 10, rowTotalPlus);
                     await aro(ref wsPlus, 10, rowTotalPlus, 18);
                     // The totals row is placed one row below rowTotalPlus, with units, price, net
-                    // and total taken from columns 13 to 16.
-                    await SetTotalsRow(ref wsPlus, 10, rowTotalPlus + 1, 13, 14, 15, 16);
+                    // and total taken from the detail level's columns, or 13 to 16 otherwise.
+                    if (columnUnits != default)
+                        await SetTotalsRow(ref wsPlus, 10, rowTotalPlus + 1, columnUnits, columnPrice, columnNeto, columnTotal);
+                    else
+                        await SetTotalsRow(ref wsPlus, 10, rowTotalPlus + 1, 13, 14, 15, 16);
 
                     DescriptionLabelProgress = "Ordenando Registros.";
                     
                     // Rows from 10 down to rowTotalPlus are sorted by column E, then D, both
                     // ascending.
-                    wsPlus.Range[$"A{10}:A{rowTotalPlus}"].Sort(
+                    wsPlus.Range[wsPlus.Cells[10, 1], wsPlus.Cells[rowTotalPlus, wsPlus.UsedRange.Column + wsPlus.UsedRange.Columns.Count - 1]].Sort(
                     wsPlus.Range["E10"], XlSortOrder.xlAscending,
                     wsPlus.Range["D10"], System.Reflection.Missing.Value, XlSortOrder.xlAscending);
                 } 
