@@ -560,12 +560,12 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                 }
                 // The totals columns are fixed offsets from Units, shifted by DyTCell, the count
                 // of optional document and movement fields. Price is one column after Units and
-                // columnTotal four after. The lot pair sits at columnTotal + 1 and + 2, series at
+                // columnTotal six after. The lot pair sits at columnTotal + 1 and + 2, series at
                 // + 3, and the customs block from + 4 on. With two optional fields, Units is 22,
-                // Price 23 and columnTotal 26.
+                // Price 23 and columnTotal 28.
                 columnUnits = 20 + DyTCell;
                 columnPrice = 21 + DyTCell;
-                columnTotal = 24 + DyTCell;
+                columnTotal = 26 + DyTCell;
 
                 #endregion
 
