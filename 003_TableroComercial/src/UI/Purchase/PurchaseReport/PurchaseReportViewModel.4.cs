@@ -216,7 +216,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     }
                 },documentBase.CancelTokenGlobal.Token);
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 Console.WriteLine(@"se cancelo proceso de eliminación de columnas no requeridas en reporte de compras detallado");
             }
@@ -243,7 +243,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     }
                 });
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 Console.WriteLine(@"se cancelo procesos globales de columnas en reporte de compra detallado");
             }
@@ -294,94 +294,94 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                                 // always a point.
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FreightAirProp.ToString(CultureInfo.InvariantCulture);
-                                // The number format is set on WorksheetRef.Cells with the same Row
-                                // and Column used inside the table body.
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                // The number format is set on the same table body cell that
+                                // receives the value.
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FreightExtraccionProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FreightFrenteraProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FreightMaritimeProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FreightPlataformaProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.GastoDesaduanalProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.ImpuestosProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.SeguroImportacionProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 // TotCOGSProp ends the first run of nine cost values. The
                                 // following ten are the month-cost counterparts.
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.TotCOGSProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FOBPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.TCLPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.ExtraccionPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FleteFrenteraPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FleteMaritimoPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FleteAereoPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.FletePlataformaPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.GastoDesadunalPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.SeguroImportacionPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.TotCOGSPropMonthCostProp.ToString(CultureInfo.InvariantCulture);
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "$#,##0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "$#,##0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.VolumenCompra.ToString(CultureInfo.InvariantCulture);
                                 // Purchase volume is a quantity, so it gets a plain two-decimal
                                 // format with no currency sign.
-                                WSpItem.WorksheetRef.Cells[Row, Column].NumberFormat = "0.00";
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].NumberFormat = "0.00";
                                 Column++;
                                 ListObjectRef.DataBodyRange.Cells[Row, Column].Value =
                                     detailEntity.COGS.ToString(CultureInfo.InvariantCulture);
                                 // COGS gets no number format. Only its column is widened.
-                                WSpItem.WorksheetRef.Cells[Row, Column].ColumnWidth = 25;
+                                ListObjectRef.DataBodyRange.Cells[Row, Column].ColumnWidth = 25;
 
                             });
                                 // The index advances after the dispatcher call returns, because
@@ -403,7 +403,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     Console.WriteLine("Duracion Datos"+stopwatch.ElapsedMilliseconds);
                 },documentBase.CancelTokenGlobal.Token);
             }
-           catch (TaskCanceledException)
+           catch (OperationCanceledException)
             {
                 Console.WriteLine(@"Se cancelo inserción de datos en reporte de compras detallado");
             }
