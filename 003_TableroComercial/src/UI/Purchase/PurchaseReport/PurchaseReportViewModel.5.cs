@@ -83,22 +83,22 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                                 aux.Add(await CreateANewWorksheetAndGetSpreadsheet(new WorksheetProperties(), cwm.wb.Worksheets.Add(After: cwm.wb.Sheets[cwm.wb.Sheets.Count])));
                                 aux = null;
 
-                                // Everything buffered for the group on the old sheet is discarded
-                                // and the group header is rebuilt at the top of the new sheet, so
+                                // Rows buffered for the group on the old sheet are carried to the
+                                // new sheet, shifted below the group header rebuilt at its top, so
                                 // the header repeats on each sheet the group spans.
+                                var rowsShift = WSpList[WSpList.Count - 1].RowIteration - RowsCoordinateInitialImport;
+                                var rowsCarried = SrowAux - SrowAuxIni;
+                                RowsCoordinateInitialImport += rowsShift;
                                 RequireSeries = false;
                                 RequirePedimentos = false;
                                 RequireLotes = false;
-                                SrowAux_Charact = -1;
+                                if (SrowAux_Charact != -1) SrowAux_Charact += rowsShift;
                                 SrowAux = WSpList[WSpList.Count - 1].RowIteration;
                                 exCharact = -1;
 
-                                TitlesRowsCharactEntity = new List<(int iniRow, int finRow)>();
+                                TitlesRowsCharactEntity = TitlesRowsCharactEntity.Select(r => (iniRow: r.iniRow + rowsShift, finRow: r.finRow + rowsShift)).ToList();
                                 TitleRowsEntity = new List<(int iniRow, int finRow)>();
                                 ListOfArraysRowsEntitbleTitles = new List<Object[]>();
-                                ListOfArraysRowCharactTitles = new List<Object[]>();
-                                ListOfArraysRowCharact = new List<Object[]>();
-                                reqs = new List<(bool require_ser, bool require_ped, bool require_lot)>();
 
                                 if (IsChecked_Grouped_Product)
                                 {
@@ -116,6 +116,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                                     SrowAux += 2;
                                 }
                                 SrowAuxIni = SrowAux;
+                                SrowAux += rowsCarried;
                             }
                             else
                             {
@@ -306,7 +307,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     WSpParam.ControlFormatSheet.GetResultBatchProcesingSheet();
                 }, cwm.CancelTokenGlobal.Token);
             }
-            catch (Exception)
+            catch (OperationCanceledException)
             { Console.WriteLine("Se cancelo generación de títulos en reporte de compras detallado"); }
             #endregion
 
