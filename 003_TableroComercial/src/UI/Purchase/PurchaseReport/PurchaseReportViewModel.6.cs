@@ -370,7 +370,6 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                             // is written.
                             if (columnPrice > 0)
                             {
-                                item.Worksheet.Range[$"{cwm.GetExcelColumnName(columnPrice - 1)}{item.RowIteration}"].ClearContents();
                                 item.Worksheet.Range[$"{cwm.GetExcelColumnName(columnPrice)}{item.RowIteration}"].ClearContents();
                             }
                         }
@@ -412,7 +411,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                     }
                 }, cwm.CancelTokenGlobal.Token);
             }
-            catch (Exception)
+            catch (System.Threading.Tasks.TaskCanceledException)
             {
                 // The cancel token only stops the task before it starts; once it is running, the
                 // loop checks no token and goes on to the end.
