@@ -47,7 +47,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
                await Tablero_Comercial.Data.Inventory.LowRotationProduct.LoadDataLowRotationProduct((int)StoreSelected.code, InitialDate, FinalDate, Int32.Parse(InventoryWithoutSale.ValueTB), Int32.Parse(InventoryPercentage.ValueTB), WSpList, CancelTokenGlobal);
             };
 
-            Stopwatch stopwatch = new Stopwatch();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             // Awaiting InvokeAsync makes the styling finish on the UI thread before the background
             // step starts.
             await Application.Current.Dispatcher.InvokeAsync(delegate
@@ -92,7 +92,7 @@ namespace Tablero_Comercial.UI.Purchase.PurchaseReport
             int? columnPrice = -1, columnUnits = -1, columnNeto = -1, columDiscount = -1, columnNetoDiscount = -1, columnTax = -1, columnTotal = -1;
             WSpList.Add(await PrepareGroupedWorksheet(new WorksheetProperties(), (Excel.Worksheet)wb.Worksheets[1]));
 
-            Stopwatch stopwatch = new Stopwatch();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             await Application.Current.Dispatcher.InvokeAsync(ApplyGroupedDocumentStyle);
             await Task.Run(() => LoadGroupedDataAsync(), CancelTokenGlobal.Token);
 
