@@ -1433,7 +1433,7 @@ namespace Tablero_Comercial.UI.Sales.DaySales
             if (ListOfArraysRows != null && ListOfArraysRows.Any())
             {
                 Stopwatch stopwatch = new();
-                Application.Current.Dispatcher.Invoke(delegate { DescriptionLabelProgress = "DescriptionProgress"; });
+                Application.Current.Dispatcher.Invoke(delegate { if (!string.IsNullOrEmpty(DescriptionProgress)) DescriptionLabelProgress = DescriptionProgress; });
                 try
                 {
                     // The matrix build and the COM write run on a pool thread. A token already
