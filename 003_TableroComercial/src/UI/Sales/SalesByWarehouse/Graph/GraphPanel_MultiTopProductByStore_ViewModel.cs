@@ -286,9 +286,13 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
 
             // Opens the output stream for the chosen file and a new document with 10-unit margins
             // on every side in the selected orientation.
+            var fileStream = UtilitiesForPdf.GetFileStreamCreateBy(FileToExport);
             UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(
-            UtilitiesForPdf.GetFileStreamCreateBy(FileToExport),
+            fileStream,
             UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientationSelected));
+
+            try
+            {
 
             ExportPdf_PdfPageEventHelperWithHeader eventHeaderAndFooter = new ExportPdf_PdfPageEventHelperWithHeader()
             {
@@ -396,12 +400,21 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse.Graph
             // the finished file.
             ExportPDF.SetCloseDocument();
             ExportPDF.OpenThisPdfInDefReader();
-            
+            }
+            catch (Exception ex)
+            {
+                try { ExportPDF.SetCloseDocument(); } catch (Exception) { }
+                fileStream.Dispose();
+                MessageBox.Show($"No se pudo exportar el PDF:\n\n{ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
             // Same reset as the early exits, so the bar is hidden and ready for the next export.
             VisibilityProgress = Visibility.Collapsed;
             DescriptionLabelProgress = "";
             ValueProgress = 0;
             IsIndeterminate = false;
+            }
         }
     }
 }
