@@ -477,6 +477,8 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse
                 ThreadAttributeEnd();
                 return;
             }
+            FilterWS.InitialCode = this.SearchAproxContext.SearchSelectInitial?.Code;
+            FilterWS.FinalCode = this.SearchAproxContext.SearchSelectFinal?.Code;
 
             List<ProductWarehouse> ListOf_ProductWarehouse = null;
             try
@@ -539,8 +541,8 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse
                             }
                         }
 
-                        Application.Current.Dispatcher.Invoke(() => { CalculateAndSetValueProgress(indexAvance, ListOf_ProductWarehouse.Count); });
-                        indexAvance++;
+                        int currentAvance = Interlocked.Increment(ref indexAvance);
+                        Application.Current.Dispatcher.Invoke(() => { CalculateAndSetValueProgress(currentAvance, ListOf_ProductWarehouse.Count); });
                         return itemPW;
                     }).ToList();
                 }
@@ -550,7 +552,7 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse
                 foreach (var itemSI in ListOf_Warehouse_Select)
                 {
                     // The per-warehouse grand totals feed the totals bar. Adding the same name
-                    // twice would throw, and the outer catch would silently end the report.
+                    // twice would throw, and the outer catch would end the report with an error message.
                     DictionaryOf_Totals.Add(itemSI.Name ?? "", Intemediario.AsParallel().Sum(x => x.DictionaryOf_SalesWareHouse.TryGetValue(itemSI.Name ?? "", out double s) ? s : 0));
                 }
                 #endregion
@@ -567,8 +569,13 @@ namespace Tablero_Comercial.UI.Sales.SalesByWarehouse
                 SetVisualContentElementsInTotalsBar(ID_Representation_InCurrentInstanceOfReport);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Configuracion.GuardarError(string.Format("TrowIn: SalesByWarehouse.CalculateReport\tMessage: {0}\tSource: {1}\tType: {2}\tBase: {3}", ex.Message, ex.Source, ex.GetType(), ex.GetBaseException()));
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    MessageBox.Show(string.Format("<---Excepción--->\nMessage: {0}\nSource: {1}\nType: {2}", ex.Message, ex.Source, ex.GetType()), "Error en cálculo de reporte", MessageBoxButton.OK, MessageBoxImage.Error);
+                });
             }
             finally
             {
