@@ -75,7 +75,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             var text = "Modo tabla con";
             if (requireClaAgent == false && requireClaCustomer == false && requireClaProduct == false)
             {
-                text = " sin clasificadores";
+                text += " sin clasificadores";
             }
             else
             {
@@ -137,9 +137,9 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             // product cells, the checked movement-plus columns, and 7 numeric cells.
             if (valuesDocumentsPlus != null) list.AddRange(valuesDocumentsPlus);
             list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(movementOwner.CodeAgent));
-            list.Add(movementOwner.NameAgent.Normalize().Trim());
+            list.Add(movementOwner.NameAgent?.Normalize().Trim() ?? "");
             list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(movementOwner.ProductCode));
-            list.Add(movementOwner.ProductName.Normalize().Trim());
+            list.Add(movementOwner.ProductName?.Normalize().Trim() ?? "");
 
             var valuesMovementPlus = MapperMovementWithListMovementsPlus(listMovementPlusChecked, movementOwner);
             if (valuesMovementPlus != null) list.AddRange(valuesMovementPlus);
