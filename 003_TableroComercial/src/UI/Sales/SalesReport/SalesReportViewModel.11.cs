@@ -225,7 +225,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                     ProgressBarContext.IsIndeterminate = true;
 
                     //Iterar en cada objeto excel (worksheets)
-                    int columnsDiscardedCount = 0;
+                    Dictionary<int, int> columnsDiscardedCount = new();
                     foreach (var worksheetPropertiesSale in worksheetPropertiesSales)
                     {
                         ProgressBarContext.DescriptionLabelProgress = $"Proceso General 5 / 6 Descartando columnas no requeridas : Hoja {worksheetPropertiesSale.NumberSheet} de {worksheetPropertiesSales.Count}";
@@ -280,7 +280,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                         }
 
                         // Actualizamos el total de elementos descartados.
-                        columnsDiscardedCount = columnsIndexToRemove.Count;
+                        columnsDiscardedCount[worksheetPropertiesSale.NumberSheet] = columnsIndexToRemove.Count;
                     }
 
                     /* Aplicar auto-filtro y autoajuste al resto de columnas en las hojas de Excel */
@@ -289,7 +289,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                         int rowTitles = worksheetPropertiesSale.RowInitialValues - 1;
                         // Column count after the deletions, so the filter covers only the columns
                         // still present.
-                        string rangeTitles = $"A{rowTitles}:{UtilitiesForExcel.GetExcelColumnName(columnsInfo.Length - columnsDiscardedCount)}{rowTitles}";
+                        string rangeTitles = $"A{rowTitles}:{UtilitiesForExcel.GetExcelColumnName(columnsInfo.Length - columnsDiscardedCount[worksheetPropertiesSale.NumberSheet])}{rowTitles}";
 
                         using (ComWrapper<Microsoft.Office.Interop.Excel.Range> filterAutoRange = new(worksheetPropertiesSale.Worksheet.Range[rangeTitles, Type.Missing]))
                         {
@@ -305,7 +305,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                         worksheetPropertiesSale.Worksheet.Columns[1, Type.Missing].ColumnWidth = 1;
                         // Widens the remaining columns after AutoFit. The count excludes the
                         // discarded columns.
-                        UtilitiesForExcel.IncrementColumnWidth(worksheetPropertiesSale.Worksheet, columnsInfo.Length - columnsDiscardedCount, 2, 1);
+                        UtilitiesForExcel.IncrementColumnWidth(worksheetPropertiesSale.Worksheet, columnsInfo.Length - columnsDiscardedCount[worksheetPropertiesSale.NumberSheet], 2, 1);
                         ProgressBarContext.SetValueProgressNonConcurrent(numberCall++, numberTotalCall);
                     }
 
