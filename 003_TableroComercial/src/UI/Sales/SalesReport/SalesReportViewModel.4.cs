@@ -310,8 +310,8 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                 // Unidades, UM, Precio, Neto, Descuento, Neto-Desc, Impuesto, Total. Neto-Desc is
                 // computed here as the net minus the discount.
                 return new(info.Header, EnumerableExtensions.IteratorParams<object>([
-                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.ProductCode) ?? ""/*Nombre*/, info.Header.ProductName.Normalize().Trim() ?? ""/*Unidades*/,
-                    info.Value.AcuUnits/*UM*/, info.Header.Abbreviation.Normalize().Trim() ?? ""/*Precio*/, $"{info.Header.Price}"/*Neto*/,
+                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.ProductCode) ?? ""/*Nombre*/, info.Header.ProductName?.Normalize().Trim() ?? ""/*Unidades*/,
+                    info.Value.AcuUnits/*UM*/, info.Header.Abbreviation?.Normalize().Trim() ?? ""/*Precio*/, $"{info.Header.Price}"/*Neto*/,
                     info.Value.AcuNet/*Descuento*/, info.Value.AcuDiscount/*Net_Desc*/, info.Value.AcuNet - info.Value.AcuDiscount/*Impuesto*/, 
                     info.Value.AcuTax/*Total*/, info.Value.AcuTotal
                 ]));
@@ -325,7 +325,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                 // The order must match the ByAgent columns: empty, Código, Agente, then the five
                 // amount columns.
                 return new(info.Header, EnumerableExtensions.IteratorParams<object>([
-                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.CodeAgent) ?? ""/*Nombre*/, info.Header.NameAgent.Normalize().Trim() ?? "",
+                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.CodeAgent) ?? ""/*Nombre*/, info.Header.NameAgent?.Normalize().Trim() ?? "",
                     info.Value.AcuNet/*Neto*/, info.Value.AcuDiscount/*Descuento*/, info.Value.AcuNet - info.Value.AcuDiscount/*Netodesc*/,
                     info.Value.AcuTax/*Impuesto*/, info.Value.AcuTotal
                 ]));
@@ -339,7 +339,7 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                 // The order must match the ByCustumer columns: empty, Código, Cliente, then the
                 // five amount columns.
                 return new(info.Header, EnumerableExtensions.IteratorParams<object>([
-                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.CodeCustumerProvider) ?? ""/*Nombre*/, info.Header.NameCustumerProvider.Normalize().Trim() ?? "",
+                    ""/*Codigo*/, UtilitiesForExcel.NormaliceTextCodesForExcel(info.Header.CodeCustumerProvider) ?? ""/*Nombre*/, info.Header.NameCustumerProvider?.Normalize().Trim() ?? "",
                     info.Value.AcuNet/*Neto*/, info.Value.AcuDiscount/*Descuento*/, info.Value.AcuNet - info.Value.AcuDiscount/*Netodesc*/,
                     info.Value.AcuTax/*Impuesto*/, info.Value.AcuTotal
                 ]));
