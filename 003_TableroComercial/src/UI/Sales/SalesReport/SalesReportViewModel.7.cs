@@ -79,7 +79,7 @@ partial class SalesReportViewModel : DocumentViewModelBase
                 subHeader = param => new List<List<object>>
                 {
                     new() { "", "Código", "", UtilitiesForExcel.NormaliceTextCodesForExcel(param.ProductCode) },
-                    new() { "", "Producto", "", param.ProductName.Normalize().Trim() },
+                    new() { "", "Producto", "", param.ProductName?.Normalize().Trim() ?? "" },
                     new() { "", "Unidad de Medida", "", param.Abbreviation }
                 };
                 funcMovementDetailData = (param) =>
@@ -95,10 +95,10 @@ partial class SalesReportViewModel : DocumentViewModelBase
                     if (listDocumentPlus != null) list.AddRange(listDocumentPlus);
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeCustumerProvider));
-                    list.Add(param.NameCustumerProvider.Normalize().Trim());
+                    list.Add(param.NameCustumerProvider?.Normalize().Trim() ?? "");
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeAgent));
-                    list.Add(param.NameAgent.Normalize().Trim());
+                    list.Add(param.NameAgent?.Normalize().Trim() ?? "");
 
                     // Movement extras go between the four code/name columns and Unidades, which
                     // matches the order of the headers added after the switch.
@@ -253,7 +253,7 @@ partial class SalesReportViewModel : DocumentViewModelBase
                 subHeader = param => new List<List<object>>
                 {
                     new() { "", "Código", "", UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeAgent) },
-                    new() { "", "Agente", "", param.NameAgent.Normalize().Trim() }
+                    new() { "", "Agente", "", param.NameAgent?.Normalize().Trim() ?? "" }
                 };
                 funcMovementDetailData = (param) =>
                 {
@@ -265,10 +265,10 @@ partial class SalesReportViewModel : DocumentViewModelBase
                     if (listDocumentPlus != null) list.AddRange(listDocumentPlus);
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeCustumerProvider));
-                    list.Add(param.NameCustumerProvider.Normalize().Trim());
+                    list.Add(param.NameCustumerProvider?.Normalize().Trim() ?? "");
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.ProductCode));
-                    list.Add(param.ProductName.Normalize().Trim());
+                    list.Add(param.ProductName?.Normalize().Trim() ?? "");
 
                     var listMovements = MapperMovementWithListMovementsPlus(listMovementPlusChecked, param);
                     if (listMovements != null) list.AddRange(listMovements);
@@ -390,7 +390,7 @@ partial class SalesReportViewModel : DocumentViewModelBase
                     string initialCodeCustumer = !string.IsNullOrEmpty(filter.InitialCodeCustumerProvider) ? filter.InitialCodeCustumerProvider : "(Ninguno)";
                     string finalCodeCustumer = (!string.IsNullOrEmpty(filter.FinalCodeCustumerProvider)) ? "Al: " + filter.FinalCodeCustumerProvider : "";
                     return UtilitiesForExcel.TitlesStandardTryVBAOrRegular(wb, ws, titles,
-                        "Reporte de ventas resumido por cliente",
+                        "Reporte de ventas detallado por cliente",
                         $"Del {filter.InitialDate:dd/MM/yyyy} al {filter.FinalDate:dd/MM/yyyy}",
                         $"Del producto: {initialCodeProduct} {finalCodeProduct}   Del cliente: {initialCodeCustumer} {finalCodeCustumer}",
                         false);
@@ -398,7 +398,7 @@ partial class SalesReportViewModel : DocumentViewModelBase
                 subHeader = param => new List<List<object>>
                 {
                     new() { "", "Código", "", UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeCustumerProvider) },
-                    new() { "", "Cliente", "", param.NameCustumerProvider.Normalize().Trim() }
+                    new() { "", "Cliente", "", param.NameCustumerProvider?.Normalize().Trim() ?? "" }
                 };
                 funcMovementDetailData = (param) =>
                 {
@@ -410,10 +410,10 @@ partial class SalesReportViewModel : DocumentViewModelBase
                     if (listDocumentPlus != null) list.AddRange(listDocumentPlus);
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.CodeAgent));
-                    list.Add(param.NameAgent.Normalize().Trim());
+                    list.Add(param.NameAgent?.Normalize().Trim() ?? "");
 
                     list.Add(UtilitiesForExcel.NormaliceTextCodesForExcel(param.ProductCode));
-                    list.Add(param.ProductName.Normalize().Trim());
+                    list.Add(param.ProductName?.Normalize().Trim() ?? "");
 
                     var listMovements = MapperMovementWithListMovementsPlus(listMovementPlusChecked, param);
                     if (listMovements != null) list.AddRange(listMovements);
