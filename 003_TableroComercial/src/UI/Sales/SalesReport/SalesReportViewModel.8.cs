@@ -179,6 +179,8 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
 
             int noComputables = 0;
 
+            Dictionary<WorksheetPropertiesSalesDetailed, int> noComputablesBySheet = new Dictionary<WorksheetPropertiesSalesDetailed, int>();
+
             foreach (WorksheetPropertiesSalesDetailed workspreadSheetProps in enumerableworksheetsProps)
             {
                 ProgressBarContext.DescriptionLabelProgress = $"Proceso General 8 / 9 Descartando columnas no requeridas : Hoja {workspreadSheetProps.NumberSheet} de {enumerableworksheetsProps.Count}";
@@ -247,13 +249,15 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                         Microsoft.Office.Interop.Excel.XlDeleteShiftDirection.xlShiftToLeft);
                 }
 
-                // noComputables holds the number of columns removed from the last sheet processed,
-                // and the filter loop below uses that value for every sheet.
-                noComputables = numberColumns.Count;
+                // The number of columns removed is kept per sheet, and the filter loop below uses
+                // each sheet's own value.
+                noComputablesBySheet[workspreadSheetProps] = numberColumns.Count;
             }
 
             foreach (WorksheetPropertiesSalesDetailed workspreadSheetProps in enumerableworksheetsProps)
             {
+                noComputables = noComputablesBySheet[workspreadSheetProps];
+
                 int numberRange = workspreadSheetProps.RowInitialValues - 1;
 
                 // The filter spans the header row (RowInitialValues - 1) from column A to the last
@@ -275,9 +279,10 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                 }
 
                 // The widths are fitted again after the deletions. Column A is then reset to its
-                // margin width, because AutoFit would widen it.
+                // margin width and column D to its fixed width, because AutoFit would change them.
                 workspreadSheetProps.Worksheet.Columns.AutoFit();
                 workspreadSheetProps.Worksheet.Columns[1].ColumnWidth = 1;
+                workspreadSheetProps.Worksheet.Columns[4].ColumnWidth = 13;
                 UtilitiesForExcel.IncrementColumnWidth(workspreadSheetProps.Worksheet, infoCase.Columns.Count - noComputables, 2, 1);
             }
 
