@@ -295,7 +295,7 @@ namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit.Dgv
 					array[finalRowOffset, column3 - 1] = $"{doc.Margin}";
 
 					finalRowOffset++;
-					basereport.SetValueProgressNonConcurrent(finalRowOffset, list.Count);
+					basereport.SetValueProgressNonConcurrent(finalRowOffset, _list.Count);
 				}
 
 				basereport.VisibilityProgress = Visibility.Hidden;
@@ -310,6 +310,9 @@ namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit.Dgv
 				}
 				catch (System.Exception)
 				{
+					// A failed save closes the workbook unsaved and quits Excel before rethrowing.
+					try { wb.Close(false); app.Quit(); } catch (System.Exception) { }
+					throw;
 				}
 			}
 		}
