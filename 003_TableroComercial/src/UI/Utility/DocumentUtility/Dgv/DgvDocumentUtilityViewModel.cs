@@ -424,6 +424,9 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                                         {
                                             lastMovent = item.Clone() as DocumentMovent;
                                             RangeMoventLast = true;
+                                            // The header takes no array row here, so the i++
+                                            // below leaves i where it is.
+                                            i--;
                                         }
                                         else
                                         {
@@ -547,14 +550,13 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                                 IncrementColumnWidth_maxColumn = 15;
                                 IncrementColumnWidth_increment = 1;
                                 NumberLimit = 1000000 - InitRowValues;
-                                dataInArray = new object[list.Count < NumberLimit ? list.Count : NumberLimit, columns];
                                 // Addresses for all document ids are fetched in one call. It
                                 // blocks the current thread until the repository task completes.
                                 var listaddress = ((IAddressRepository)new AddressRepository()).GetAddress(list.Select(x => x.IdDocument).ToList()).GetAwaiter().GetResult();
                                 // This is an inner join on document id and address catalogue id:
                                 // movements without an address are left out, and a document with
                                 // several addresses yields one row per address. The join is
-                                // deferred and runs when the loop below enumerates it.
+                                // materialized here, and the buffer is sized from its row count.
                                 var zAddress = list.Join(listaddress,
                             documentMovent => documentMovent.IdDocument,
                             address => address.IdCatalogue,
@@ -576,7 +578,8 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                         documentMovent.NameProduct,
                         documentMovent.UnitsHidden,
                         documentMovent.PriceProduct
-                    });
+                    }).ToList();
+                                dataInArray = new object[zAddress.Count < NumberLimit ? zAddress.Count : NumberLimit, columns];
                                 BRVM.VisibilityProgress = Visibility.Visible;
                                 foreach (var item in zAddress)
                                 {
@@ -611,7 +614,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                                         {
                                         }
                                         ws = wb.Worksheets.Add(After: wb.Sheets[wb.Sheets.Count]);
-                                        Int32 CountRangeTry = list.Count - countProgress;
+                                        Int32 CountRangeTry = zAddress.Count - countProgress;
                                         if (CountRangeTry > 0)
                                         {
                                             dataInArray = new object[CountRangeTry < NumberLimit ? CountRangeTry : NumberLimit, columns];
@@ -767,7 +770,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                                                 InitRowValues = 10;
                                                 ExcelBodyDocumentsConcepts(item);
                                             }
-                                            else if (ListGroupConcept.Count + i > NumberLimit)
+                                            else if (ListGroupConcept.Count + InitRowValues - 10 > NumberLimit)
                                             {
                                                 ws.Columns.AutoFit();
                                                 if (columnCFPattern > 0)
@@ -1040,6 +1043,9 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
             this.app = new Excel.Application();
             this.wb = app.Workbooks.Add(Type.Missing);
             this.ws = (Excel.Worksheet)wb.Worksheets[1];
+            Boolean excelClosed = false;
+            try
+            {
             var xlRange = this.ws.UsedRange;
             // The bar is indeterminate only while progress is switched on; the fill loop then
             // reports real values.
@@ -1140,15 +1146,32 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Dgv
                 wb.SaveAs(filename);
                 wb.Close(true);
                 app.Quit();
+                excelClosed = true;
             });
             BRVM.IsIndeterminate = false;
-            // COM references are released only after Excel has quit; ws is the last sheet
-            // assigned.
-            await ShowProgress(false);
-            Mouse.OverrideCursor = null;
-            Marshal.ReleaseComObject(ws);
-            Marshal.ReleaseComObject(wb);
-            Marshal.ReleaseComObject(app);
+            }
+            finally
+            {
+                // If the export stopped early, the workbook is closed unsaved and Excel quits here.
+                if (!excelClosed)
+                {
+                    try
+                    {
+                        wb.Close(false);
+                        app.Quit();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                // COM references are released only after Excel has quit; ws is the last sheet
+                // assigned.
+                await ShowProgress(false);
+                Mouse.OverrideCursor = null;
+                Marshal.ReleaseComObject(ws);
+                Marshal.ReleaseComObject(wb);
+                Marshal.ReleaseComObject(app);
+            }
 
             // Shows or hides the progress bar synchronously and returns a completed task so the
             // callers can await it.
