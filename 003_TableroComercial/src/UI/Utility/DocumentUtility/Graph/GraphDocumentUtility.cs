@@ -478,6 +478,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
             ValueProgress = 0;
             IsIndeterminate = true;
             VisibilityProgress = Visibility.Visible;
+            UseExportPdfChartsWithTable ExportPDF = null;
             try
             {
                 (string pdfFilePath, bool isPdfFilePathSelected) = UtilitiesForPdf.DialogBy("Grafica_Venta_Por_Concepto_Origen_Utilidad_Por_Documento");
@@ -500,7 +501,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                 }
 
                 // A 10-point margin on every side, with the page in the chosen orientation.
-                UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(pdfFilePath), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
+                ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(pdfFilePath), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
 
                 // The header says the discount is included only when the check is both on and
                 // enabled. In returns-only mode it therefore always reads as not included.
@@ -522,11 +523,12 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                 ExportPDF.SetCloseDocument();
                 ExportPDF.OpenThisPdfInDefReader();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure ends the export with no message. The file may be left partly
-                // written.
-                return;
+                // Any failure ends the export and the user is told. The file may be left partly
+                // written; its stream is closed so the file is not kept locked.
+                ExportPDF?.FileStreamGlobal?.Dispose();
+                MessageBox.Show("No se pudo exportar el PDF: " + ex.Message, Title ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
