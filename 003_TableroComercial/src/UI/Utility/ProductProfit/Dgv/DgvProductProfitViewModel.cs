@@ -249,15 +249,19 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Dgv
             FillExcel(columns, columnInitImport, columnFinImport, columnMargin, InitRowValues, dataInArray, i, RequireTotals, RequireBorders, IsCleanUp, false, true, UnitsTypeProduct2, UnitsOtherTypes,
                         Entities.Domain.ActionModeFormulaExcel.FormulaWithComplexSubtotal, false, 0);
             
-            // Exceptions from fitting, widening, saving or quitting are caught here and not
-            // rethrown.
+            // If fitting, widening, saving or quitting fails, Excel is closed and the exception
+            // is rethrown.
             try
             {
                 WorksheetHelper.WorksheetAutoFitNoLineSplitRow(ws, (uint)(InitRowValues - 1), null);
                 ColumnsHelper.IncrementColumnWidthByRange(ws, (uint)IncrementColumnWidth_minColumn, (uint)IncrementColumnWidth_maxColumn, IncrementColumnWidth_increment); //Reduce el tamaño de las Columnas en base al incremento            
                 InstanceHelper.SaveWorkbookAndQuitApplication(app, wb, filename);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                try { wb.Close(false); app.Quit(); } catch (Exception) { }
+                throw;
+            }
             #endregion
         }
         /// <summary>
@@ -367,6 +371,8 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Dgv
                 #endregion
             });
 
+            try
+            {
             await Task.Run(async () =>
             {
                 BRVM.IsIndeterminate = true;
@@ -386,16 +392,22 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Dgv
                 catch (Exception) { }
 
                 // Activates the first sheet before saving, so the saved workbook opens on it.
-                wb.Activate(); ((Worksheet)wb.Worksheets[1]).Activate();
-                wb.SaveAs(filename, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-                wb.Close(true);
-                app.Quit();
+                try
+                {
+                    wb.Activate(); ((Worksheet)wb.Worksheets[1]).Activate();
+                    wb.SaveAs(filename, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                    wb.Close(true);
+                }
+                catch (Exception) { wb.Close(false); throw; }
+                finally { app.Quit(); }
                 // The progress bar is hidden and reset only after the workbook is saved and Excel
                 // has quit.
                 BRVM.VisibilityProgress = Visibility.Hidden;
                 BRVM.IsIndeterminate = false;
             });
-
+            }
+            finally
+            {
             System.Windows.Input.Mouse.OverrideCursor = null;
 
             #region CleanUp - Para Evitar el mal funcionamiento del Excel (invalidez del dominio),  (Garbage Collector)       
@@ -405,6 +417,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Dgv
             System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
             System.Runtime.InteropServices.Marshal.ReleaseComObject(app);                         
             #endregion
+            }
             #endregion
 
             #region Functions Private
