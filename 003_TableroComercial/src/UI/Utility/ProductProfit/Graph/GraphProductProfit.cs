@@ -226,6 +226,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
 
         protected async override void ExecuteExportCommand(object obj)
         {
+            UseExportPdfChartsWithTable ExportPDF = null;
             try
             {
                 // Set before any dialog so the export command stays disabled while the user
@@ -256,7 +257,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
                     return;
                 }
 
-                UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(fileSelect), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
+                ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(fileSelect), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
 
                 // The header reports the discount only when the layer is both checked and enabled,
                 // matching what the chart can show.
@@ -284,8 +285,11 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The stream is closed so a failed export does not keep the file locked.
+                ExportPDF?.FileStreamGlobal?.Dispose();
+                MessageBox.Show("No se pudo exportar el PDF: " + ex.Message, Title ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
