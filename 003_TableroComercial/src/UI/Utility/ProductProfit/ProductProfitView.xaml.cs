@@ -111,7 +111,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit
             set
             {
                 _TypeProductSelect = value;
-                OnPropertyChanged(nameof(_TypeProductSelect));
+                OnPropertyChanged(nameof(TypeProductSelect));
                 // Forwards each new selection so the product search uses the matching product
                 // type. While the constructor runs, SearchAproxContext is still null, so nothing
                 // is forwarded.
