@@ -598,6 +598,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv
                                                 // rows, 5 + 999,990 is over the limit.
                                                 pendingItem = item.Clone() as DocumentMovent;
                                                 rowNoFill = true;
+                                                // The agent row takes no array row here, so the
+                                                // i++ below leaves i where it is.
+                                                i--;
                                             }
                                             else
                                             {
@@ -626,8 +629,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv
                                             dataInArray[i, 8] = string.Format("{0}", item.Margin);
                                         }
 
-                                        // i advances for every item, agent or product, so each
-                                        // list item takes one array row.
+                                        // i advances for every item written, agent or product, so
+                                        // each written list item takes one array row.
                                         i++;
                                         countProgress++;
 
@@ -851,10 +854,16 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv
                         }
                         catch (Exception)
                         {
-                            // Any exception while sizing or saving ends the method without
-                            // rethrowing; the using declarations above are still disposed on this
-                            // return.
-                            return;
+                            // Any exception while sizing or saving closes the workbook and Excel
+                            // and is rethrown; the using declarations above are still disposed as
+                            // the method exits.
+                            try
+                            {
+                                wb.Close(false);
+                                app.Quit();
+                            }
+                            catch (Exception) { }
+                            throw;
                         }
                     }
                 }
@@ -972,6 +981,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv
 
             // The row copy runs on a thread-pool thread, which keeps the WPF dispatcher free to
             // show progress while the array is filled.
+            try
+            {
             await Task.Run(async () =>
             {
                 BRVM.VisibilityProgress = System.Windows.Visibility.Visible;
@@ -1041,13 +1052,26 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Dgv
 
             // release runs as a separate thread-pool task once the copy task has completed.
             await Task.Run((Action)release);
-
-            // After Excel has quit, the cursor is restored and the runtime references to ws, wb
-            // and app are released, in that order.
-            System.Windows.Input.Mouse.OverrideCursor = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(ws);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    wb.Close(false);
+                    app.Quit();
+                }
+                catch (Exception) { }
+                throw;
+            }
+            finally
+            {
+                // After Excel has quit, the cursor is restored and the runtime references to ws, wb
+                // and app are released, in that order.
+                System.Windows.Input.Mouse.OverrideCursor = null;
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(ws);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
+            }
         }
 
     }
