@@ -229,6 +229,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 			ValueProgress = 0.0;
 			IsIndeterminate = true;
 			VisibilityProgress = Visibility.Visible;
+			UseExportPdfChartsWithTable ExportPDF = null;
+			IDisposable exportStream = null;
 			try
 			{
 				(string FileName, bool) tuple = UtilitiesForPdf.DialogBy("Grafica_Ventas_Cliente_Origen_Utilidad_Por_Cliente", null);
@@ -249,7 +251,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 				{
 					return;
 				}
-				UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(item), UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
+				var fileStream = UtilitiesForPdf.GetFileStreamCreateBy(item);
+				exportStream = fileStream;
+				ExportPDF = new UseExportPdfChartsWithTable(fileStream, UtilitiesForPdf.GetNewDocument(null, 10, 10, 10, 10, orientation));
 				// The page header says discount is included only if the box is checked and
 				// enabled.
 				string titleInPageCurrent = (IsChekedIncludeDiscount && IsEnabledCheckDiscount) ? "Incluye descuento" : "No incluye descuento";
@@ -268,8 +272,17 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 				ExportPDF.SetCloseDocument();
 				ExportPDF.OpenThisPdfInDefReader();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				try
+				{
+					ExportPDF?.SetCloseDocument();
+				}
+				catch (Exception)
+				{
+				}
+				exportStream?.Dispose();
+				MessageBox.Show(ex.Message, Title ?? "");
 			}
 			finally
 			{
