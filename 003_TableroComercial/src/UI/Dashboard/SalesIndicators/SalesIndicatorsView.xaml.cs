@@ -51,10 +51,11 @@ namespace Tablero_Comercial.UI.Dashboard.SalesIndicators
 
                     if (ween != null)
                     {
-                        // Height of the tallest child plus its vertical margins. A panel taller
-                        // than that, say 80 against 40, has wrapped its children onto two rows, so
-                        // the first child is made as wide as the second.
-                        var margin = ween.Children.Cast<FrameworkElement>().Max(child => child.DesiredSize.Height + child.Margin.Top + child.Margin.Bottom);
+                        // Height of the tallest child; its desired size already includes its
+                        // vertical margins. A panel taller than that, say 80 against 40, has
+                        // wrapped its children onto two rows, so the first child is made as wide
+                        // as the second.
+                        var margin = ween.Children.Cast<FrameworkElement>().Max(child => child.DesiredSize.Height);
 
                         if (margin < ween.ActualHeight)
                         {
