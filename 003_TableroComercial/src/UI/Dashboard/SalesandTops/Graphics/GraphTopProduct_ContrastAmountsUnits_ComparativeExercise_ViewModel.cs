@@ -371,9 +371,9 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops.Graphics
             }
             VisibilityProgress = Visibility.Visible;
             DescriptionLabelProgress = "Procesando Datos";
-            // Any failure, including cancellation, is swallowed inside the task. The lists may
-            // then be partly assigned or left as they were, and the progress UI is still reset
-            // below.
+            // Any failure, including cancellation, is swallowed inside the task. The lists are
+            // then emptied, so no data from a previous query is drawn, and the progress UI is
+            // still reset below.
             await Task.Run(() =>
             {
                 var count = 0;
@@ -392,6 +392,8 @@ namespace Tablero_Comercial.UI.Dashboard.SalesandTops.Graphics
                 }
                 catch (Exception)
                 {
+                    ListOfProcessedDataPrimary = new List<Product>();
+                    ListOfProcessedDataCompare = new List<Product>();
                     return;
                 }
             });
