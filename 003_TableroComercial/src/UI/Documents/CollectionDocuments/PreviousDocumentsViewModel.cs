@@ -178,6 +178,8 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
         {
             var headers = new[] { "#", "Código", "Cliente", "Fecha", "Serie", "Folio", "Vencimiento", "Total", "Pagado antes", "Abono", "Pendiente" };
             var spreadSheet = new SpreadSheet();
+            try
+            {
             int headerRow = spreadSheet.CreateReportPeriodHeaderPrevious("Documentos de períodos anteriores cobrados en el período", headers,
                 $"Período especificado: {InitialDate:dd/MM/yyyy} a {FinalDate:dd/MM/yyyy}");
             var values = new object[rows.Count, headers.Length];
@@ -199,6 +201,15 @@ namespace Tablero_Comercial.UI.Documents.CollectionDocuments
             spreadSheet.Excel.Range[spreadSheet.ExcelRange(headerRow + 1, 1), spreadSheet.ExcelRange(lastRow, headers.Length)].Value = values;
             spreadSheet.Excel.Range[spreadSheet.ExcelRange(headerRow + 1, 8), spreadSheet.ExcelRange(lastRow, headers.Length)].NumberFormat = "$#,##0.00_);[Red]($#,##0.00)";
             spreadSheet.SaveAndCloseSheet(filename);
+            }
+            catch (Exception)
+            {
+                // A failed build or save still closes the workbook and quits Excel, so no hidden
+                // Excel process is left running.
+                try { spreadSheet.WorkBook.Close(false); } catch (Exception) { }
+                try { spreadSheet.Excel.Quit(); } catch (Exception) { }
+                throw;
+            }
         }
         #endregion
     }
