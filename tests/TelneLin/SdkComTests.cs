@@ -121,6 +121,9 @@ namespace TableroComercial.Tests.TelneLin
             // 1000 in on January 5, 200 invoiced on February 10; the order of March 2 does not move stock.
             Assert.Equal(1000, repositorio.ObternerExistenciaProducto("P001", "1", "2024", "1", "31"));
             Assert.Equal(800, repositorio.ObternerExistenciaProducto("P001", "1", "2024", "3", "31"));
+            double existencia = 0;
+            Assert.Equal(0, Productos.FRegresaExistenciaCaracteristicas("P001", "1", "2024", "3", "31", "", "", "", ref existencia));
+            Assert.Equal(800, existencia);
         }
 
         [Fact]
