@@ -245,6 +245,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
             this.ValueProgress = 0d;
             this.IsIndeterminate = true;
             this.VisibilityProgress = Visibility.Visible;
+            UseExportPdfChartsWithTable ExportPDF = null;
             try
             {
                 #region Configuración de la Exportación
@@ -262,7 +263,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                 }
                 else return;
 
-                UseExportPdfChartsWithTable ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(Path: FilePath.FilePath),
+                ExportPDF = new UseExportPdfChartsWithTable(UtilitiesForPdf.GetFileStreamCreateBy(Path: FilePath.FilePath),
                                                                                         IDocumentGlobal: UtilitiesForPdf.GetNewDocument(orientation: _OrientationResponse));
 
                 // The discount is reported as included only when the box is both checked and
@@ -286,11 +287,12 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                 ExportPDF.OpenThisPdfInDefReader();
                 return;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any export error is swallowed; the user gets no message and the progress UI is
-                // reset in finally.
-                return;
+                // Any export error is shown to the user, and the stream is closed so the file is
+                // not kept locked; the progress UI is reset in finally.
+                ExportPDF?.FileStreamGlobal?.Dispose();
+                MessageBox.Show("No se pudo exportar el PDF: " + ex.Message, this.Title ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
