@@ -735,6 +735,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                     // One reserved separator is released, because the group now
                                     // starts a sheet and needs no blank row above it.
                                     Movent_IdMovent_0_Count -= 1;
+                                    // The header takes no array row here, so the row += 1 below
+                                    // leaves row where it is.
+                                    row -= 1;
                                 }
                                 else
                                 {
@@ -805,8 +808,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                                 doc = true;
                             }
 
-                            // row and the progress count advance for every item, including a
-                            // deferred header that wrote nothing.
+                            // row advances for every item written and the progress count for
+                            // every item, including a deferred header that wrote nothing.
                             row += 1;
                             countProgress += 1;
                             BRVM.SetValueProgressNonConcurrent(countProgress, list.Count);
@@ -1082,11 +1085,15 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                         ws.Columns[ExcelColsWidht].ColumnWidth = 13;
                     }
                     // Saving and quitting sit in the same try; any exception from formatting or
-                    // saving is swallowed, and the using blocks still dispose the wrappers
-                    // afterwards.
+                    // saving closes the workbook and Excel and is rethrown, and the using blocks
+                    // still dispose the wrappers afterwards.
                     app.SaveWorkbookAndQuitApplication(wb, filename);
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    try { wb.Close(false); app.Quit(); } catch (Exception) { }
+                    throw;
+                }
             }
         }
 
@@ -1100,8 +1107,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
             // A new token source, so a cancellation left from an earlier run does not stop this
             // export.
             CancelTokenGlobal = new CancellationTokenSource();
-            // The wait cursor is cleared near the end, but that line is reached only if both tasks
-            // complete without throwing.
+            // The wait cursor is cleared at the end, also when a task throws.
             Mouse.OverrideCursor = Cursors.Wait;
 
             // Uses the same inherited app, wb and ws fields as the movement export; the title
@@ -1202,6 +1208,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
             countProgress = 0;
             // Filling runs on a thread-pool task so the UI stays responsive; ws, wb and app are
             // used from that thread.
+            bool excelClosed = false;
+            try
+            {
             await Task.Run(async () =>
             {
                 BRVM.VisibilityProgress = Visibility.Visible;
@@ -1296,13 +1305,21 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
                 wb.SaveAs(filename, AccessMode: XlSaveAsAccessMode.xlNoChange);
                 wb.Close(true);
                 app.Quit();
+                excelClosed = true;
 
                 // Hides the progress bar and clears the indeterminate flag after the workbook is
                 // closed.
                 BRVM.VisibilityProgress = Visibility.Hidden;
                 BRVM.IsIndeterminate = false;
             });
-
+            }
+            finally
+            {
+            // If the export stopped early, the workbook is closed unsaved and Excel quits here.
+            if (!excelClosed)
+            {
+                try { wb.Close(false); app.Quit(); } catch (Exception) { }
+            }
             Mouse.OverrideCursor = null;
 
             #region Liberar excel
@@ -1312,6 +1329,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Dgv
             System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
             System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
             #endregion
+            }
 
         }
     }
