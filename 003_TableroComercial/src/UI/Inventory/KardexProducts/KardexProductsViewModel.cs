@@ -909,12 +909,11 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
                     i += 1;
                     // After 2000 products the workbook is saved to the template path and the
-                    // counter restarts at 0; alerts are shown only for this save.
+                    // counter restarts at 0; alerts stay off, so no overwrite prompt blocks the
+                    // hidden instance.
                     if (i >= 2000)
                     {
                         await HelpersReports.UpdateProgressBarAsync(20, progresdialog, $"Guardando Reporte temporal {i}");
-
-                        app.DisplayAlerts = true;
                         wb.SaveAs(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Excel\Kardex\Plantilla KardexProductos.xlsx");
                         app.DisplayAlerts = false;
 
