@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Threading.Tasks;
@@ -499,7 +500,7 @@ namespace Tablero_Comercial.UI.Analysis.AgentABC
                             // Relative share: this row's value in the selected column divided by
                             // the grand total; for example, E8 = 500 with a total of 2000 gives
                             // 0.25.
-                            valuesRows[idx, 9] = $"={valueNetNationalExportPulen}{rowStart}/{valueNetNational}";
+                            valuesRows[idx, 9] = $"={valueNetNationalExportPulen}{rowStart}/{valueNetNational.ToString(CultureInfo.InvariantCulture)}";
                             // Running total of the relative shares; the first data row just copies
                             // J8.
                             valuesRows[idx, 10] = idx > 0 ? $"=K{rowStart - 1} + J{rowStart}" : $"=J{rowColumnHeader}";
@@ -513,15 +514,15 @@ namespace Tablero_Comercial.UI.Analysis.AgentABC
                             valuesRows[idx, 12] = $"=B{rowStart}/{list.Count}";
                             // Share of the measure held by this row's class: A's limit; B's limit
                             // minus A's; for C, 1 minus both; 0 for any other text.
-                            valuesRows[idx, 13] = $"=IF(L{rowStart}=\"A\", {cumulativePartLastClassACumulativePartInv}," +
-                                                  $"IF(L{rowStart}=\"B\", {cumulativePartLastClassBCumulativePartInv} - {cumulativePartLastClassACumulativePartInv}," +
-                                                  $"IF(L{rowStart}=\"C\", 1 - ({cumulativePartLastClassBCumulativePartInv} - {cumulativePartLastClassACumulativePartInv}) - {cumulativePartLastClassACumulativePartInv}," +
+                            valuesRows[idx, 13] = $"=IF(L{rowStart}=\"A\", {cumulativePartLastClassACumulativePartInv.ToString(CultureInfo.InvariantCulture)}," +
+                                                  $"IF(L{rowStart}=\"B\", {cumulativePartLastClassBCumulativePartInv.ToString(CultureInfo.InvariantCulture)} - {cumulativePartLastClassACumulativePartInv.ToString(CultureInfo.InvariantCulture)}," +
+                                                  $"IF(L{rowStart}=\"C\", 1 - ({cumulativePartLastClassBCumulativePartInv.ToString(CultureInfo.InvariantCulture)} - {cumulativePartLastClassACumulativePartInv.ToString(CultureInfo.InvariantCulture)}) - {cumulativePartLastClassACumulativePartInv.ToString(CultureInfo.InvariantCulture)}," +
                                                   "0)))";
                             // The same class split, measured by share of agents instead of share
                             // of the measure.
-                            valuesRows[idx, 14] = $"=IF(L{rowStart}=\"A\", {cumulativePartLastClassACumulativePartItem}," +
-                                                  $"IF(L{rowStart}=\"B\", {cumulativePartLastClassBCumulativePartItem} - {cumulativePartLastClassACumulativePartItem}," +
-                                                  $"IF(L{rowStart}=\"C\", 1 - ({cumulativePartLastClassBCumulativePartItem} - {cumulativePartLastClassACumulativePartItem}) - {cumulativePartLastClassACumulativePartItem}," +
+                            valuesRows[idx, 14] = $"=IF(L{rowStart}=\"A\", {cumulativePartLastClassACumulativePartItem.ToString(CultureInfo.InvariantCulture)}," +
+                                                  $"IF(L{rowStart}=\"B\", {cumulativePartLastClassBCumulativePartItem.ToString(CultureInfo.InvariantCulture)} - {cumulativePartLastClassACumulativePartItem.ToString(CultureInfo.InvariantCulture)}," +
+                                                  $"IF(L{rowStart}=\"C\", 1 - ({cumulativePartLastClassBCumulativePartItem.ToString(CultureInfo.InvariantCulture)} - {cumulativePartLastClassACumulativePartItem.ToString(CultureInfo.InvariantCulture)}) - {cumulativePartLastClassACumulativePartItem.ToString(CultureInfo.InvariantCulture)}," +
                                                   "0)))";
                             // Limit-A search value: one minus the cumulative measure share minus
                             // the cumulative agent share.
@@ -654,6 +655,8 @@ namespace Tablero_Comercial.UI.Analysis.AgentABC
                 }
                 catch (Exception ex)
                 {
+                    try { workbook?.Close(false); } catch (COMException) { }
+                    try { excelApp?.Quit(); } catch (COMException) { }
                     return Task.FromException<bool>(ex);
                 }
                 finally
@@ -672,6 +675,12 @@ namespace Tablero_Comercial.UI.Analysis.AgentABC
                     {
                         _ = Marshal.ReleaseComObject(excelApp);
                     }
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
         #endregion

@@ -402,6 +402,8 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysis
                 }
                 catch (Exception e)
                 {
+                    try { workbook?.Close(false); } catch (System.Runtime.InteropServices.COMException) { }
+                    try { excelApp?.Quit(); } catch (System.Runtime.InteropServices.COMException) { }
                     return Task.FromException<bool>(e);
                 }
                 finally
@@ -409,6 +411,12 @@ namespace Tablero_Comercial.UI.Analysis.CustomerAnalysis
                     if (worksheet != null) Marshal.ReleaseComObject(worksheet);
                     if (workbook != null) Marshal.ReleaseComObject(workbook);
                     if (excelApp != null) Marshal.ReleaseComObject(excelApp);
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
         }

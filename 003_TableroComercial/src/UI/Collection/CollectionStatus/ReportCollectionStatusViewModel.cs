@@ -556,15 +556,26 @@ namespace Tablero_Comercial.UI.Collection.CollectionStatus
                     excelApp.Quit();
                     return Task.FromResult(true);
                 }
-                catch (Exception ex) { return Task.FromException<bool>(ex); }
+                catch (Exception ex)
+                {
+                    try { workbook?.Close(false); } catch (System.Runtime.InteropServices.COMException) { }
+                    try { excelApp?.Quit(); } catch (System.Runtime.InteropServices.COMException) { }
+                    return Task.FromException<bool>(ex);
+                }
                 finally
                 {
                     // Sheet, workbook and application COM references are released on every path;
-                    // when an exception occurs, Close and Quit are never reached and only the
-                    // references are released.
+                    // when an exception occurs, the catch closes the workbook unsaved and quits
+                    // Excel first.
                     WSpList?.ForEach(x => Marshal.ReleaseComObject(x.WorksheetAsVariable)); WSpList?.Clear();
                     if (workbook != null) Marshal.ReleaseComObject(workbook);
                     if (excelApp != null) Marshal.ReleaseComObject(excelApp);
+                    // Intermediate COM objects (collections, borders, interiors, windows) are
+                    // released by running the finalizers of their wrappers.
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
                 }
             }, cancellationTokenSource?.Token ?? new CancellationTokenSource().Token);
 
