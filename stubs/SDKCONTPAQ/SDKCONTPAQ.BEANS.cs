@@ -1,6 +1,6 @@
 /*
  * Stands in for the two enumerations of the CONTPAQi SDK beans (SDKCONTPAQ.BEANS) that
- * SalesReportViewModel.6.cs names: the kind of data of a report and the bit of a total column.
+ * SalesReportViewModel.PopulateDataTable.cs names: the kind of data of a report and the bit of a total column.
  * Only the members that file calls.
  */
 using System;
