@@ -690,7 +690,6 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
 
     }
 
-    //C2-T3
     private List<(Action<Microsoft.Office.Interop.Excel.Range> action, List<RangeConsecutiveNumber> styleIndexSegment)> GetCombinedStyles(IEnumerable<ColumnInfoExportExcel> columns)
     {
         //indexCombinedStyle inició en 1 preservando de forma indirecta la etiqueta de índices
@@ -736,7 +735,6 @@ internal partial class SalesReportViewModel : DocumentViewModelBase
                  .ToList();
     }
 
-    //C3-T3
     private string GetStringRangeByRangesNumberCollection(IEnumerable<RangeConsecutiveNumber> styleIndexSegmentsExcel, int RowInitialValues, int RowIteration)
     {
         //proyectar cada segmento para crear su cadena de rango correspondiente
