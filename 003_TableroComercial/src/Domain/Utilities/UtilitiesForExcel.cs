@@ -659,13 +659,14 @@ namespace Tablero_Comercial.Domain.Utilities
         #endregion
 
         /// <summary>
-        /// Duplica las comillas de un texto para que pueda escribirse dentro de una cadena de VBA
+        /// Duplica las comillas y convierte los saltos de línea de un texto para que pueda escribirse dentro de una cadena de VBA
         /// </summary>
         private static string EscapeTextForVBA(string text)
         {
-            // A null text stays null, and each quote becomes two quotes, the way VBA writes a
-            // quote inside a string.
-            return text?.Replace("\"", "\"\"");
+            // A null text stays null, each quote becomes two quotes, the way VBA writes a quote
+            // inside a string, and each line break becomes Chr(10) joined to the string, since a
+            // VBA string literal cannot span lines.
+            return text?.Replace("\"", "\"\"").Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", "\" & Chr(10) & \"");
         }
 
         /// <summary>
@@ -686,18 +687,20 @@ namespace Tablero_Comercial.Domain.Utilities
             int currentrow = 1;
             //declaración de la referencia a la columna a la que insertamos
             string headerColumn = GetExcelColumnName(ForIndexLength);
+            // The sheet name may hold spaces, hyphens or other characters a VBA identifier cannot.
+            string macroName = "InsertDataAndApplyStyles" + new string(worksheet.Name.Select(c => c < 128 && char.IsLetterOrDigit(c) ? c : '_').ToArray());
 
             //insertamos el título y la fecha de creación
             #region Título y Versión
 
             string VBACodeForCurrentWorksheet = $@"
-                Sub InsertDataAndApplyStyles{worksheet.Name}()
+                Sub {macroName}()
                 ' Desactivar actualización de pantalla y cálculo para mejorar el rendimiento
                 Application.ScreenUpdating = False
                 Application.Calculation = xlCalculationManual
                 Application.EnableEvents = False
                 ' Generar referencia de hoja
-                Set CurrentWS = ThisWorkbook.Sheets(""{worksheet.Name}"")
+                Set CurrentWS = ThisWorkbook.Sheets(""{EscapeTextForVBA(worksheet.Name)}"")
 
                 ";
 
@@ -781,7 +784,7 @@ namespace Tablero_Comercial.Domain.Utilities
                     Set rangeTitlesTable = CurrentWS.Range(""A{currentrow}:{GetExcelColumnName(Titles.Count)}{currentrow}"")
                     Dim TitlesMatriz({ForIndexLength - 1}) As Variant
                     ' Definir el valor de TitlesMatriz
-                    {string.Join("\r\n", Titles.Select(title => string.Format("TitlesMatriz({0}) = \"{1}\"", indexArrayVBA++, EscapeTextForVBA(title.ToString()).Replace("\r\n", "\" & Chr(10) & \""))))}
+                    {string.Join("\r\n", Titles.Select(title => string.Format("TitlesMatriz({0}) = \"{1}\"", indexArrayVBA++, EscapeTextForVBA(title.ToString()))))}
                     ' Establecer el color de fondo del rango
                     rangeTitlesTable.Interior.Color = RGB(52, 58, 137) ' RGB equivalente a #343A89
                     ' Establecer el color de la fuente (blanco)
@@ -822,7 +825,7 @@ namespace Tablero_Comercial.Domain.Utilities
                 .AddFromString(VBACodeForCurrentWorksheet);
             // The macro must run after its module has been added, and it is called by the same
             // name it was given in the generated code.
-            worksheet.Application.Run("InsertDataAndApplyStyles" + worksheet.Name);
+            worksheet.Application.Run(macroName);
             // Both returned values are the first row after the header row. With the standard
             // layout that is row 9: five title rows, one blank row, headers on row 8.
             return (CurrentRowActual, CurrentRowLast);
@@ -910,8 +913,8 @@ namespace Tablero_Comercial.Domain.Utilities
             XCEL.Range rangeTitlesTable = worksheet.Range[$"A{currentrow}:{GetExcelColumnName(Titles.Count)}{currentrow}"];
 
             //Se ponen las propiedades de la celda
-            rangeTitlesTable.Interior.Color = System.Drawing.ColorTranslator.FromHtml("#343A89");
-            rangeTitlesTable.Font.Color = System.Drawing.Color.White;
+            rangeTitlesTable.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.ColorTranslator.FromHtml("#343A89"));
+            rangeTitlesTable.Font.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.White);
             //Se ponen los titulos a las columnas
             rangeTitlesTable.set_Value(Type.Missing, Titles.ToArray());
             rangeTitlesTable.Font.Bold = true;
