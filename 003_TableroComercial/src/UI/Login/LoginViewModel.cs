@@ -179,7 +179,7 @@ namespace Tablero_Comercial.UI.Login
                                 }
 
                                 Settings.Default.UserSDK = this.UserName;
-                                Settings.Default.PassSDK = Password ?? string.Empty;
+                                Settings.Default.PassSDK = string.Empty;
                                 Settings.Default.Save();
                                 _login.Hide();
 
