@@ -81,6 +81,10 @@ namespace Tablero_Comercial.Core
       {
         stream = archivo.Open(FileMode.Open, FileAccess.Read, FileShare.None);
       }
+      catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+      {
+        return false;
+      }
       catch (IOException)
       {
         return true;
@@ -99,8 +103,8 @@ namespace Tablero_Comercial.Core
     {
       grid.Focus();
 
-      // Throws when the grid has no selected cells.
-      grid.CurrentCell = grid.SelectedCells[0];
+      if (grid.SelectedCells.Count > 0)
+        grid.CurrentCell = grid.SelectedCells[0];
     }
 
     public bool IsValidRangeDate(DateTime InitialDate, DateTime FinalDate)
