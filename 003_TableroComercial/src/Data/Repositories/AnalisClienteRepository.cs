@@ -188,10 +188,10 @@ namespace Tablero_Comercial.Data.Repositories
                     d.CFECHAVENCIMIENTO, d.CMETODOPAG, d.CTOTAL, d.CPENDIENTE, sum(ISNULL(ac.CIMPORTEABONO,0)) AbonoTiempo, 
                     sum(ISNULL(ad.CIMPORTEABONO,0)) AbonoVencido
                     from admDocumentos d
-                    left join admAsocCargosAbonos ac on d.CIDDOCUMENTO = ac.CIDDOCUMENTOCARGO 
-                        and ac.CFECHAABONOCARGO < d.CFECHAVENCIMIENTO
-                    left join admAsocCargosAbonos ad on d.CIDDOCUMENTO = ad.CIDDOCUMENTOCARGO 
-                        and ad.CFECHAABONOCARGO >= d.CFECHAVENCIMIENTO
+                    outer apply (select sum(a.CIMPORTEABONO) CIMPORTEABONO from admAsocCargosAbonos a where d.CIDDOCUMENTO = a.CIDDOCUMENTOCARGO 
+                        and a.CFECHAABONOCARGO < d.CFECHAVENCIMIENTO) ac
+                    outer apply (select sum(a.CIMPORTEABONO) CIMPORTEABONO from admAsocCargosAbonos a where d.CIDDOCUMENTO = a.CIDDOCUMENTOCARGO 
+                        and a.CFECHAABONOCARGO >= d.CFECHAVENCIMIENTO) ad
                     where d.CIDCLIENTEPROVEEDOR = {0}
                     and d.CNATURALEZA = 0 and d.CSISTORIG <> 101
                     group by d.CIDDOCUMENTO, d.CIDDOCUMENTODE, d.CSERIEDOCUMENTO, d.CFOLIO, d.CFECHA, d.CFECHAVENCIMIENTO, 
