@@ -478,6 +478,9 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                     // The Day fallback only applies if TimeRepresentation is null, which
                     // CanCalculateCommand already rules out.
                     PeriodTime periodAgruped = (PeriodTime)(TimeRepresentation?.EnumItem ?? PeriodTime.Day);
+                    // Number of periods the selected range touches, counting a partial first or
+                    // last period, so periods without movements can be counted as zero demand.
+                    int periodCount = Enumerable.Range(0, (FinalDate.Date - InitialDate.Date).Days + 1).Select(day => GetPeriodKeySelector(periodAgruped)(new AnalysisMaxMin { Date = InitialDate.Date.AddDays(day) })).Distinct().Count();
                     // Converts the service level into a z-score of the standard normal
                     // distribution. With the default 84 the probability is 0.84 and z is about
                     // 0.994. At 100 the result is positive infinity, and at 0 it is negative
@@ -532,11 +535,12 @@ namespace Tablero_Comercial.UI.Analysis.MaxMinInventoryAnalysis
                             .Select(ItemGroupProductWarehouse =>
                             {
                                 // Units are summed per period. Only periods with at least one
-                                // movement produce a sum, so a period without movements is absent
-                                // from the series rather than counted as zero.
+                                // movement produce a sum, so the series is padded with a zero for
+                                // each period of the range without movements.
                                 IEnumerable<double> promedios = ItemGroupProductWarehouse
                                     .GroupBy(GetPeriodKeySelector(periodAgruped))
-                                    .Select(ItemGroupPeriod => ItemGroupPeriod.Sum(ItemSingle => ItemSingle.Units));
+                                    .Select(ItemGroupPeriod => ItemGroupPeriod.Sum(ItemSingle => ItemSingle.Units)).ToList();
+                                promedios = promedios.Concat(Enumerable.Repeat(0d, Math.Max(0, periodCount - promedios.Count())));
 
                                 // Example: 14 days becomes 2 for weeks, about 0.46 for months
                                 // (30.436875 days is 365.2425 / 12), and 14 for days.
