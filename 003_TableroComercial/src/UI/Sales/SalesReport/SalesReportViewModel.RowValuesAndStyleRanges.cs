@@ -102,8 +102,8 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
             }
 
             var textFilter = $"Fecha inicial: {filter.InitialDate:dd/MM/yyyy}  Fecha final: {filter.FinalDate:dd/MM/yyyy}";
-            textFilter += "  Producto inicial: " + filter.InitialCodeAgent +
-                          "  Producto final: " + filter.FinalCodeAgent;
+            textFilter += "  Producto inicial: " + filter.InitialCode +
+                          "  Producto final: " + filter.FinalCode;
             if (isEnabledSAAgent)
             {
                 textFilter += "  Agente inicial: " + filter.InitialCodeAgent +
