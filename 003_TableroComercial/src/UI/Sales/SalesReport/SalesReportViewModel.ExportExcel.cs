@@ -314,6 +314,12 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                     ProgressBarContext.DescriptionLabelProgress = $"Proceso General 6 / 6 Guardando";
                     ProgressBarContext.IsIndeterminate = true;
                 }
+                catch (Exception ex)
+                {
+                    // Nothing awaits this task, so the failure is shown here.
+                    WinTeam?.MessageBoxShowSTAOwner($"Se ha producido un error: \n{ex.Message}", "Reporte de ventas", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
+                }
                 finally
                 {
                     // In the finally block, the workbook is saved and Excel is quit even when the
@@ -323,10 +329,14 @@ namespace Tablero_Comercial.UI.Sales.SalesReport
                     // The null check covers a failure before the list is built. Each worksheet COM
                     // reference is released after Excel quits.
                     worksheetPropertiesSales?.ForEach(x => Marshal.ReleaseComObject(x.Worksheet));
+                    ProgressBarContext.VisibilityProgress = Visibility.Collapsed;
+                    ProgressBarContext.IsIndeterminate = false;
+                    ProgressBarContext.DescriptionLabelProgress = string.Empty;
+                    ProgressBarContext.ValueProgress = 0;
                 }
 
-                // The task result is always true. A failure surfaces as a faulted task, after the
-                // workbook has been saved.
+                // The task result is true on success. A failure inside the try is shown to the user
+                // and returns false.
                 return true;
             }, cancellationTokenSource.Token);
         }
