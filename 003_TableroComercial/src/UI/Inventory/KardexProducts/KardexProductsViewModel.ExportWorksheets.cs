@@ -211,7 +211,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
                 var result = GenerateWorkSheetBy(groupWareHouse, IndexGE);
 
-                IndexGE = result.IndexGE;
+                // A group that reaches the row limit (a new sheet is required) also ends the loop.
+                IndexGE = result.EndRows ? -1 : result.IndexGE;
             }
             stopwatch.Stop();
             Console.WriteLine("Duración de Fetch de Datos:" + stopwatch.ElapsedMilliseconds.ToString("N0"));

@@ -107,8 +107,17 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
                 int ID_WarehouseAnterior = -1;
                 // A first record with Type 0 supplies the opening stock; otherwise the
-                // opening-stock row holds zeros. Either way it takes up one extra row.
-                if (GroupEntity[0].Type == 0)
+                // opening-stock row holds zeros. A pass that continues the product on a new sheet
+                // opens with the stock and amount of the product's total row on the previous
+                // sheet. Either way it takes up one extra row.
+                if (IndexDataGroupEntityStart > 0)
+                {
+                    WorksheetProperties previous = WSpList[WSpList.Count - 2];
+                    string sheet = $"'{previous.Worksheet.Name.Replace("'", "''")}'!";
+                    this.ListOfArraysRows.Add((new object[] { "", "", "", "", "", "Inventario Inicial", "", $"={sheet}H{previous.RowIteration - 1}", "", "Inventario Inicial", "", $"={sheet}L{previous.RowIteration - 1}" }));
+                    this.RowIteration += 1;
+                }
+                else if (GroupEntity[0].Type == 0)
                 {
                     this.ListOfArraysRows.Add((new object[] { "", "", "", "", "", "Inventario Inicial", "", $"{GroupEntity[0].Units}", "", "Inventario Inicial", "", $"{GroupEntity[0].SpecificCost}" }));
                     this.RowIteration += 1;

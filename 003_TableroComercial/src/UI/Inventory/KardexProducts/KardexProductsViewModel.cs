@@ -495,9 +495,10 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             if (IsChecked_ProductState_All)
             {
-                // With all products, the global and the warehouse sheets are both filled, in
-                // parallel on the same Excel instance.
-                await Task.WhenAll(GenerateReportGlobalAsync(KardexProducts, RowInicialAuxiliarFormulas, IsChecked_ProductState_All, IsChecked_ProductState_ActiveProduct, IsChecked_ProductState_InactiveProduct, IsCheked_PrintProduct_OnlyProductsWithMovement), GenerateReportStoreAsync(ListedMovementsToProducts, RowInicialAuxiliarFormulas, IsChecked_ProductState_All, IsChecked_ProductState_ActiveProduct, IsChecked_ProductState_InactiveProduct, IsCheked_PrintProduct_OnlyProductsWithMovement));
+                // With all products, the global and then the warehouse kardex are written, one
+                // after the other, as both build their rows in ListOfArraysRowsC_Or_L.
+                await GenerateReportGlobalAsync(KardexProducts, RowInicialAuxiliarFormulas, IsChecked_ProductState_All, IsChecked_ProductState_ActiveProduct, IsChecked_ProductState_InactiveProduct, IsCheked_PrintProduct_OnlyProductsWithMovement);
+                await GenerateReportStoreAsync(ListedMovementsToProducts, RowInicialAuxiliarFormulas, IsChecked_ProductState_All, IsChecked_ProductState_ActiveProduct, IsChecked_ProductState_InactiveProduct, IsCheked_PrintProduct_OnlyProductsWithMovement);
 
                 if (IsChecked_InventoryType_Global)
                     RowIteration = ws.UsedRange.Rows.Count - 1;
@@ -757,7 +758,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             await WaitForProgressVisibility();
 
-            int RowIteration = 6;
+            // Rows start below those already on the sheet, where WriteDataRange puts them.
+            int RowIteration = RowsWrittenBySheet.TryGetValue("Kardex_Articulos", out int written) ? 6 + written : 6;
 
             foreach (var item in ListKardex)
             {
@@ -854,7 +856,8 @@ namespace Tablero_Comercial.UI.Inventory.KardexProducts
 
             await WaitForProgressVisibility();
 
-            int RowIteration = 6;
+            // Rows start below those already on the sheet, where WriteDataRange puts them.
+            int RowIteration = RowsWrittenBySheet.TryGetValue("Kardex_Articulos", out int written) ? 6 + written : 6;
             int i = 0;
 
             foreach (var item in ListKardex)
