@@ -248,6 +248,11 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                         //Detalle de lote o serie
                         case 2:
                         case 4:
+                            if (skipEntrance)
+                            {
+                                break;
+                            }
+
                             // A lot row ends any open characteristic block.
                             if (processedAny && charactStartRow != -1)
                             {
@@ -338,18 +343,11 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                 continue;
                             }
 
-                            // Opening a lot block even for a skipped entrance keeps the block
-                            // bookkeeping consistent.
                             if (loteStartRow == -1)
                             {
                                 loteStartRow = row;
                                 loteStartIndex = i;
                                 pendingRows = new List<object[]>();
-                            }
-
-                            if (skipEntrance)
-                            {
-                                break;
                             }
 
                             // The Total column is a formula over this row's own D, E and F cells,
