@@ -56,6 +56,9 @@ namespace Microsoft.Office.Interop.Excel
             Book.List.Insert(new Sheets(Book).Position(Before, After, null), (Worksheet)this);
         }
 
+        /// <summary>Takes this sheet out of its workbook.</summary>
+        public void Delete() => Book.List.Remove((Worksheet)this);
+
         /// <summary>Puts a copy of this sheet, named "Name (2)", before Before or after After.</summary>
         public void Copy([Optional] object Before, [Optional] object After)
         {

@@ -265,7 +265,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
         private async Task GenerateExcel(string path, bool IsChecked_InventoryType_Global, bool IsChecked_ProductState_All, bool IsChecked_ProductState_ActiveProduct, bool IsChecked_ProductState_InactiveProduct, bool IsChecked_InventoryType_Store, ProductPrint ProductPrintItem)
         {
             // The workbook the report methods write into.
-            app = new Microsoft.Office.Interop.Excel.Application();
+            app = new Microsoft.Office.Interop.Excel.Application { DisplayAlerts = false };
             wb = app.Workbooks.Add(Type.Missing);
 
             List<ProductInventory> ListProductInventory = new List<ProductInventory>();
@@ -633,6 +633,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                                     x => x.EnterpriseId,
                                                     y => y.CatalogId,
                                                     (x, y) => new { WSp = x.WSp, y.CatalogCode })
+                                                .Distinct()
                                                 .ToList();
                         foreach (var row in IdsRequired)
                         {
@@ -662,10 +663,10 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                             }
                             else
                             {
-                                // Removing a sheet here only drops it from WSpList; the worksheet
-                                // already copied stays in the workbook and is no longer filled,
-                                // totalled or trimmed.
+                                // The sheet was already copied, so dropping it from WSpList also
+                                // deletes it from the workbook instead of leaving it unfilled.
                                 WSpList.Remove(row.WSp);
+                                row.WSp.Worksheet.Delete();
                             }
                         }
 
@@ -704,7 +705,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
 
                                 // The settings are read again after the column indexes are taken,
                                 // and a sheet whose series are not visible is dropped from further
-                                // processing.
+                                // processing and deleted from the workbook.
                                 WSp.RequirePedimentos = await _ss.ItExistValue(new Search { SearchKey = "IN_PEDIMENTOS" }, "1");
                                 WSp.RequireSeries = await _ss.ItExistValue(new Search { SearchKey = "IN_SERIEINV" }, "1");
                                 WSp.RequireLotes = await _ss.ItExistValue(new Search { SearchKey = "IN_LOTEINV" }, "1");
@@ -712,7 +713,7 @@ namespace Tablero_Comercial.UI.Inventory.InventoryReport
                                 WSp.SerieVisible = await _ss.ItExistValue(new Search { SearchKey = "IN_SERIES_VISIBLE_INVACTUAL" }, "1");
 
                                 if (!WSp.SerieVisible)
-                                { WSpList.Remove(WSp); }
+                                { WSpList.Remove(WSp); WSp.Worksheet.Delete(); }
                             }
                         }
                     }
