@@ -146,10 +146,10 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                                             itemRow.Pedimento, itemRow.FechaPedimento, itemRow.Aduana, itemRow.ClaveSAT });
 
                                             // When the visibility flag is set, each matching route
-                                            // also adds a lot row with raw dates; a
-                                            // non-controllable income row then gets a second lot
-                                            // row from the block further down.
-                                            if (controllerColumnVisible.Item1)
+                                            // of a non-controllable income row adds a lot row with
+                                            // raw dates; a controllable one gets its lot row only
+                                            // from the block further down.
+                                            if (controllerColumnVisible.Item1 && itemRow.ExistenceControl == "NO CONTROLABLE")
                                             {
                                                 this.ListOfArraysLot.Add(new object[] { "", "", $"{itemRow.InitialExistence} {itemRow.Abbreviation}", itemRow.Quantity, itemRow.DateOfMoviment, itemRow.NoLote, itemRow.FechaExpiracion,
                                     itemRow.Pedimento, itemRow.FechaPedimento });
@@ -202,7 +202,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                             // initial 10, exit 3 gives Total 7.
                             this.ArrayDataInventory.Add(new object[] { row.WareHouseCode, row.WareHouseName, row.Abbreviation, row.InitialExistence, (row.TypeMovement == 1 ? row.Quantity : 0),
                                 (row.TypeMovement == 2 ? row.Quantity : 0), row.InitialExistence + (row.TypeMovement == 1 ? row.Quantity : (row.TypeMovement == 2 ? -row.Quantity : 0)), row.InitialCost,
-                                (row.TypeMovement == 1 ? row.Amount : 0), (row.TypeMovement == 2 ? row.Amount : 0), (row.InitialCost + (row.TypeMovement == 1 ? row.Amount : (row.TypeMovement == 2 ? (int)-row.Amount : 0)))});
+                                (row.TypeMovement == 1 ? row.Amount : 0), (row.TypeMovement == 2 ? row.Amount : 0), (row.InitialCost + (row.TypeMovement == 1 ? row.Amount : (row.TypeMovement == 2 ? -row.Amount : 0)))});
 
 
                         }
@@ -230,9 +230,10 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                                         // quadratic in the number of rows.
                                         foreach (var page in this.ListOfArraysRows)
                                         {
-                                            // Indexes up to 17 assume rows with at least 18 cells;
-                                            // the 11-cell rows added above are shorter than that.
-                                            if ((page[0].ToString() == Controller.FolioSearch || page[2].ToString() == "traspaso") && page[17].ToString() == route.Operacion && page[7].ToString() == route.OrigenDocument)
+                                            // Only the 16-cell search rows carry a route: its
+                                            // operation at 12, origin document at 13 and creating
+                                            // warehouse at 14; the 11-cell rows are skipped.
+                                            if (page.Length > 15 && (page[0].ToString() == Controller.FolioSearch || page[2].ToString() == "traspaso") && page[12].ToString() == route.Operacion && page[13].ToString() == route.OrigenDocument)
                                             {
                                                 if (page[2].ToString() == "traspaso" && page[6].ToString() == "Egreso")
                                                 {
@@ -240,7 +241,7 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
                                                     // suppresses the extra row.
                                                     exist = true;
                                                 }
-                                                if (page[11].ToString() == row.WareHouseName && route.OrigenDocument == row.OrigenDocument)
+                                                if (page[14].ToString() == row.WareHouseName && route.OrigenDocument == row.OrigenDocument)
                                                 {
                                                     exist = true;
                                                 }
@@ -468,36 +469,44 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
         }
 
         /// <summary>
-        /// async void: exceptions thrown after the first await are not observable by the caller.
+        /// async void: a failure of the query or the export is shown in a message, not thrown.
         /// </summary>
         internal async void AcceptButton()
         {
-            //Obtiene la informacion de la consulta
-            if (this.Turning == false)
+            try
             {
-                // Runs only while Turning is false; CancelButton flips that flag.
-                var inventory = await CreatePrintProductInventory();
-                dynamic inventory1 = new ExpandoObject();
-                inventory1.headersData = new List<string> { "Producto", "Nombre", "", "", "", "", };
-                // The lot headers put "Importe Total" before "Precio", unlike the in-data headers
-                // below.
-                inventory1.headersLot = new List<object> { "Código", "", "Abr", "Existencias Iniciales", "Entradas", "Salidas", "Total", "Costo Inicial", "Cargos", "Importe Total", "Precio" };
+                //Obtiene la informacion de la consulta
+                if (this.Turning == false)
+                {
+                    // Runs only while Turning is false; CancelButton flips that flag.
+                    var inventory = await CreatePrintProductInventory();
+                    dynamic inventory1 = new ExpandoObject();
+                    inventory1.headersData = new List<string> { "Producto", "Nombre", "", "", "", "", };
+                    // The lot headers put "Importe Total" before "Precio", unlike the in-data headers
+                    // below.
+                    inventory1.headersLot = new List<object> { "Código", "", "Abr", "Existencias Iniciales", "Entradas", "Salidas", "Total", "Costo Inicial", "Cargos", "Importe Total", "Precio" };
 
-                inventory1.headersComplement = new List<object> { "OP", "", "Cod/Serie", "Folio Origen", "Sector", "Ruta", "Fecha Origen", "Característica 1", "Característica 2",
-                            "Característica 3", "No. Lote", "Fecha Cad", "Serie", "Pedimento", "Fecha Ped", "Aduana", "Clave SAT"};
-                inventory1.headersDataIn = new List<string> { "Código", "Descripción", "Abr.", "Existencias Iniciales", "Entradas", "Salidas", "Total", "Costo Inicial", "Cargos", "Precio", "Importe Total" };
+                    inventory1.headersComplement = new List<object> { "OP", "", "Cod/Serie", "Folio Origen", "Sector", "Ruta", "Fecha Origen", "Característica 1", "Característica 2",
+                                "Característica 3", "No. Lote", "Fecha Cad", "Serie", "Pedimento", "Fecha Ped", "Aduana", "Clave SAT"};
+                    inventory1.headersDataIn = new List<string> { "Código", "Descripción", "Abr.", "Existencias Iniciales", "Entradas", "Salidas", "Total", "Costo Inicial", "Cargos", "Precio", "Importe Total" };
 
-                inventory1.headersDataOut = new List<string> { "Código", "Codificación", "Almacén", "Desripción", "Unidad de Medida.",
-                            "Tipo de Movimiento", "Cantidad de Movimiento", "Fecha de Movimiento", "Costo", "Importe", "Status", "ALMACEN OPERACION ORIGEN", "FOLIO OPERACION ORIGEN", "ALMACEN CREACION" };
-                // Item1 is null when the inventory query failed or returned nothing.
-                inventory1.arrayDataInventory = inventory.Item1;
-                inventory1.arrayTotal = inventory.Item2;
-                inventory1.arrayLot = ListOfArraysLot;
-                inventory1.arraydataOut = ListOfArraysComplements;
-                inventory1.jsonDataInventory = PrintProduct.ToLap(PrintProducts.prodinv, ProductPrintItem.InitialDate, ProductPrintItem.FinishDate, ProductPrintItem.Almacene);
-                // The whole ExpandoObject is passed on; its property names form the contract with
-                // the exporter.
-                PrintProduct.ExportJson(inventory1, 1);
+                    inventory1.headersDataOut = new List<string> { "Código", "Codificación", "Almacén", "Desripción", "Unidad de Medida.",
+                                "Tipo de Movimiento", "Cantidad de Movimiento", "Fecha de Movimiento", "Costo", "Importe", "Status", "ALMACEN OPERACION ORIGEN", "FOLIO OPERACION ORIGEN", "ALMACEN CREACION" };
+                    // Item1 is null when the inventory query failed or returned nothing.
+                    inventory1.arrayDataInventory = inventory.Item1;
+                    inventory1.arrayTotal = inventory.Item2;
+                    inventory1.arrayLot = ListOfArraysLot;
+                    inventory1.arraydataOut = ListOfArraysComplements;
+                    inventory1.jsonDataInventory = PrintProduct.ToLap(PrintProducts.prodinv, ProductPrintItem.InitialDate, ProductPrintItem.FinishDate, ProductPrintItem.Almacene);
+                    // The whole ExpandoObject is passed on; its property names form the contract with
+                    // the exporter.
+                    PrintProduct.ExportJson(inventory1, 1);
+                }
+            }
+            catch (Exception e)
+            {
+                // A failed query or export is shown instead of escaping the async void.
+                MessageBox.Show(e.Message);
             }
         }
 
