@@ -126,29 +126,38 @@ namespace Tablero_Comercial.UI.Utility.AnnualCustomerProfit
         #region Methods
         /// <summary>
         /// This is async void and is started from the constructor without being awaited, so the
-        /// lists fill after construction. Exceptions here are not caught.
+        /// lists fill after construction. A failure is shown and logged, as in the calculation,
+        /// because an async void method has no caller to receive it.
         /// </summary>
         private async void LoadDataAsync()
         {
-            //ListPeriod values.
-            ListPeriodIni = await CompanyRepository.GetPeriodMonths();
-            // The defaults are the first month for the start and the last month for the end, which
-            // covers the whole year.
-            SelectPeriodIni = ListPeriodIni.FirstOrDefault();
-
-            //ListPeriod values.
-            ListPeriodFin = await CompanyRepository.GetPeriodMonths();
-            SelectPeriodFin = ListPeriodFin.LastOrDefault();
-
-            //ListExercise values.
-            ListExercise = await CompanyRepository.GetYears();
-            // The current calendar year is preferred. If it is not in the list, the last exercise
-            // is used instead.
-            SelectExercise = ListExercise.Where(x => x.Year == DateTime.Now.Year).ToList().FirstOrDefault();
-
-            if (SelectExercise == null)
+            try
             {
-                SelectExercise = ListExercise.LastOrDefault();
+                //ListPeriod values.
+                ListPeriodIni = await CompanyRepository.GetPeriodMonths();
+                // The defaults are the first month for the start and the last month for the end, which
+                // covers the whole year.
+                SelectPeriodIni = ListPeriodIni.FirstOrDefault();
+
+                //ListPeriod values.
+                ListPeriodFin = await CompanyRepository.GetPeriodMonths();
+                SelectPeriodFin = ListPeriodFin.LastOrDefault();
+
+                //ListExercise values.
+                ListExercise = await CompanyRepository.GetYears();
+                // The current calendar year is preferred. If it is not in the list, the last exercise
+                // is used instead.
+                SelectExercise = ListExercise.Where(x => x.Year == DateTime.Now.Year).ToList().FirstOrDefault();
+
+                if (SelectExercise == null)
+                {
+                    SelectExercise = ListExercise.LastOrDefault();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Algo fallo al cargar los periodos y ejercicios \n" + ex.Message, "Utilidad por cliente anual", MessageBoxButton.OK, MessageBoxImage.Stop);
+                Configuracion.GuardarError($"CaughtExceptionWhenUsedBy:[{RuntimeEnvironment.IdUser}] Exception:[{ex}]");
             }
         }
 
