@@ -164,9 +164,10 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
         }
 
         /// <summary>
-        /// Hides or shows the discount series without rebuilding the data. This relies on
-        /// GenerateSeries always adding Descuento last: index 2 in mode 1 and index 1 in mode 2.
-        /// The count check skips the call if the collection has another shape.
+        /// Hides or shows the discount series, on screen and in the export copy, without
+        /// rebuilding the data. This relies on GenerateSeries always adding Descuento last to both
+        /// collections: index 2 in mode 1 and index 1 in mode 2. The count check skips the call if
+        /// the collection has another shape.
         /// </summary>
         protected override void ChangeCheckDiscount(bool valueProp)
         {
@@ -181,12 +182,14 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                     if (this.SeriesCollection.Count == 3 && this.SeriesCollection[2] is StackedColumnSeries value)
                     {
                         value.Visibility = valueProp ? Visibility.Visible : Visibility.Collapsed;
+                        ((StackedColumnSeries)this._seriesExport[2]).Visibility = value.Visibility;
                     }
                     break;
                 case 2:
                     if (this.SeriesCollection.Count == 2 && this.SeriesCollection[1] is StackedColumnSeries value2)
                     {
                         value2.Visibility = valueProp ? Visibility.Visible : Visibility.Collapsed;
+                        ((StackedColumnSeries)this._seriesExport[1]).Visibility = value2.Visibility;
                     }
                     break;
             }
@@ -353,6 +356,8 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                     });
                     break;
             }
+            // New series start visible, so the check state is applied again to both collections.
+            ChangeCheckDiscount(IsChekedIncludeDiscount);
         }
 
         /// <summary>
@@ -516,8 +521,9 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                 ExportPDF.PDFWritterGlobal.PageEvent = pageEventHelper;
                 ExportPDF.SetMetadata("", Title??"");
                 // The table is built from _seriesExport, so it lists only the concepts of the
-                // current page that were not skipped as all zero.
-                await ExportPDF.AddChartAndTable(await GetTablePdfForExport(ExportPDF), obj as LiveCharts.Wpf.CartesianChart, this._seriesExport);
+                // current page that were not skipped as all zero. AddChartAndTable sets the page
+                // header line from its title, so the discount text is passed there.
+                await ExportPDF.AddChartAndTable(await GetTablePdfForExport(ExportPDF), obj as LiveCharts.Wpf.CartesianChart, this._seriesExport, includesDiscount);
                 // The document is closed before it is opened in the reader, so the file is
                 // complete when the reader gets it.
                 ExportPDF.SetCloseDocument();
@@ -543,10 +549,12 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
         /// <summary>
         /// Builds the PDF table for the current representation. The count passed last equals the
         /// number of value series in _seriesExport for that mode (3, 2 or 1). The widths make the
-        /// concept column twice as wide as each amount column, for example 2:1:1:1 in mode 1.
+        /// concept column twice as wide as each amount column, for example 2:1:1:1 in mode 1. The
+        /// Descuento column is left out when the discount is not included, as on the chart.
         /// </summary>
         public async Task<PdfPTable> GetTablePdfForExport(UseExportPdfChartsWithTable ExportPDF)
         {
+            bool includeDiscount = IsChekedIncludeDiscount && IsEnabledCheckDiscount;
             int columnsWidhtCountResponse = 0;
             int[] columnsWidhtResponse = new int[4] { 2, 1, 1, 1 };
             string[] headerCellResponse = new string[4] { "Concepto", "Venta", "Descuento", "Devolución" };
@@ -559,8 +567,8 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                 case 1:
                     {
                         columnsWidhtCountResponse = 3;
-                        columnsWidhtResponse = new int[4] { 2, 1, 1, 1 };
-                        headerCellResponse = new string[4] { "Concepto", "Venta", "Descuento", "Devolución" };
+                        columnsWidhtResponse = includeDiscount ? new int[4] { 2, 1, 1, 1 } : new int[3] { 2, 1, 1 };
+                        headerCellResponse = includeDiscount ? new string[4] { "Concepto", "Venta", "Descuento", "Devolución" } : new string[3] { "Concepto", "Venta", "Devolución" };
                         BodyCells = param => {
                             List<PdfPCell> list = new List<PdfPCell>();
                             PdfPCell cell = new PdfPCell(new Phrase((param.Concept ?? "").ToUpper(), ExportPDF.ContentTableFont));
@@ -573,7 +581,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                             list.Add(cell);
                             cell = new PdfPCell(new Phrase(param.Discount.ToString("C"), ExportPDF.ContentTableFont));
                             cell.HorizontalAlignment = 2;
-                            list.Add(cell);
+                            if (includeDiscount) list.Add(cell);
                             cell = new PdfPCell(new Phrase(param.Returns.ToString("C"), ExportPDF.ContentTableFont));
                             cell.HorizontalAlignment = 2;
                             list.Add(cell);
@@ -584,8 +592,8 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                 case 2:
                     {
                         columnsWidhtCountResponse = 2;
-                        columnsWidhtResponse  = new int[3] { 2, 1, 1 };
-                        headerCellResponse = new string[3] { "Concepto", "Venta", "Descuento" };
+                        columnsWidhtResponse  = includeDiscount ? new int[3] { 2, 1, 1 } : new int[2] { 2, 1 };
+                        headerCellResponse = includeDiscount ? new string[3] { "Concepto", "Venta", "Descuento" } : new string[2] { "Concepto", "Venta" };
                         BodyCells = param => {
                             List<PdfPCell> list = new List<PdfPCell>();
                             PdfPCell cell = new PdfPCell(new Phrase((param.Concept ?? "").ToUpper(), ExportPDF.ContentTableFont));
@@ -596,7 +604,7 @@ namespace Tablero_Comercial.UI.Utility.DocumentUtility.Graph
                             list.Add(cell);
                             cell = new PdfPCell(new Phrase(param.Discount.ToString("C"), ExportPDF.ContentTableFont));
                             cell.HorizontalAlignment = 2;
-                            list.Add(cell);
+                            if (includeDiscount) list.Add(cell);
                             return list.ToArray();
                         };
                     }
