@@ -91,13 +91,14 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
 
         protected override void ChangeCheckDiscount(bool valueProp)
         {
-            // The discount layer is always the second series; with any other count, as when no
-            // Ventas series were built, the toggle does nothing.
+            // The discount layer is always the second series, on screen and in the export copy;
+            // with any other count, as when no Ventas series were built, the toggle does nothing.
             if (SeriesCollection?.Count == 2)
             {
                 if (SeriesCollection[1] is StackedColumnSeries ColumnSeries)
                 {
                     ColumnSeries.Visibility = valueProp == true ? Visibility.Visible : Visibility.Collapsed;
+                    ((StackedColumnSeries)_seriesExport[1]).Visibility = ColumnSeries.Visibility;
                 }
             }
         }
@@ -179,6 +180,8 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
                 default:
                     break;
             }
+            // New series start visible, so the check state is applied again to both collections.
+            ChangeCheckDiscount(IsChekedIncludeDiscount);
         }
 
         /// <summary>
@@ -274,8 +277,9 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
 
 
                 // The table is built from the export series, so it lists exactly the points on the
-                // current page.
-                await ExportPDF.AddChartAndTable(await GetTablePdfForExport(ExportPDF), obj as CartesianChart, _seriesExport, "", false, true);
+                // current page. AddChartAndTable sets the page header line from its title, so the
+                // discount text is passed there.
+                await ExportPDF.AddChartAndTable(await GetTablePdfForExport(ExportPDF), obj as CartesianChart, _seriesExport, message, false, true);
 
                 // The document must be closed before opening it in the reader, or the file is
                 // incomplete.
@@ -304,7 +308,9 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
         public async Task<PdfPTable> GetTablePdfForExport(UseExportPdfChartsWithTable ExportPDF)
         {
             // Relative widths: the product name column gets twice the space of each other column.
-            int[] ColumnsWidth = { 2, 4, 2, 2 };
+            // The Descuento column is left out when the discount is not included, as on the chart.
+            bool includeDiscount = IsChekedIncludeDiscount && IsEnabledCheckDiscount;
+            int[] ColumnsWidth = includeDiscount ? new[] { 2, 4, 2, 2 } : new[] { 2, 4, 2 };
             string[] ColumnsHeader =
             {
                 "Código",
@@ -312,6 +318,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
                 "Venta",
                 "Descuento"
             };
+            if (!includeDiscount) ColumnsHeader = ColumnsHeader.Take(3).ToArray();
             Func<Product, PdfPCell[]> cellsList = (param) =>
             {
                 List<PdfPCell> pdfPCells = new List<PdfPCell>();
@@ -319,7 +326,7 @@ namespace Tablero_Comercial.UI.Utility.ProductProfit.Graph
                 pdfPCells.Add(new PdfPCell(new Phrase(param.Name, ExportPDF.ContentTableFont)) { HorizontalAlignment = Element.ALIGN_LEFT });
                 // Amounts use the configured price decimals, e.g. C2 when the setting is 2.
                 pdfPCells.Add(new PdfPCell(new Phrase(param.SalesAmountHidden.ToString(string.Format("C{0}", RuntimeEnvironment.PriceDecimals)), ExportPDF.ContentTableFont)) { HorizontalAlignment = Element.ALIGN_RIGHT });
-                pdfPCells.Add(new PdfPCell(new Phrase(param.DiscountHidden.ToString(string.Format("C{0}", RuntimeEnvironment.PriceDecimals)), ExportPDF.ContentTableFont)) { HorizontalAlignment = Element.ALIGN_RIGHT });
+                if (includeDiscount) pdfPCells.Add(new PdfPCell(new Phrase(param.DiscountHidden.ToString(string.Format("C{0}", RuntimeEnvironment.PriceDecimals)), ExportPDF.ContentTableFont)) { HorizontalAlignment = Element.ALIGN_RIGHT });
 
                 return pdfPCells.ToArray();
             };

@@ -109,11 +109,12 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
 
         protected override void ChangeCheckDiscount(bool valueProp)
         {
-            // The discount series is assumed to be the second one; with any other count, for
-            // example when no series were built, the toggle does nothing.
+            // The discount series is assumed to be the second one, on screen and in the export
+            // copy; with any other count, for example when no series were built, the toggle does
+            // nothing.
             if (this.SeriesCollection.Count == 2)
                 if (this.SeriesCollection[1] is StackedColumnSeries)
-                    (this.SeriesCollection[1] as StackedColumnSeries).Visibility = valueProp == true ? Visibility.Visible : Visibility.Collapsed;
+                    (this.SeriesCollection[1] as StackedColumnSeries).Visibility = ((StackedColumnSeries)this._seriesExport[1]).Visibility = valueProp == true ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -152,7 +153,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                             Fill = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#2195f2")
                         });
                         // The export copy mirrors the on-screen series but stays apart from the
-                        // live chart, so the PDF does not depend on the toggle's visibility state.
+                        // live chart; ChangeCheckDiscount sets the toggle's visibility on both.
                         this._seriesExport.Add(new StackedColumnSeries(Mappers.Xy<AgentOrCustumer>().X((value, index) => index).Y((value) => value.SalesAmountHidden))
                         {
                             Title = "Ventas",
@@ -189,6 +190,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                     }
                     break;
             }
+            // New series start visible, so the check state is applied again to both collections.
+            this.ChangeCheckDiscount(this.IsChekedIncludeDiscount);
         }
 
         protected override void FillDataInPage(int skip, int take)
@@ -281,8 +284,9 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                 ExportPDF.SetMetadata(Author: "", Title: this.Title ?? "");
 
                 // The table is built from _seriesExport, so it lists exactly the agents on the
-                // current page.
-                await ExportPDF.AddChartAndTable(await this.GetTablePdfForExport(ExportPDF), obj as CartesianChart, this._seriesExport);
+                // current page. AddChartAndTable sets the page header line from its title, so the
+                // discount text is passed there.
+                await ExportPDF.AddChartAndTable(await this.GetTablePdfForExport(ExportPDF), obj as CartesianChart, this._seriesExport, IncludeDiscount);
                 ExportPDF.SetCloseDocument();
                 ExportPDF.OpenThisPdfInDefReader();
                 return;
@@ -309,10 +313,12 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
         {
             #region Llenar de datos la tabla "sobre la que realizar la gráfica"
 
-            // Relative column widths, one per header in nameColumn; both arrays must keep four
-            // entries in the same order as the cells built below.
-            int[] atchFuente = new int[] { 2, 4, 2, 2 }; //ancho de las columnas
-            string[] nameColumn = new string[] { "Código", "Agente", "Venta", "Descuento" };
+            // Relative column widths, one per header in nameColumn; both arrays must keep the
+            // same entries in the same order as the cells built below. The Descuento column is
+            // left out when the discount is not included, as on the chart.
+            bool includeDiscount = this.IsChekedIncludeDiscount && this.IsEnabledCheckDiscount;
+            int[] atchFuente = includeDiscount ? new int[] { 2, 4, 2, 2 } : new int[] { 2, 4, 2 }; //ancho de las columnas
+            string[] nameColumn = includeDiscount ? new string[] { "Código", "Agente", "Venta", "Descuento" } : new string[] { "Código", "Agente", "Venta" };
 
             var conextLineItemTableHandler = new Func<AgentOrCustumer, PdfPCell[]>((param) =>
             {
@@ -342,7 +348,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperAgent.Graph
                 {
                     HorizontalAlignment = PdfPCell.ALIGN_RIGHT
                 };
-                cells.Add(celda);
+                if (includeDiscount) cells.Add(celda);
 
                 return cells.ToArray();
             });

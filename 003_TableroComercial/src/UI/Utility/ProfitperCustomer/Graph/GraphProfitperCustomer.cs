@@ -108,7 +108,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 		protected override void ChangeCheckDiscount(bool valueProp)
 		{
 			// Only acts once GenerateSeries has built both series; index 1 is always the discount
-			// series.
+			// series, on screen and in the export copy.
 			if (SeriesCollection.Count == 2)
 			{
 				StackedColumnSeries discountSeries = SeriesCollection[1] as StackedColumnSeries;
@@ -117,6 +117,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 					// Collapsing hides the discount columns without removing their values, so
 					// paging keeps both series the same length.
 					discountSeries.Visibility = valueProp ? Visibility.Visible : Visibility.Collapsed;
+					((StackedColumnSeries)_seriesExport[1]).Visibility = discountSeries.Visibility;
 				}
 			}
 		}
@@ -178,6 +179,8 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 					Fill = (Brush)new BrushConverter().ConvertFromString("#fec007")
 				});
 			}
+			// New series start visible, so the check state is applied again to both collections.
+			ChangeCheckDiscount(IsChekedIncludeDiscount);
 		}
 
 		/// <summary>
@@ -266,9 +269,10 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 				ExportPDF.PDFWritterGlobal.PageEvent = pageEventHelper;
 				ExportPDF.SetMetadata("", Title ?? "");
 				// The table is built from _seriesExport, so it holds only the customers on the
-				// current page.
+				// current page. AddChartAndTable sets the page header line from its title, so the
+				// discount text is passed there.
 				PdfPTable tablePdfForExport = await GetTablePdfForExport(ExportPDF);
-				await ExportPDF.AddChartAndTable<CartesianChart>(tablePdfForExport, obj as CartesianChart, _seriesExport, "", false, true);
+				await ExportPDF.AddChartAndTable<CartesianChart>(tablePdfForExport, obj as CartesianChart, _seriesExport, titleInPageCurrent, false, true);
 				ExportPDF.SetCloseDocument();
 				ExportPDF.OpenThisPdfInDefReader();
 			}
@@ -299,9 +303,11 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 		public async Task<PdfPTable> GetTablePdfForExport(UseExportPdfChartsWithTable ExportPDF)
 		{
 			// Relative column widths: the name column gets 4/10 of the table width, each other
-			// column 2/10.
-			int[] widths = new int[4] { 2, 4, 2, 2 };
-			string[] headers = new string[4] { "Código", "Razón Social", "Venta", "Descuento" };
+			// column 2/10. The Descuento column is left out (4/8, 2/8) when the discount is not
+			// included, as on the chart.
+			bool includeDiscount = IsChekedIncludeDiscount && IsEnabledCheckDiscount;
+			int[] widths = includeDiscount ? new int[4] { 2, 4, 2, 2 } : new int[3] { 2, 4, 2 };
+			string[] headers = includeDiscount ? new string[4] { "Código", "Razón Social", "Venta", "Descuento" } : new string[3] { "Código", "Razón Social", "Venta" };
 			Func<AgentOrCustumer, PdfPCell[]> getDataInCellsByRow = delegate(AgentOrCustumer param)
 			{
 				List<PdfPCell> list = new List<PdfPCell>();
@@ -318,7 +324,7 @@ namespace Tablero_Comercial.UI.Utility.ProfitperCustomer.Graph
 				list.Add(cell);
 				cell = new PdfPCell(new Phrase(param.DiscountHidden.ToString(string.Format("C{0}", RuntimeEnvironment.PriceDecimals)), ExportPDF.ContentTableFont));
 				cell.HorizontalAlignment = 2;
-				list.Add(cell);
+				if (includeDiscount) list.Add(cell);
 				return list.ToArray();
 			};
 			PdfPTable table = ExportPDF.GenerateTableFromSeriesCollection<AgentOrCustumer>(widths, headers, getDataInCellsByRow, _seriesExport, 0, new int[1], -1, -1);
