@@ -222,16 +222,29 @@ namespace Tablero_Comercial.Domain.ViewModelsBase
             InitializeAsync();
         }
 
+        /// <summary>
+        /// A failure is logged and shown, as in the Excel export, because an async void method has
+        /// no caller to receive it.
+        /// </summary>
         private async void InitializeAsync()
         {
-            ModelDocumentList = await CompanyRepository.GetModelDocuments();
-            // Selects the first model; with no models it is null and the concept query receives
-            // null.
-            ModelDocumentItem = ModelDocumentList.FirstOrDefault();
-            ConceptList = await ConceptRepository.GetConceptsByModel(ModelDocumentItem);
+            try
+            {
+                ModelDocumentList = await CompanyRepository.GetModelDocuments();
+                // Selects the first model; with no models it is null and the concept query receives
+                // null.
+                ModelDocumentItem = ModelDocumentList.FirstOrDefault();
+                ConceptList = await ConceptRepository.GetConceptsByModel(ModelDocumentItem);
 
-            // The three classification loads run concurrently.
-            await Task.WhenAll(GetClassificationAgent(), GetClassificationProducto(), GetClassificationCustomer());
+                // The three classification loads run concurrently.
+                await Task.WhenAll(GetClassificationAgent(), GetClassificationProducto(), GetClassificationCustomer());
+            }
+            catch (Exception ex)
+            {
+                Configuracion.GuardarError($"{ex}");
+                MessageBox.Show("No se podrán cargar los modelos, conceptos y clasificaciones del reporte \n" +
+                 ex.Message, "Error en carga del reporte", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         protected virtual void ExecuteMoveFocusNextCommand(object obj)
